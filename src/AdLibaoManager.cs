@@ -1,3 +1,4 @@
+using Dratavex.Ads;
 using UnityEngine;
 
 public class AdLibaoManager

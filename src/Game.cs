@@ -2580,7 +2580,7 @@ public class Game : MonoBehaviour {
 	// // // // // // // // //
 
 	public void OnPickupCollision(Pickup pickup) {
-		if (pickup.pickupType == Pickup.e_pickupType.Coin) {
+		if (pickup.pickupType == Pickup.PickupType.Coin) {
 			uiAudioSource.PlayOneShot(getCoinSound);
 			
 			int playerCoinMultipler = CLsaveData.GetInstance().GetCoinMultiplier();
@@ -2588,7 +2588,7 @@ public class Game : MonoBehaviour {
 			int totalCoinsReceived = playerCoinMultipler * prizeCoinMultiplier;
 			
 			gameUI_risers.AddRiser(pickup.transform.position, "$"+totalCoinsReceived, Color.green, 20f, 100f, 1f);
-			CLsaveData.GetInstance().AddMoney(totalCoinsReceived, true);
+			CLsaveData.GetInstance().AddMoney(totalCoinsReceived, true, false);
 			
 			MissionsManager.Instance.MissionGather(MissionsData.MissionsType.GoldNum, totalCoinsReceived);
 			moneyCollectedThisGame += totalCoinsReceived;
@@ -2843,7 +2843,7 @@ public class Game : MonoBehaviour {
 
 				CLsaveData saveData = CLsaveData.GetInstance();
 				saveData.IncrementPassengerTimesDroppedOff(dropoffCharacterEntry.characterID);
-				saveData.AddMoney(totalCoinsReceived, true);
+				saveData.AddMoney(totalCoinsReceived, true, false);
 				moneyCollectedThisGame += totalCoinsReceived;
 
 				passengersDroppedOffThisGame ++;
@@ -3741,7 +3741,7 @@ public class Game : MonoBehaviour {
 	
 	public bool TryToShowRatingDialog() {
 		
-		if (CLsaveData.GetInstance().ratingStatus == CLratingManager.e_ratingStatus.NeverAttempted &&
+		if (CLsaveData.GetInstance().ratingStatus == CLsaveData.e_ratingStatus.NotRated &&
 			CLsaveData.GetInstance().numGamesSinceRatingStatusSet >= GameManager.GetInstance().ratingMinGames &&
 			CLsaveData.GetInstance().totalDistanceTravelledForward >= GameManager.GetInstance().ratingMinTotalDistance &&
 			CLsaveData.GetInstance().bestScore >= GameManager.GetInstance().ratingMinBestScore &&

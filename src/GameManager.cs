@@ -1,5 +1,4 @@
 using UnityEngine;
-using TrackyTrain;
 
 
 public class GameManager : MonoBehaviour

@@ -210,7 +210,7 @@ public class GameUI_CoinStore : MonoBehaviour {
 							}
 
 							if (dialogText != string.Empty)
-								Game.GetInstance().gameUI_dialogManager.ShowStandardDialog(dialogText, "OK");
+								Game.GetInstance().gameUI_dialogManager.ShowStandardDialog(dialogText, "OK", null, false);
 						}
 
 						// Return to appropriate state.
@@ -311,7 +311,7 @@ public class GameUI_CoinStore : MonoBehaviour {
 				// list order. Packs beyond the number of buttons are ignored, and unused buttons
 				// are hidden below.
 				foreach (CLpurchaseManager.IAPinfo iapInfo in iaps) {
-					if (iapInfo.itemType != CLpurchaseManager.IAPinfo.ItemType.RefillCurrency)
+					if (iapInfo.itemType != CLpurchaseManager.e_itemType.Coins)
 						continue;
 
 					if (iapInfo.product == null)

@@ -222,7 +222,7 @@ public class GameUI_DebugMenu : MonoBehaviour {
 	public void OnShowAdButtonPressed() {
 		if (!GameManager.GetInstance().GetComponent<CLadManager>().IsAdInProgress()) {
 			Game.GetInstance().PlayDefaultButtonSound();
-			GameManager.GetInstance().GetComponent<CLadManager>().ShowAd(CLadManager.e_adLocation.EndGame);
+			GameManager.GetInstance().GetComponent<CLadManager>().ShowAd(CLadManager.e_adLocation.EndGame, null, null, null);
 		}
 	}
 

@@ -123,8 +123,7 @@ public class GameUI_FreeGift : MonoBehaviour
 
       case CLfreeGifts.e_freeGiftType.Coins:
         Game.GetInstance ().uiAudioSource.PlayOneShot (freeGiftMoneySound);
-        // Coins are added muted because freeGiftMoneySound has just been played.
-        CLsaveData.GetInstance ().AddMoney (currentFreeGift.parameter, muted: true);
+        CLsaveData.GetInstance ().AddMoney (currentFreeGift.parameter, true, false);
         break;
 
       case CLfreeGifts.e_freeGiftType.ExtraCarriage:

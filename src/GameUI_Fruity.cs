@@ -557,7 +557,7 @@ public class GameUI_Fruity : MonoBehaviour
             } else {
               coinsPerPayout = 1;
             }
-            CLsaveData.GetInstance ().AddMoney (coinsPerPayout, muted: true);
+            CLsaveData.GetInstance ().AddMoney (coinsPerPayout, true, false);
 
             // Counts down a local total, not save data, which other spins can change.
             coinsRemaining -= coinsPerPayout; // use this instead of from save data, since it can be changed by other spins

@@ -186,7 +186,7 @@ public class GameUI_Game : MonoBehaviour
 		if (Game.GetInstance().gameUI_coinStore.coinStoreAnimator.GetBool("onscreen") == false)
 		{
 			Game.GetInstance().PlayDefaultButtonSound();
-			Game.GetInstance().gameUI_store.Show(Game.StoreType.Coins);
+			Game.GetInstance().gameUI_store.Show(1);
 		}
 	}
 

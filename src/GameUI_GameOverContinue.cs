@@ -250,7 +250,7 @@ public class GameUI_GameOverContinue : MonoBehaviour
 		{
 			// Not enough coins: the countdown restarts at 9 while the coin store is shown.
 			continueCountdown = 9.0f;
-			Game.GetInstance().gameUI_store.Show(Game.StoreType.Coins);
+			Game.GetInstance().gameUI_store.Show(1);
 		}
 	}
 

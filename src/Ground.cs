@@ -80,7 +80,7 @@ public class Ground : MonoBehaviour
 			{
 				int spawningCharacterCount = cg.characterSpawnLocations.Length;
 				
-				cg.Initialise();
+				cg.Initialise(true);
 				
 				Game.GetInstance().DidSpawnCharacterGroupAtZ(z, spawningCharacterCount);
 			}
@@ -105,14 +105,14 @@ public class Ground : MonoBehaviour
 			if(maxPickupsLimit > 0)
 			{
 				// Shuffle the array of IDs
-				int[] shuffledSpawnLocationIDs = Enumerable.Take<int>(Enumerable.Range(0, pickupSpawnLocations.Length).OrderBy(x => UnityEngine.Random.value), maxPickupsLimit).ToArray();
+				int[] shuffledPickupLocationIDs = Enumerable.Take<int>(Enumerable.Range(0, pickupSpawnLocations.Length).OrderBy(x => UnityEngine.Random.value), maxPickupsLimit).ToArray();
 				
 				int pickupsSpawned = 0;
 				
-				for(int i = 0; i < shuffledSpawnLocationIDs.Length; i++)
+				for(int i = 0; i < shuffledPickupLocationIDs.Length; i++)
 				{
 					// Grab spawn location from shuffled list
-					Transform spawnLocation = pickupSpawnLocations[shuffledSpawnLocationIDs[i]];
+					Transform spawnLocation = pickupSpawnLocations[shuffledPickupLocationIDs[i]];
 					
 					GameObject pickupPrefab = Game.GetInstance().GetRandomPickupPrefab();
 					

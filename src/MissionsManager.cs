@@ -152,7 +152,7 @@ public class MissionsManager : MonoBehaviour
       Dictionary<int, float> d = new Dictionary<int, float> (CLsaveData_tw.Instance.activeMissions);
       lastTotalDistanceNum = 0f;
       foreach (var v in d) {
-        if (v.Value != -100 && _missionsData.GetMissionById (v.Key).statisticsType == MissionsData.StatisticsType.PerTime) {
+        if (v.Value != -100 && _missionsData.GetMissionById (v.Key).statisticsType == MissionsData.StatisticsType.Single) {
           CLsaveData_tw.Instance.activeMissions [v.Key] = 0;
         }
         // Snapshot the Total distance progress so the next run's distance is added onto it.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using CLhelper;
 
 /// <summary>
 /// Drives the station stop with iTween. run1 brings the station in, passengers are tossed out with

@@ -613,7 +613,7 @@ public class TrainPanel : MonoBehaviour
             else
             {
                 // Too few coins opens the store instead of buying.
-                Game.GetInstance().gameUI_store.Show(GameUI_store.storeType.lineshop);
+                Game.GetInstance().gameUI_store.Show(1);
             }
         }
         else if (trainType.trainCostType == PriceType.RMB)
@@ -678,7 +678,7 @@ public class TrainPanel : MonoBehaviour
 		else
 		{
 			Game.GetInstance().PlayDefaultButtonSound();
-			Game.GetInstance().gameUI_store.Show(GameUI_store.storeType.lineshop);
+			Game.GetInstance().gameUI_store.Show(1);
 		}
 	}
 	
@@ -703,7 +703,7 @@ public class TrainPanel : MonoBehaviour
 		}
 		else
 		{
-			Game.GetInstance().gameUI_store.Show(GameUI_store.storeType.lineshop);
+			Game.GetInstance().gameUI_store.Show(1);
 		}
 	}
 	
@@ -771,7 +771,7 @@ public class TrainPanel : MonoBehaviour
 		}
 		else
 		{
-			Game.GetInstance().gameUI_store.Show(GameUI_store.storeType.lineshop);
+			Game.GetInstance().gameUI_store.Show(1);
 		}
 	}
 

@@ -17,10 +17,8 @@ public class UnityAds : BaseAds
 			if (Advertisement.isSupported && !Advertisement.isInitialized) {
 				Advertisement.Initialize(gameId, false);
 			}
-			// Options are only built on iOS; elsewhere ShowVideoAds passes null options if it ever
-			// reaches Show.
-			options = new ShowOptions { resultCallback = AdCallbackhanler };
 		}
+		options = new ShowOptions { resultCallback = AdCallbackhanler };
 	}
 
 	/// <summary>

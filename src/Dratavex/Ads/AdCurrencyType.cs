@@ -1,6 +1,5 @@
 #region
 
-using Common;
 using UnityEngine;
 
 #endregion

@@ -1,6 +1,5 @@
 #region
 
-using Dratavex.Eventcenter;
 using System;
 using UnityEngine;
 using Object = UnityEngine.Object;

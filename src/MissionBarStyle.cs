@@ -1,0 +1,5 @@
+public enum MissionBarStyle
+{
+    Defual,
+    GameOverUI,
+}
