@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one world per process: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Starts the game through the host's own scene start, in a save folder of its own.</summary>
+public abstract class GameTest : IDisposable
+{
+	protected readonly string saveDir = Path.Combine(Path.GetTempPath(), "traingame-test-" + Guid.NewGuid().ToString("N"));
+
+	/// <summary>Start-up up to a usable start screen, as a player sees it.</summary>
+	protected Game StartGame()
+	{
+		HostStart.StartGame(saveDir);
+		HostStart.Wait(2f);
+		HostStart.Call("CLsplashImages.OnAnimDone", null);
+		HostStart.Call("GameUI_StartScreen.OnButtonsAppear", null);
+		HostStart.Frames(10);
+		return Game.GetInstance();
+	}
+
+	protected static void Call(string typeAndMethod, string arg = null)
+	{
+		HostStart.Call(typeAndMethod, arg);
+	}
+
+	protected static T Find<T>() where T : UnityEngine.Object
+	{
+		UnityEngine.Object[] all = UnityEngine.Object.FindObjectsOfType(typeof(T), true);
+		return all.Length > 0 ? (T)all[0] : null;
+	}
+
+	public void Dispose()
+	{
+		EngineLoop.ResetWorld();
+		if (Directory.Exists(saveDir)) Directory.Delete(saveDir, true);
+	}
+}
