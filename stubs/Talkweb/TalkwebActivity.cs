@@ -41,6 +41,7 @@ namespace Talkweb
 
 		static void UnitySendMessage(string method, string arg)
 		{
+			Debug.Log("Talkweb answers: " + method + "(\"" + arg + "\")");
 			GameObject.Find(ReceiverName()).SendMessage(method, arg);
 		}
 

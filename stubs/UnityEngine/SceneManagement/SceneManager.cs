@@ -8,12 +8,6 @@ namespace UnityEngine.SceneManagement
 	public struct Scene
 	{
 		public int buildIndex { get; internal set; }
-		public string name { get { return "Main"; } }
-
-		public GameObject[] GetRootGameObjects()
-		{
-			return EngineLoop.roots.ConvertAll(t => t.gameObject).ToArray();
-		}
 	}
 
 	public static class SceneManager
