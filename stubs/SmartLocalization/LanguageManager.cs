@@ -35,11 +35,11 @@ namespace SmartLocalization
 			LoadedLanguage = languageCode;
 		}
 
-		// A missing key answers the key itself: callers use the answer as a format string.
+		// A missing key answers the key itself (logged unless empty): callers use the answer as a format string.
 		public string GetTextValue(string key)
 		{
 			string text;
-			if (texts.TryGetValue(key, out text)) return text;
+			if (texts.TryGetValue(key, out text) || key == "") return text ?? key;
 			Debug.LogError("LanguageManager: no text for key " + key);
 			return key;
 		}
