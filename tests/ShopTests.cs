@@ -1,0 +1,343 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Trains, map, stores, gift packs, album and station opening, driven as a player would.</summary>
+public class ShopTests : GameTest
+{
+	// ---- small helpers of this file ----
+
+	/// <summary>A button that the scene or the code wires: its On Click, as a tap on it would run.</summary>
+	static void Click(Component owner, string buttonField)
+	{
+		FieldInfo f = owner.GetType().GetField(buttonField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		((Button)f.GetValue(owner)).onClick.Invoke();
+	}
+
+	static Button ButtonOf(Component owner, string buttonField)
+	{
+		return (Button)owner.GetType().GetField(buttonField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+	}
+
+	/// <summary>The train screen's panel of a train (the screen lists panels as children of its UI).</summary>
+	static TrainPanel PanelOf(int trainID)
+	{
+		return UnityEngine.Object.FindObjectsOfType<TrainPanel>().First(p => p.trainType.trainID == trainID);
+	}
+
+	static CLsaveData Save { get { return CLsaveData.GetInstance(); } }
+
+	/// <summary>The player comes back later: the game starts again on the same save.</summary>
+	Game Restart()
+	{
+		return StartGame();
+	}
+
+	/// <summary>A player who has played one game: the start screen shows its buttons, after the two
+	/// button tips that the player dismisses.</summary>
+	Game StartPlayedOnce(Action<CLsaveData> before = null)
+	{
+		StartGame();
+		Save.RecordEndResult(0, 0, 0, 0);
+		if (before != null) before(Save);
+		Save.Save();
+		Game game = Restart();
+		Call("CLdialog.OnButton1Pressed");
+		HostStart.Frames(2);
+		Call("CLdialog.OnButton1Pressed");
+		HostStart.Frames(2);
+		Assert.True(game.gameUI_startScreen.CanStartGame());
+		return game;
+	}
+
+	// ---- trains ----
+
+	[Fact]
+	public void TrainScreenVideoRefuelsAndRepairsTheCurrentTrain()
+	{
+		StartPlayedOnce();
+		Save.Debug_ForceSetFuelLevel(0);
+		Save.Debug_ForceSetRepairLevel(10);
+		Call("GameUI_StartScreen.OnTrainScreenButtonPressed");
+		HostStart.Frames(5);
+		Assert.Equal(Game.e_gameState.TrainScreen, Game.GetInstance().gameState);
+		Assert.Equal(0, Save.currentTrain.GetFuelPercentage());
+
+		Click(PanelOf(0), "adButton");
+
+		Assert.Equal(100, Save.currentTrain.GetFuelPercentage());
+		Assert.Equal(100, Save.currentTrain.GetRepairPercentage());
+		Assert.Contains("Fuel 100%", HostStart.ScreenText());
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void TrainScreenBuysAnUnlockedTrainWithCoinsThenSelectsTheOldOne()
+	{
+		StartPlayedOnce(save => {
+			CLsaveData_tw.Instance.unLockMaxGroundId = 1; // the area that offers train 1 is open
+			CLsaveData_tw.Instance.SaveToPlayerPrefs();
+			save.AddMoney(300, true, false);
+		});
+		Call("GameUI_StartScreen.OnTrainScreenButtonPressed");
+		HostStart.Frames(5);
+
+		PanelOf(1).OnBuyButtonPressed();
+		Call("GameUI_TrainScreen.OnDisappearAnimationCompleted");
+		HostStart.Frames(2);
+
+		Assert.Equal(Game.e_gameState.StartScreen, Game.GetInstance().gameState);
+		Assert.Equal(100, Save.money);
+		Assert.Equal(1, Save.currentTrain.trainType.trainID);
+		Assert.Equal(2, Save.GetNumOwnedTrain());
+
+		Call("GameUI_StartScreen.OnTrainScreenButtonPressed");
+		HostStart.Frames(5);
+		PanelOf(0).OnUseButtonPressed();
+		Call("GameUI_TrainScreen.OnDisappearAnimationCompleted");
+		HostStart.Frames(2);
+
+		Restart();
+		Assert.Equal(0, Save.currentTrain.trainType.trainID);
+		Assert.Equal(100, Save.money);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void TrainCoinsRefuelAndRepairPayTheirCostOrOpenTheCoinTab()
+	{
+		StartPlayedOnce();
+		Save.Debug_ForceSetFuelLevel(0);
+		Save.Debug_ForceSetRepairLevel(0);
+		Call("GameUI_StartScreen.OnTrainScreenButtonPressed");
+		HostStart.Frames(5);
+
+		PanelOf(0).OnRefuelButtonPressed(); // 2000 / 40 -> 50 coins
+		Assert.Equal(50, Save.money);
+		Assert.Equal(100, Save.currentTrain.GetFuelPercentage());
+
+		PanelOf(0).OnRepairButtonPressed(); // 3000 / 30 -> 100 coins: too few, the store opens
+		Assert.Equal(50, Save.money);
+		Assert.Equal(0, Save.currentTrain.GetRepairPercentage());
+		Assert.Equal(Game.e_gameState.Store, Game.GetInstance().gameState);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	// ---- grounds and map ----
+
+	[Fact]
+	public void MapExploresThreeAreasThenStartsOnTheNewGround()
+	{
+		Game game = StartPlayedOnce(save => save.AddMoney(500, true, false));
+		Call("GameUI_StartScreen.MapButtonOnclick");
+		HostStart.Frames(5);
+		Assert.Equal(Game.e_gameState.Map, game.gameState);
+
+		for (int i = 0; i < 3; i++) // areas 1, 2 and 3 cost 100, 200 and 300
+		{
+			Call("GameUI_Map.ExploreButtonOnClick");
+			HostStart.Wait(1f);
+		}
+		Assert.Equal(3, CLsaveData_tw.Instance.unLockMaxGroundId);
+		Assert.Equal(0, Save.money);
+
+		Call("GameUI_Map.StartButtonOnClick");
+		HostStart.Wait(3f);
+
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Equal(1, game.startGroundType);
+		Assert.Equal(3, CLsaveData_tw.Instance.curGroundId);
+		Assert.True(Save.IsUnlocked(1));
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void MapExploreWithTooFewCoinsOpensTheStoreAndUnlocksNothing()
+	{
+		Game game = StartPlayedOnce(save => save.RemoveMoney(50));
+		Call("GameUI_StartScreen.MapButtonOnclick");
+		HostStart.Frames(5);
+		Assert.Contains("Meet 1 passengers", HostStart.ScreenText());
+
+		Call("GameUI_Map.ExploreButtonOnClick");
+
+		Assert.Equal(Game.e_gameState.Store, game.gameState);
+		Assert.Equal(0, CLsaveData_tw.Instance.unLockMaxGroundId);
+		Assert.Equal(50, Save.money);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	// ---- stores ----
+
+	[Fact]
+	public void StoreCoinPackIsUnpaidUntilTheBillingPays()
+	{
+		Game game = StartPlayedOnce();
+		Call("GameUI_StartScreen.OnStoreButtonPressed");
+		HostStart.Wait(1f);
+		Assert.Equal(Game.e_gameState.Store, game.gameState);
+		ShopItem pack = UnityEngine.Object.FindObjectsOfType<ShopItem>()
+			.First(i => i.GetComponentsInChildren<Text>().Any(t => t.name == "coinNum" && t.text == "x2000"));
+
+		Click(pack, "buyButton_coin");
+		HostStart.Frames(2);
+		Assert.Equal(100, Save.money);
+
+		Talkweb.TalkwebActivity.TestPayNext();
+		Click(pack, "buyButton_coin");
+		HostStart.Frames(2);
+		Assert.Equal(2100, Save.money);
+
+		Call("GameUI_Store.OnStoreCloseButtonPressed");
+		Call("GameUI_Store.onDisappearAnimationCompleted");
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void InAppPurchaseGrantsEachDataRowByItsItemType()
+	{
+		Game game = StartGame();
+		CLpurchaseManager shop = game.purchaseManager;
+		CLpurchaseManager.IAPinfo coins = shop.GetIAPInfoByProductID("coins_small");
+		CLpurchaseManager.IAPinfo character = shop.GetIAPInfoByProductID("character_3");
+		Assert.Equal(ItemsType.Coin, coins.items[0].ItemType);
+		Assert.Equal(ItemsType.Character, character.items[0].ItemType);
+		Assert.Same(character, shop.GetIapInfoByItem(game.gameObject.GetComponent<GameManager>().characterTypes.GetCharacterTypeByItemId(3), IapStyle.Character));
+
+		shop.StartPurchase(coins.product);
+		HostStart.Wait(1.5f);
+		Assert.False(shop.DidLastPurchaseSucceed());
+		Assert.Equal(100, Save.money);
+
+		UnityEngine.Purchasing.UnityPurchasing.TestPayNext();
+		shop.StartPurchase(coins.product);
+		HostStart.Wait(1.5f);
+		UnityEngine.Purchasing.UnityPurchasing.TestPayNext();
+		shop.StartPurchase(character.product);
+		HostStart.Wait(1.5f);
+
+		Assert.Equal(2100, Save.money);
+		Assert.Equal(1, Save.GetPassengerTimesDroppedOff(3));
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	// ---- gift packs ----
+
+	[Fact]
+	public void GiftPackIsUnpaidUntilTalkwebPaysThenGrantsItsContents()
+	{
+		Game game = StartPlayedOnce();
+		GameUI_GiftPackage gift = Find<GameUI_GiftPackage>();
+		Click(gift, "giftButton_xs");
+		Assert.Equal(Game.e_gameState.GiftPackage, game.gameState);
+
+		Click(gift, "MessageBuyButton_android");
+		Assert.Equal(100, Save.money);
+		Assert.False(Save.xinshouGigt);
+		Assert.True(ButtonOf(gift, "MessageBuyButton_android").interactable);
+
+		Talkweb.TalkwebActivity.TestPayNext();
+		Click(gift, "MessageBuyButton_android");
+		Assert.Equal(2100, Save.money);
+		Assert.True(Save.xinshouGigt);
+		Assert.Equal(1, Save.GetPassengerTimesDroppedOff(2));
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void RareTrainGoesThroughTheSecondConfirmAndOnlyAPaidConfirmAddsIt()
+	{
+		Game game = StartPlayedOnce(save => {
+			CLsaveData_tw.Instance.unLockMaxGroundId = 3;
+			CLsaveData_tw.Instance.SaveToPlayerPrefs();
+		});
+		Call("GameUI_StartScreen.OnTrainScreenButtonPressed");
+		HostStart.Frames(5);
+		PanelOf(2).OnBuyButtonPressed();
+		SencondComfirm confirm = game.sencondComfirm;
+		Assert.True(confirm.IsActive());
+
+		Click(confirm, "buyButton");
+		Assert.False(Save.fengwujiutian);
+		Assert.Equal(1, Save.GetNumOwnedTrain());
+
+		Talkweb.TalkwebActivity.TestPayNext();
+		Click(confirm, "buyButton");
+		Assert.True(Save.fengwujiutian);
+		Assert.True(Save.TrainisOwend(102));
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	// ---- album ----
+
+	[Fact]
+	public void AlbumOpensShowsAGroundTabAndClosesToTheStartScreen()
+	{
+		Game game = StartPlayedOnce(save => save.IncrementPassengerTimesDroppedOff(0));
+		Call("GameUI_StartScreen.OnAlbumButtonPressed");
+		HostStart.Frames(5);
+		Assert.Equal(Game.e_gameState.Album, game.gameState);
+
+		UnityEngine.Object.FindObjectsOfType<GroundTypeInAlbum>().First(t => t.groundType.unlockID == 0).SelectGround(true);
+		HostStart.Frames(30);
+		Assert.Contains("Meadow", game.gameUI_album.albumSubtitleText.text);
+		Assert.Equal("Farmer", game.gameUI_album.albumCharacterNameText.text);
+		Assert.True(Save.HaveSeenCharacterInAlbum(0));
+
+		Call("GameUI_Album.OnAlbumCloseButtonPressed");
+		HostStart.Frames(2);
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	// ---- station opening ----
+
+	[Fact]
+	public void StationOpensPaysItsRewardsAndTheTweenChainClosesIt()
+	{
+		Game game = StartPlayedOnce(save => { save.IncrementPassengerTimesDroppedOff(0); save.IncrementPassengerTimesDroppedOff(1); });
+		Call("GameUI_StartScreen.kaiMenYingye");
+		HostStart.Frames(10);
+		Assert.Equal(Game.e_gameState.StartOpen, game.gameState);
+		Assert.Contains("+180", HostStart.ScreenText()); // map 100, 2 carriages 20, 2 passengers 10, a train 50
+
+		Call("GameUI_StartOpen.StartOpenButton");
+		Assert.Equal(280, Save.money);
+		HostStart.Wait(15f); // the station leaves, the train arrives, the passengers drop their coins
+		Assert.Contains("You earned 180 coins", HostStart.ScreenText());
+
+		Call("CLdialog.OnButton1Pressed");
+		HostStart.Wait(10f); // the station moves on and the train drives off: CloseButton
+		Call("GameUI_StartOpen.backAnimComplete");
+		HostStart.Frames(2);
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Equal(1, Save.openCount);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void StationStaysShutWithoutPassengersAndDuringItsCooldown()
+	{
+		Game game = StartPlayedOnce();
+		Call("GameUI_StartScreen.kaiMenYingye");
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		// the door screen never showed, so its open button has no save to pay from (GameUI_StartOpen.cs:397)
+		Exception e = Record.Exception(() => Call("GameUI_StartOpen.StartOpenButton"));
+		Assert.IsType<NullReferenceException>(e.InnerException);
+
+		// opened a minute ago: the first cooldown lasts ten minutes
+		Save.IncrementPassengerTimesDroppedOff(0);
+		Save.openCount = 1;
+		Save.preOpenTime = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60;
+		Save.Save();
+		game = Restart();
+		Call("GameUI_StartScreen.kaiMenYingye");
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Equal(100, Save.money);
+	}
+}
