@@ -9,7 +9,13 @@ namespace Talkweb
 {
 	public static class TalkwebActivity
 	{
-		static bool payNext;
+		static bool payNext, initFailsNext;
+
+		// Test hook, called only by a test: the next talkWebSdkInit answers "0" (failed).
+		public static void TestInitFailsNext()
+		{
+			initFailsNext = true;
+		}
 
 		// Test hook, called only by a test: the next talkWebSdkPay answers "1" (paid).
 		public static void TestPayNext()
@@ -23,7 +29,8 @@ namespace Talkweb
 			switch (method)
 			{
 				case "talkWebSdkInit":
-					UnitySendMessage("initCb", "1");
+					UnitySendMessage("initCb", initFailsNext ? "0" : "1");
+					initFailsNext = false;
 					return null;
 				case "talkWebSdkLogin":
 					UnitySendMessage("loginCb", "1");

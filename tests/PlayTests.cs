@@ -1,0 +1,338 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>A run, game over and continue, missions, the tutorial, the free gift and the slot machine.</summary>
+public class PlayTests : GameTest
+{
+	// // helpers // //
+
+	/// <summary>From the start screen, a tap as a player gives it once the screen has settled.</summary>
+	private static void TapToStart()
+	{
+		HostStart.Frames(61);
+		HostStart.Tap(540, 960);
+	}
+
+	/// <summary>The engine's OnTriggerEnter on a trigger, with the train's collider as the other one.</summary>
+	private static void Trigger(Component trigger)
+	{
+		Collider other = Game.GetInstance().GetComponent<Train>().GetComponentInChildren<Collider>();
+		MethodInfo m = trigger.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		m.Invoke(trigger, m.GetParameters().Length == 0 ? new object[0] : new object[] { other });
+	}
+
+	/// <summary>Waits for the open dialog to accept a press, then presses the back button (its first button).</summary>
+	private static void DismissDialog()
+	{
+		GameUI_DialogManager dialogs = Game.GetInstance().gameUI_dialogManager;
+		for (int i = 0; i < 40 && dialogs.IsDialogVisible(); i++)
+		{
+			HostStart.Wait(0.5f);
+			HostStart.Key("Escape");
+		}
+		Assert.False(dialogs.IsDialogVisible());
+	}
+
+	/// <summary>The first run: the tutorial, driven to its end trigger and its closing dialog,
+	/// then the start screen's two button tips.</summary>
+	private Game PassTutorial()
+	{
+		Game game = StartGame();
+		TapToStart();
+		HostStart.Wait(8f);
+		Trigger(Find<TutorialTrigger>());
+		HostStart.Wait(2f);
+		DismissDialog();
+		HostStart.Wait(3f);
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Call("GameUI_StartScreen.OnButtonsAppear");
+		DismissDialog();
+		DismissDialog();
+		return game;
+	}
+
+	/// <summary>Swipes left, which runs the track into the ground's edge, and waits for the train to catch the buffer.</summary>
+	private static void CrashAtTheEdge()
+	{
+		Game game = Game.GetInstance();
+		HostStart.Swipe("left");
+		for (int i = 0; i < 60 && game.gameState == Game.e_gameState.Playing; i++) HostStart.Wait(0.5f);
+	}
+
+	private static CLsaveData Save { get { return CLsaveData.GetInstance(); } }
+
+	// // jobs // //
+
+	[Fact]
+	public void RunStartsOnATapTheTrainMovesAndASwipeTurnsTheTrack()
+	{
+		Game game = StartGame();
+		TapToStart();
+		Assert.Equal(Game.e_gameState.Playing, game.gameState);
+
+		Train train = game.GetComponent<Train>();
+		TrackList track = game.GetComponent<TrackList>();
+		HostStart.Wait(8f);
+		float front = train.GetFrontZ();
+		int distance = game.distanceTravelledThisGame;
+		HostStart.Wait(1f);
+		Assert.True(train.GetFrontZ() > front);
+		Assert.True(game.distanceTravelledThisGame > distance);
+		Assert.Contains("/UI/Game/gameUI/distanceUI/text: " + game.distanceTravelledThisGame, HostStart.ScreenText());
+
+		HostStart.Swipe("left");
+		HostStart.Wait(1.5f);
+		Vector3 end; float rot;
+		track.GetTrackEndPositionAndRotation(out end, out rot);
+		Assert.Equal(Game.e_direction.Left, game.currentDirection);
+		Assert.Equal(270f, rot);
+		Assert.True(end.x < 0f);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void ACoinPickupAddsItsCoinsOnce()
+	{
+		Game game = PassTutorial();
+		TapToStart();
+		Assert.False(game.isTutorial);
+		HostStart.Wait(3f);
+		Pickup coin = Array.Find(UnityEngine.Object.FindObjectsOfType<Pickup>(), p => p.pickupType == Pickup.PickupType.Coin);
+		Assert.NotNull(coin);
+		int money = Save.money;
+
+		Trigger(coin);
+		HostStart.Frames(10);
+		Assert.True(coin == null); // taken off the ground, so no second touch
+		Assert.Equal(money + 1, Save.money);
+		Assert.Equal(1, game.moneyCollectedThisGame);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void ACrashOffersAContinueThatPlaysOnAndLettingItRunOutEndsTheGame()
+	{
+		Game game = PassTutorial();
+		TapToStart();
+		HostStart.Wait(55f); // straight on, past the distance a continue needs
+		Assert.True(game.distanceTravelledThisGame >= game.continueMinScore);
+		CrashAtTheEdge();
+		Assert.Equal(Game.e_gameState.GameOver_Continue, game.gameState);
+
+		int money = Save.money;
+		HostStart.Wait(3f);
+		Call("GameUI_GameOverContinue.OnContinueCoinsButtonPressed");
+		HostStart.Wait(1f);
+		Assert.Equal(Game.e_gameState.Playing, game.gameState);
+		Assert.Equal(money - 100, Save.money);
+		Assert.Equal(Train.e_trainState.StartingToReverse, game.GetComponent<Train>().trainState);
+
+		// the second crash: a continue is still offered, now left to run out
+		Train train = game.GetComponent<Train>();
+		for (int i = 0; i < 40 && train.trainState != Train.e_trainState.Normal; i++) HostStart.Wait(0.5f);
+		Assert.Equal(Train.e_trainState.Normal, train.trainState); // reversed back and running on
+		Assert.Equal(Game.e_gameState.Playing, game.gameState);
+		CrashAtTheEdge();
+		Assert.Equal(Game.e_gameState.GameOver_Continue, game.gameState);
+		int gamesPlayed = Save.totalGamesPlayed;
+		HostStart.Wait(13f);
+		Assert.Equal(Game.e_gameState.GameOver_Missions, game.gameState);
+		Assert.Equal(gamesPlayed + 1, Save.totalGamesPlayed);
+
+		Call("GameUI_GameOverMission.nextButton");
+		HostStart.Frames(2);
+		Assert.Equal(Game.e_gameState.GameOver_End, game.gameState);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	/// <summary>After the tutorial: a short run into the edge, which has no continue, and on to the end screen.</summary>
+	private Game ShortRunToGameOverEnd()
+	{
+		Game game = PassTutorial();
+		TapToStart();
+		HostStart.Wait(8f);
+		CrashAtTheEdge();
+		Assert.Equal(Game.e_gameState.GameOver_Missions, game.gameState);
+		Call("GameUI_GameOverMission.nextButton");
+		HostStart.Wait(1.5f);
+		Assert.Equal(Game.e_gameState.GameOver_End, game.gameState);
+		return game;
+	}
+
+	[Fact]
+	public void MissionProgressIsSavedAtGameOverAndAFinishedMissionPaysItsReward()
+	{
+		Game game = PassTutorial();
+		TapToStart();
+		// mission 1 of a new save: travel 200 in one run; mission 2: collect 30 coins over all runs
+		HostStart.Wait(4f);
+		Pickup coin = Array.Find(UnityEngine.Object.FindObjectsOfType<Pickup>(), p => p.pickupType == Pickup.PickupType.Coin);
+		Trigger(coin);
+		for (int i = 0; i < 400 && game.distanceTravelledThisGame < 200; i++) HostStart.Wait(0.5f);
+		int money = Save.money;
+		CrashAtTheEdge();
+		Assert.Equal(Game.e_gameState.GameOver_Continue, game.gameState);
+		HostStart.Wait(13f); // no continue taken
+		Assert.Equal(Game.e_gameState.GameOver_Missions, game.gameState);
+		Assert.Equal(-100f, CLsaveData_tw.Instance.activeMissions[1]); // finished
+		Assert.Equal(1f, CLsaveData_tw.Instance.activeMissions[2]);
+		Assert.Contains("Travel 200 m", HostStart.ScreenText());
+		Assert.Equal(money + 50, Save.money); // its reward, paid as the screen shows
+
+		Call("GameUI_GameOverMission.nextButton");
+		HostStart.Wait(1.5f);
+		Assert.Equal(Game.e_gameState.GameOver_End, game.gameState);
+		Assert.False(CLsaveData_tw.Instance.activeMissions.ContainsKey(1)); // taken off, not paid again
+		Assert.Equal(money + 50, Save.money);
+
+		// the next session reads what the game over saved, and the start screen's missions button shows it
+		Call("GameUI_GameOverEnd.OnRestartButtonPressed");
+		HostStart.Wait(3f);
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		game = StartGame();
+		Assert.Equal(1f, CLsaveData_tw.Instance.activeMissions[2]);
+		Assert.False(CLsaveData_tw.Instance.activeMissions.ContainsKey(1));
+		Call("GameUI_StartScreen.OnMissionButtonPressed");
+		Assert.Equal(Game.e_gameState.Missions, game.gameState);
+		Assert.Contains("Collect 30 coins", HostStart.ScreenText());
+		Call("GameUI_Missions.OnCloseButtonPressed");
+		Call("GameUI_Missions.onDisappearAnimationCompleted");
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void TheFirstRunIsTheTutorialAndItsEndTriggerCompletesIt()
+	{
+		Game game = StartGame();
+		TapToStart();
+		Assert.True(game.isTutorial);
+		Assert.Equal(0, game.startGroundType);
+		HostStart.Wait(8f);
+		Trigger(Find<TutorialTrigger>());
+		HostStart.Wait(3f);
+		Assert.Contains(": Tutorial complete", HostStart.ScreenText());
+		DismissDialog();
+		HostStart.Wait(3f);
+
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Equal(1, Save.totalTutorialCompletions);
+		Assert.Equal(1, Save.totalGamesPlayed);
+		Call("GameUI_StartScreen.OnButtonsAppear");
+		DismissDialog();
+		DismissDialog();
+		TapToStart();
+		Assert.Equal(Game.e_gameState.Playing, game.gameState);
+		Assert.False(game.isTutorial);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void TheFreeGiftIsRevealedByItsClipEventsAndAddsItsCoinsOnce()
+	{
+		Game game = ShortRunToGameOverEnd();
+		Assert.Equal(0, Save.GetTimeToFreeGift());
+		HostStart.Wait(1f);
+		UnityEngine.Random.InitState(1); // the box holds the coins
+		Call("GameUI_GameOverEnd.OnTimedFreeGiftButtonPressed");
+		HostStart.Wait(1f);
+		Assert.Equal(Game.e_gameState.FreeGift, game.gameState);
+		int money = Save.money;
+
+		Call("CLgiftBox.OnGiftRevealed");
+		Assert.Contains("100 coins", HostStart.ScreenText());
+		Call("CLgiftBox.OnGiftFinished");
+		HostStart.Frames(2);
+		Assert.Equal(Game.e_gameState.GameOver_End, game.gameState);
+		Assert.Equal(money + 100, Save.money);
+		Assert.Equal(1, Save.numFreeGiftsCollected);
+		Assert.True(Save.GetTimeToFreeGift() > 0);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void TheSlotMachineSpinsPaysOutAndClosesBackToTheEndScreen()
+	{
+		Game game = PassTutorial();
+		TapToStart();
+		HostStart.Wait(4f);
+		for (int i = 0; i < 2; i++) // two prize boxes picked up on the way
+		{
+			GameObject box = UnityEngine.Object.Instantiate(game.prefab_pickup_box);
+			Trigger(box.GetComponent<Pickup>());
+		}
+		HostStart.Wait(4f);
+		CrashAtTheEdge();
+		Call("GameUI_GameOverMission.nextButton");
+		HostStart.Wait(1.5f);
+		Assert.Equal(2, Save.spinsRemaining);
+		Call("GameUI_GameOverEnd.OnFruityButtonPressed");
+		HostStart.Wait(1f);
+		Assert.Equal(Game.e_gameState.Fruity, game.gameState);
+
+		int carriages = Save.currentTrain.extraCarriages;
+		Call("GameUI_Fruity.OnSpinButtonPressed"); // the first spin wins a carriage
+		HostStart.Wait(8f);
+		Assert.Equal(carriages + 1, Save.currentTrain.extraCarriages);
+		int money = Save.money;
+		Call("GameUI_Fruity.OnSpinButtonPressed"); // the second wins coins, paid out over time
+		HostStart.Wait(10f);
+		Assert.Equal(money + 100, Save.money);
+		Assert.Equal(0, Save.spinsRemaining);
+
+		Call("GameUI_Fruity.OnCloseButtonPressed");
+		Call("GameUI_Fruity.onDisappearAnimationCompleted");
+		Assert.Equal(Game.e_gameState.GameOver_End, game.gameState);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	// // rules the jobs rest on // //
+
+	[Fact]
+	public void ACrashInTheTutorialFailsItWithoutAContinueAndTheNextRunIsTheTutorialAgain()
+	{
+		Game game = StartGame();
+		TapToStart();
+		HostStart.Wait(8f);
+		CrashAtTheEdge();
+		Assert.Equal(Game.e_gameState.Playing, game.gameState); // no continue screen in the tutorial
+		HostStart.Wait(3f);
+		Assert.Contains(": Try again", HostStart.ScreenText());
+		DismissDialog();
+		HostStart.Wait(3f);
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Equal(1, Save.currentTutorialFails);
+		Assert.Equal(0, Save.totalTutorialCompletions);
+		Call("GameUI_StartScreen.OnButtonsAppear");
+		TapToStart();
+		Assert.Equal(Game.e_gameState.Playing, game.gameState);
+		Assert.True(game.isTutorial);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void ASwipeBackTheWayTheTrackCameIsIgnoredAndAShortRunEndsWithoutAContinue()
+	{
+		Game game = PassTutorial();
+		TapToStart();
+		HostStart.Wait(8f);
+		HostStart.Swipe("down");
+		HostStart.Wait(1.5f);
+		Vector3 end; float rot;
+		game.GetComponent<TrackList>().GetTrackEndPositionAndRotation(out end, out rot);
+		Assert.Equal(Game.e_direction.Up, game.currentDirection);
+		Assert.Equal(0f, rot);
+		Assert.Equal(0f, end.x);
+
+		int distance = game.distanceTravelledThisGame;
+		CrashAtTheEdge();
+		Assert.True(game.distanceTravelledThisGame < game.continueMinScore);
+		Assert.Equal(Game.e_gameState.GameOver_Missions, game.gameState);
+		Assert.Equal(2, Save.totalGamesPlayed);
+		Assert.Equal(game.distanceTravelledThisGame, Save.bestScore);
+		Assert.True(Save.bestScore >= distance);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+}
