@@ -100,6 +100,7 @@ namespace UnityEngine
             Input.EndFrame();
             PlayerPrefs.Forget();
             Screen.Reset();
+            Random.InitState(0);
         }
 
         public static void BeginSceneLoad() { loading = true; }
