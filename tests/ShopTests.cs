@@ -340,4 +340,68 @@ public class ShopTests : GameTest
 		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
 		Assert.Equal(100, Save.money);
 	}
+
+	// ---- grounds screen ----
+
+	/// <summary>The grounds screen's panel of a ground (its first and last panels are the tutorial and coming-soon ones).</summary>
+	static GroundTypePanel GroundPanel(string name)
+	{
+		return UnityEngine.Object.FindObjectsOfType<GroundTypePanel>().Single(p => p.groundTypeText.text == name);
+	}
+
+	[Fact]
+	public void GroundsScreenBuysTheLockedGroundAndTheNextLevelLoadsOnIt()
+	{
+		Game game = StartPlayedOnce(save => { save.AddMoney(500, true, false); save.RecordTutorialCompletion(); });
+		Call("GameUI_StartScreen.OnGroundTypesButtonPressed");
+		HostStart.Frames(5);
+		Assert.Equal(Game.e_gameState.GroundTypesScreen, game.gameState);
+		Assert.Contains("Buy $500", HostStart.ScreenText());
+
+		GroundPanel("Desert").OnSelectOrBuyButtonPressed();
+		Call("GameUI_GroundTypesScreen.onDisappearAnimationCompleted");
+		Assert.Equal(Game.e_gameState.Loading, game.gameState);
+		HostStart.Wait(2f);
+
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Equal(1, game.startGroundType);
+		Assert.False(game.isTutorial);
+		Assert.Equal(100, Save.money);
+		Assert.True(Save.IsUnlocked(1));
+		Assert.Empty(EngineLoop.Exceptions);
+		Assert.Equal(1, Restart().startGroundType); // the unlock was saved: the next start is on it too
+	}
+
+	[Fact]
+	public void GroundsScreenPoorBuyOpensTheStoreAndOnlyAChangedChoiceReloads()
+	{
+		Game game = StartPlayedOnce();
+		Call("GameUI_StartScreen.OnGroundTypesButtonPressed");
+		HostStart.Frames(5);
+
+		GroundPanel("Desert").OnSelectOrBuyButtonPressed(); // 500 coins, the player has 100
+		Assert.Equal(Game.e_gameState.Store, game.gameState);
+		Assert.False(Save.IsUnlocked(1));
+		Assert.Equal(100, Save.money);
+		Call("GameUI_Store.OnStoreCloseButtonPressed");
+		Call("GameUI_Store.onDisappearAnimationCompleted");
+		HostStart.Frames(2);
+		Assert.Equal(Game.e_gameState.GroundTypesScreen, game.gameState);
+
+		Assert.True(game.isTutorial); // the tutorial is not done yet: the loaded level is the tutorial
+		GroundPanel("Tutorial").OnSelectOrBuyButtonPressed(); // the level already loaded: no reload
+		Call("GameUI_GroundTypesScreen.onDisappearAnimationCompleted");
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+
+		Call("GameUI_StartScreen.OnGroundTypesButtonPressed");
+		HostStart.Frames(5);
+		GroundPanel("Meadow").OnSelectOrBuyButtonPressed(); // the same ground without the tutorial: reload
+		Call("GameUI_GroundTypesScreen.onDisappearAnimationCompleted");
+		Assert.Equal(Game.e_gameState.Loading, game.gameState);
+		HostStart.Wait(2f);
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Equal(0, game.startGroundType);
+		Assert.False(game.isTutorial);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
 }
