@@ -22,6 +22,25 @@ public abstract class GameTest : IDisposable
 		return Game.GetInstance();
 	}
 
+	protected static CLsaveData Save { get { return CLsaveData.GetInstance(); } }
+
+	/// <summary>A player who has played one game: the start screen shows its buttons, after the two
+	/// button tips that the player dismisses.</summary>
+	protected Game StartPlayedOnce(Action<CLsaveData> before = null)
+	{
+		StartGame();
+		Save.RecordEndResult(0, 0, 0, 0);
+		if (before != null) before(Save);
+		Save.Save();
+		Game game = StartGame();
+		Call("CLdialog.OnButton1Pressed");
+		HostStart.Frames(2);
+		Call("CLdialog.OnButton1Pressed");
+		HostStart.Frames(2);
+		Assert.True(game.gameUI_startScreen.CanStartGame());
+		return game;
+	}
+
 	protected static void Call(string typeAndMethod, string arg = null)
 	{
 		HostStart.Call(typeAndMethod, arg);

@@ -61,8 +61,6 @@ public class PlayTests : GameTest
 		for (int i = 0; i < 60 && game.gameState == Game.e_gameState.Playing; i++) HostStart.Wait(0.5f);
 	}
 
-	private static CLsaveData Save { get { return CLsaveData.GetInstance(); } }
-
 	// // jobs // //
 
 	[Fact]

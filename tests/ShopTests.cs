@@ -13,8 +13,7 @@ public class ShopTests : GameTest
 	/// <summary>A button that the scene or the code wires: its On Click, as a tap on it would run.</summary>
 	static void Click(Component owner, string buttonField)
 	{
-		FieldInfo f = owner.GetType().GetField(buttonField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		((Button)f.GetValue(owner)).onClick.Invoke();
+		ButtonOf(owner, buttonField).onClick.Invoke();
 	}
 
 	static Button ButtonOf(Component owner, string buttonField)
@@ -28,29 +27,10 @@ public class ShopTests : GameTest
 		return UnityEngine.Object.FindObjectsOfType<TrainPanel>().First(p => p.trainType.trainID == trainID);
 	}
 
-	static CLsaveData Save { get { return CLsaveData.GetInstance(); } }
-
 	/// <summary>The player comes back later: the game starts again on the same save.</summary>
 	Game Restart()
 	{
 		return StartGame();
-	}
-
-	/// <summary>A player who has played one game: the start screen shows its buttons, after the two
-	/// button tips that the player dismisses.</summary>
-	Game StartPlayedOnce(Action<CLsaveData> before = null)
-	{
-		StartGame();
-		Save.RecordEndResult(0, 0, 0, 0);
-		if (before != null) before(Save);
-		Save.Save();
-		Game game = Restart();
-		Call("CLdialog.OnButton1Pressed");
-		HostStart.Frames(2);
-		Call("CLdialog.OnButton1Pressed");
-		HostStart.Frames(2);
-		Assert.True(game.gameUI_startScreen.CanStartGame());
-		return game;
 	}
 
 	// ---- trains ----
