@@ -229,6 +229,16 @@ public class GameUI_Settings : MonoBehaviour
 		}
 	}
 
+	public void OnLanguageButtonPressed()
+	{
+		if( settingsAnimator.GetBool( "onscreen" ) )
+		{
+			Game.GetInstance().PlayDefaultButtonSound();
+			Game.GetInstance().SetNextGameState( Game.e_gameState.Language );
+			settingsAnimator.SetBool( "onscreen" , false );
+		}
+	}
+
 	public void OnBatterySaverButtonPressed()
 	{
 		Game.GetInstance().PlayDefaultButtonSound();

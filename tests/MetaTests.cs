@@ -288,4 +288,25 @@ public class MetaTests : GameTest
 		Assert.Contains(reels, r => r.content.anchoredPosition.y != 0f);
 		Assert.Empty(EngineLoop.Exceptions);
 	}
+
+	[Fact]
+	public void SettingsOpensTheLanguageScreenWhoseChoiceShowsInSettingsOnReturn()
+	{
+		ReturningPlayer();
+		OpenSettings();
+		Call("GameUI_Settings.OnLanguageButtonPressed");
+		Call("GameUI_Settings.onDisappearAnimationCompleted");
+		Assert.Equal(Game.e_gameState.Language, Game.GetInstance().gameState);
+		Assert.True(Find<GameUI_Language>().languageUI.activeInHierarchy);
+		Assert.False(Find<GameUI_Settings>().settingsUI.activeInHierarchy);
+
+		Call("GameUI_Language.OnLanguageSelectButtonPressed", "zh");
+		Call("GameUI_Language.OnLanguageCloseButtonPressed");
+		Call("GameUI_Language.onDisappearAnimationCompleted");
+		Assert.Equal(Game.e_gameState.Settings, Game.GetInstance().gameState);
+		Assert.Equal("静音：否", TextOf("/UI/Settings/settingsUI/settingsMuteButtonText"));
+		CloseSettings();
+		Assert.Equal(Game.e_gameState.StartScreen, Game.GetInstance().gameState);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
 }
