@@ -97,6 +97,7 @@ public class CLratingDialog : MonoBehaviour
 	{
 		GameManager.GetInstance().GetComponent<CLanalytics>().RecordRating(numStars, ratingStatus);
 		CLsaveData.GetInstance().SetRatingStatus (ratingStatus);
+		CLsaveData.GetInstance().Save();
 
 		if (finishAction != null)
 		{

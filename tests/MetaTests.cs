@@ -192,7 +192,7 @@ public class MetaTests : GameTest
 	}
 
 	[Fact]
-	public void TheRatingDialogFollowsAQualifyingGameAndIsAnsweredOnce()
+	public void TheRatingDialogFollowsAQualifyingGameAndIsAnsweredOnceForGood()
 	{
 		ReturningPlayer();
 		for (int i = 0; i < 10; i++) CLsaveData.GetInstance().RecordEndResult(100, 0, 0, 0); // ten past games
@@ -219,6 +219,9 @@ public class MetaTests : GameTest
 		Assert.Equal(CLsaveData.e_ratingStatus.High_Rated, CLsaveData.GetInstance().ratingStatus);
 		Assert.False(Game.GetInstance().gameUI_dialogManager.IsDialogVisible());
 		Assert.False(Game.GetInstance().TryToShowRatingDialog());
+
+		StartGame(); // the app closed at once and started again: the answer is kept
+		Assert.Equal(CLsaveData.e_ratingStatus.High_Rated, CLsaveData.GetInstance().ratingStatus);
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
