@@ -255,6 +255,7 @@ else
 
         mainCamera.enabled = true;
         mapCamera.enabled = false;
+        CancelInvoke();
 
         // Empties mapList as the maps are destroyed so show() knows to rebuild them.
         while (mapList.Count > 0) {
@@ -429,7 +430,9 @@ else
 	public void LockIconHideComplete()
 	{
 		// Called by the CloudCtrl lock callback; it uses the updated openCount and maxAreaMapId,
-		// so the car lands on the newly unlocked slot.
+		// so the car lands on the newly unlocked slot. A spin that ends in the frame the map
+		// closes finds the maps gone and does nothing.
+		if (mapList.Count == 0) return;
 		CloudCtrl cloudCtrl = mapList [openCount - 1].GetComponent<CloudCtrl>();
 		handleCar = cloudCtrl.CreateHandlerCar (maxAreaMapId % 3);
 		Invoke ("startShowUnlockDialog", 0.25f);

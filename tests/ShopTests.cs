@@ -384,4 +384,28 @@ public class ShopTests : GameTest
 		Assert.False(game.isTutorial);
 		Assert.Empty(EngineLoop.Exceptions);
 	}
+
+	[Fact]
+	public void ClosingTheMapDuringItsExploreAnimationThrowsNothing()
+	{
+		Game game = StartPlayedOnce(save => {
+			CLsaveData_tw.Instance.unLockMaxGroundId = 2; // the next area opens a new map
+			CLsaveData_tw.Instance.SaveToPlayerPrefs();
+			save.AddMoney(600, true, false);
+		});
+		foreach (float wait in new[] { 0.3f, 1f }) // before the clouds' lock spins; as a lock's spin ends
+		{
+			foreach (int id in CLsaveData_tw.Instance.mapMissions.Keys.ToList()) CLsaveData_tw.Instance.mapMissions[id] = -100; // done
+			Call("GameUI_StartScreen.MapButtonOnclick");
+			HostStart.Frames(10);
+			Call("GameUI_Map.ExploreButtonOnClick");
+			HostStart.Wait(wait);
+			Call("GameUI_Map.CloseButtonOnClick");
+			HostStart.Wait(2f);
+			Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		}
+		Assert.Equal(4, CLsaveData_tw.Instance.unLockMaxGroundId);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
 }
