@@ -1389,7 +1389,7 @@ public class CLsaveData : MonoBehaviour {
 			}
 		}
 		
-		return 0;
+		return bestTimeRemaining;
 	}
 	
 	public int GetNumSales()

@@ -408,4 +408,18 @@ public class ShopTests : GameTest
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
+	[Fact]
+	public void ADebugMenuSaleShowsItsTimeOnTheStartScreenAndOutlivesTheNextStart()
+	{
+		Game game = StartPlayedOnce();
+		Call("GameUI_DebugMenu.OnStartSaleButtonPressed");
+		HostStart.Frames(2);
+		Assert.True(game.gameUI_startScreen.saleButtonAnimator.GetBool("onscreen"));
+		Assert.Matches("^0[12]分\\d\\d秒$", game.gameUI_startScreen.saleButtonText.text);
+
+		game = Restart();
+		Assert.Equal(1, Save.GetNumSales());
+		Assert.True(game.gameUI_startScreen.saleButtonAnimator.GetBool("onscreen"));
+		Assert.Empty(EngineLoop.Exceptions);
+	}
 }
