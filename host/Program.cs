@@ -88,21 +88,58 @@ public static class HostStart
 		Frames(1);
 	}
 
+	/// <summary>Payment answers: only the billing services give them (the stand-ins answer unpaid).</summary>
+	private static readonly string[] PaymentAnswers = { "TalkwebSdkCtrl.payCb", "CLpurchaseManager.ProcessPurchase_Unity", "CLpurchaseManager.OnPurchaseFailed_Unity" };
+
+	/// <summary>Every component of a type in the scene, active or not, in scene order: `list Type` shows them, Type#N names one.</summary>
+	public static Component[] ComponentsOf(string typeName)
+	{
+		Type type = typeof(Game).Assembly.GetType(typeName);
+		if (type == null || !typeof(Component).IsAssignableFrom(type)) throw new ArgumentException("unknown type " + typeName);
+		return Array.ConvertAll(UnityEngine.Object.FindObjectsOfType(type, true), o => (Component)o);
+	}
+
+	/// <summary>Type#N: the Nth of ComponentsOf(Type); Type: the first active one (as an event or a click would reach), else the first.</summary>
+	private static Component Resolve(string name)
+	{
+		int hash = name.IndexOf('#');
+		Component[] all = ComponentsOf(hash < 0 ? name : name.Substring(0, hash));
+		if (hash < 0 && Array.Exists(all, c => c.gameObject.activeInHierarchy)) all = Array.FindAll(all, c => c.gameObject.activeInHierarchy);
+		int n = hash < 0 ? 0 : int.Parse(name.Substring(hash + 1), CultureInfo.InvariantCulture);
+		if (n < 0 || n >= all.Length) throw new ArgumentException("no " + name + " in the scene");
+		return all[n];
+	}
+
+	/// <summary>The lines of `list Type`: Type#N, the object's path, its layer, whether it is inactive, and the texts it shows.</summary>
+	public static string ListText(string typeName)
+	{
+		StringBuilder sb = new StringBuilder();
+		Component[] all = ComponentsOf(typeName);
+		for (int i = 0; i < all.Length; i++)
+		{
+			GameObject g = all[i].gameObject;
+			Text[] texts = Array.FindAll(g.GetComponentsInChildren<Text>(), t => t.enabled && t.text != "");
+			sb.Append(typeName).Append('#').Append(i).Append(' ').Append(PathOf(g.transform))
+				.Append(g.layer == 0 ? "" : " layer " + LayerMask.LayerToName(g.layer)).Append(g.activeInHierarchy ? "" : " (inactive)")
+				.Append(texts.Length == 0 ? "" : ": " + string.Join(" | ", Array.ConvertAll(texts, t => t.text.Replace("\n", " | "))))
+				.Append('\n');
+		}
+		return sb.ToString();
+	}
+
 	/// <summary>What a button's On Click or an animation event does: Type.Method on the scene's
-	/// component of that type, with an optional int, float, bool or string argument; or
-	/// Type.buttonField, the On Click of a button that the code wires itself.</summary>
+	/// component of that type (Type#N: the Nth, as `list` shows), with an optional int, float, bool or
+	/// string argument, or the other object of a trigger message (its name, /path, Type or Type#N);
+	/// Type.buttonField, the On Click of a button that the code wires itself; Type.toggleField, a tap on it.</summary>
 	public static object Call(string typeAndMethod, string arg)
 	{
 		int dot = typeAndMethod.LastIndexOf('.');
 		if (dot <= 0) throw new ArgumentException("call Type.Method [arg]");
 		string typeName = typeAndMethod.Substring(0, dot), methodName = typeAndMethod.Substring(dot + 1);
-		Type type = typeof(Game).Assembly.GetType(typeName);
-		if (type == null || !typeof(Component).IsAssignableFrom(type)) throw new ArgumentException("unknown type " + typeName);
-		// an active one first, as an event or a click would reach
-		UnityEngine.Object[] found = UnityEngine.Object.FindObjectsOfType(type);
-		if (found.Length == 0) found = UnityEngine.Object.FindObjectsOfType(type, true);
-		if (found.Length == 0) throw new ArgumentException("no " + typeName + " in the scene");
-		Component target = (Component)found[0];
+		if (Array.IndexOf(PaymentAnswers, typeName.Split('#')[0] + "." + methodName) >= 0)
+			throw new InvalidOperationException("refused: " + typeAndMethod + " is a payment answer, which only the billing service gives");
+		Component target = Resolve(typeName);
+		Type type = target.GetType();
 		foreach (MethodInfo m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 		{
 			ParameterInfo[] ps = m.GetParameters();
@@ -110,17 +147,35 @@ public static class HostStart
 			if (m.Name != methodName || ps.Length < given || (ps.Length > given && !ps[given].IsOptional)) continue;
 			object[] args = new object[ps.Length];
 			for (int i = 0; i < ps.Length; i++)
-				args[i] = i < given ? Convert.ChangeType(arg, ps[i].ParameterType, CultureInfo.InvariantCulture) : ps[i].DefaultValue;
+				args[i] = i >= given ? ps[i].DefaultValue : typeof(Component).IsAssignableFrom(ps[i].ParameterType) ? Other(arg, ps[i].ParameterType)
+					: Convert.ChangeType(arg, ps[i].ParameterType, CultureInfo.InvariantCulture);
 			return m.Invoke(target, args);
 		}
-		// a button that the code wires itself: its On Click
+		// a button that the code wires itself: its On Click; a toggle: a tap switches it
 		FieldInfo f = type.GetField(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		if (arg == null && f != null && f.GetValue(target) is Button)
+		object field = f == null ? null : f.GetValue(target);
+		if (arg == null && field is Button)
 		{
-			((Button)f.GetValue(target)).onClick.Invoke();
+			((Button)field).onClick.Invoke();
 			return null;
 		}
-		throw new ArgumentException("no method " + methodName + (arg == null ? "()" : "(arg)") + " on " + typeName);
+		if (arg == null && field is Toggle)
+		{
+			((Toggle)field).isOn = !((Toggle)field).isOn;
+			return null;
+		}
+		throw new ArgumentException("no method " + methodName + (arg == null ? "()" : "(arg)") + " on " + type.Name);
+	}
+
+	/// <summary>The other object's component that the physics hands a trigger message (its Collider, Collider2D).</summary>
+	private static Component Other(string name, Type wanted)
+	{
+		Type type = typeof(Game).Assembly.GetType(name.Split('#')[0]);
+		GameObject other = type != null ? Resolve(name).gameObject : GameObject.Find(name);
+		if (other == null) throw new ArgumentException("no object " + name + " in the scene");
+		Component c = other.GetComponent(wanted);
+		if (c == null) throw new ArgumentException(name + " has no " + wanted.Name);
+		return c;
 	}
 
 	/// <summary>The game state and the text of every active Text, with its object's path.</summary>
@@ -153,6 +208,9 @@ public static class HostStart
 			case "key/2": Key(w[1]); break;
 			case "call/2": Call(w[1], null); break;
 			case "call/3": Call(w[1], w[2]); break;
+			case "list/2": Console.Write(ListText(w[1])); break;
+			case "focus/2": EngineLoop.SendToAll("OnApplicationFocus", bool.Parse(w[1])); break;
+			case "pause/2": EngineLoop.SendToAll("OnApplicationPause", bool.Parse(w[1])); break;
 			case "screen/1": Console.Write(ScreenText()); break;
 			case "quit/1": return false;
 			default: throw new ArgumentException("unknown command: " + line.Trim());

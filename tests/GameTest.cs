@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -38,6 +39,51 @@ public abstract class GameTest : IDisposable
 		Call("CLdialog.OnButton1Pressed");
 		HostStart.Frames(2);
 		Assert.True(game.gameUI_startScreen.CanStartGame());
+		return game;
+	}
+
+	/// <summary>From the start screen, a tap as a player gives it once the screen has settled.</summary>
+	protected static void TapToStart()
+	{
+		HostStart.Frames(61);
+		HostStart.Tap(540, 960);
+	}
+
+	/// <summary>The engine's OnTriggerEnter on a trigger, with the train's collider as the other one.</summary>
+	protected static void Trigger(Component trigger)
+	{
+		Collider other = Game.GetInstance().GetComponent<Train>().GetComponentInChildren<Collider>();
+		MethodInfo m = trigger.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		m.Invoke(trigger, m.GetParameters().Length == 0 ? new object[0] : new object[] { other });
+	}
+
+	/// <summary>Waits for the open dialog to accept a press, then presses the back button (its first button).</summary>
+	protected static void DismissDialog()
+	{
+		GameUI_DialogManager dialogs = Game.GetInstance().gameUI_dialogManager;
+		for (int i = 0; i < 40 && dialogs.IsDialogVisible(); i++)
+		{
+			HostStart.Wait(0.5f);
+			HostStart.Key("Escape");
+		}
+		Assert.False(dialogs.IsDialogVisible());
+	}
+
+	/// <summary>The first run: the tutorial, driven to its end trigger and its closing dialog,
+	/// then the start screen's two button tips.</summary>
+	protected Game PassTutorial()
+	{
+		Game game = StartGame();
+		TapToStart();
+		HostStart.Wait(8f);
+		Trigger(Find<TutorialTrigger>());
+		HostStart.Wait(2f);
+		DismissDialog();
+		HostStart.Wait(3f);
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Call("GameUI_StartScreen.OnButtonsAppear");
+		DismissDialog();
+		DismissDialog();
 		return game;
 	}
 

@@ -127,6 +127,15 @@ public class MetaTests : GameTest
 		StartGame();
 		Assert.Equal(100, CLsaveData.GetInstance().money);
 		Assert.Equal(5, PlayerPrefs.GetInt("ch"));
+
+		CLsaveData.GetInstance().AddMoney(250, true, false);
+		CLsaveData.GetInstance().Save();
+		string file = Path.Combine(saveDir, "PlayerPrefs.json");
+		File.WriteAllText(file, File.ReadAllText(file).Substring(0, (int)new FileInfo(file).Length / 2)); // a cut file
+		Game game = StartGame();
+		Assert.Equal(100, CLsaveData.GetInstance().money);
+		Assert.True(game.isTutorial);
+		Assert.Equal("en-GB", SmartLocalization.LanguageManager.Instance.LoadedLanguage); // the system language
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
@@ -146,14 +155,14 @@ public class MetaTests : GameTest
 		Call("GameUI_Settings.OnControlsButtonPressed");
 		Assert.Equal("Buttons", TextOf("/UI/Settings/settingsUI/settingsControlsButtonText")); // Swipe, Buttons, Arrows, round again
 
-		EngineLoop.SendToAll("OnApplicationFocus", false);
+		HostStart.Command("focus false");
 		Assert.NotEmpty(Manager.Instance.scheduled);
 		Call("GameUI_Settings.OnNotificationsButtonPressed");
 		Assert.Equal("Notifications: Off", TextOf("/UI/Settings/settingsUI/settingsNotificationsButtonText"));
 		Assert.Empty(Manager.Instance.scheduled);
-		EngineLoop.SendToAll("OnApplicationFocus", false);
+		HostStart.Command("focus false");
 		Assert.Empty(Manager.Instance.scheduled);
-		EngineLoop.SendToAll("OnApplicationFocus", true);
+		HostStart.Command("focus true");
 
 		CloseSettings();
 		Assert.Equal(Game.e_gameState.StartScreen, Game.GetInstance().gameState);
@@ -226,7 +235,7 @@ public class MetaTests : GameTest
 	public void LeavingTheAppSchedulesRemindersInTheLoadedLanguage()
 	{
 		ReturningPlayer();
-		EngineLoop.SendToAll("OnApplicationFocus", false);
+		HostStart.Command("focus false");
 		var texts = Manager.Instance.scheduled.Select(n => n.text).ToList();
 		Assert.Contains("Come back for a free gift", texts);
 		Assert.Equal(3, texts.Count(t => t == "Your trains miss you")); // one per random timing
@@ -234,8 +243,8 @@ public class MetaTests : GameTest
 		Assert.Equal(Manager.Instance.scheduled.Count, Manager.Instance.scheduled.Select(n => n.id).Distinct().Count());
 		int count = Manager.Instance.scheduled.Count;
 
-		EngineLoop.SendToAll("OnApplicationFocus", true);
-		EngineLoop.SendToAll("OnApplicationFocus", false); // again: replaced, not stacked
+		HostStart.Command("focus true");
+		HostStart.Command("focus false"); // again: replaced, not stacked
 		Assert.Equal(count, Manager.Instance.scheduled.Count);
 		Assert.Empty(EngineLoop.Exceptions);
 	}
@@ -268,9 +277,11 @@ public class MetaTests : GameTest
 		Assert.True(game.distanceTravelledThisGame > distance);
 
 		// leaving the app mid-run pauses; the back button resumes
-		EngineLoop.SendToAll("OnApplicationFocus", false);
+		HostStart.Command("focus false");
+		HostStart.Command("pause true");
 		Assert.Equal(Game.e_gameState.Paused, game.gameState);
-		EngineLoop.SendToAll("OnApplicationFocus", true);
+		HostStart.Command("pause false");
+		HostStart.Command("focus true");
 		HostStart.Key("Escape");
 		Assert.Equal(Game.e_gameState.AboutToContinue, game.gameState);
 		Assert.Empty(EngineLoop.Exceptions);

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -7,51 +6,6 @@ using Xunit;
 public class PlayTests : GameTest
 {
 	// // helpers // //
-
-	/// <summary>From the start screen, a tap as a player gives it once the screen has settled.</summary>
-	private static void TapToStart()
-	{
-		HostStart.Frames(61);
-		HostStart.Tap(540, 960);
-	}
-
-	/// <summary>The engine's OnTriggerEnter on a trigger, with the train's collider as the other one.</summary>
-	private static void Trigger(Component trigger)
-	{
-		Collider other = Game.GetInstance().GetComponent<Train>().GetComponentInChildren<Collider>();
-		MethodInfo m = trigger.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		m.Invoke(trigger, m.GetParameters().Length == 0 ? new object[0] : new object[] { other });
-	}
-
-	/// <summary>Waits for the open dialog to accept a press, then presses the back button (its first button).</summary>
-	private static void DismissDialog()
-	{
-		GameUI_DialogManager dialogs = Game.GetInstance().gameUI_dialogManager;
-		for (int i = 0; i < 40 && dialogs.IsDialogVisible(); i++)
-		{
-			HostStart.Wait(0.5f);
-			HostStart.Key("Escape");
-		}
-		Assert.False(dialogs.IsDialogVisible());
-	}
-
-	/// <summary>The first run: the tutorial, driven to its end trigger and its closing dialog,
-	/// then the start screen's two button tips.</summary>
-	private Game PassTutorial()
-	{
-		Game game = StartGame();
-		TapToStart();
-		HostStart.Wait(8f);
-		Trigger(Find<TutorialTrigger>());
-		HostStart.Wait(2f);
-		DismissDialog();
-		HostStart.Wait(3f);
-		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
-		Call("GameUI_StartScreen.OnButtonsAppear");
-		DismissDialog();
-		DismissDialog();
-		return game;
-	}
 
 	/// <summary>Swipes left, which runs the track into the ground's edge, and waits for the train to catch the buffer.</summary>
 	private static void CrashAtTheEdge()

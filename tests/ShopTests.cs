@@ -65,7 +65,7 @@ public class ShopTests : GameTest
 		Call("GameUI_StartScreen.OnTrainScreenButtonPressed");
 		HostStart.Frames(5);
 
-		PanelOf(1).OnBuyButtonPressed();
+		HostStart.Command("call TrainPanel#1.OnBuyButtonPressed"); // the second panel
 		Call("GameUI_TrainScreen.OnDisappearAnimationCompleted");
 		HostStart.Frames(2);
 
@@ -336,9 +336,10 @@ public class ShopTests : GameTest
 		Call("GameUI_StartScreen.OnGroundTypesButtonPressed");
 		HostStart.Frames(5);
 		Assert.Equal(Game.e_gameState.GroundTypesScreen, game.gameState);
-		Assert.Contains("Buy $500", HostStart.ScreenText());
+		Assert.Contains("GroundTypePanel#2 /UI/GroundTypes/groundTypesScreenUI/groundTypesContainer/ground_type_panel(Clone): Buy $500 | Desert\n",
+			HostStart.ListText("GroundTypePanel"));
 
-		GroundPanel("Desert").OnSelectOrBuyButtonPressed();
+		HostStart.Command("call GroundTypePanel#2.OnSelectOrBuyButtonPressed");
 		Call("GameUI_GroundTypesScreen.onDisappearAnimationCompleted");
 		Assert.Equal(Game.e_gameState.Loading, game.gameState);
 		HostStart.Wait(2f);

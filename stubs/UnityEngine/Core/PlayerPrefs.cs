@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.PlayerPrefs: int and string values kept in one file (PlayerPrefs.json) in
-// Application.persistentDataPath, read on first use and written by Save().
+// Application.persistentDataPath, read on first use (a file that can't be read gives empty prefs) and written by Save().
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
@@ -19,10 +19,17 @@ namespace UnityEngine
                 if (values != null) return values;
                 values = new Dictionary<string, object>();
                 if (!File.Exists(FilePath)) return values;
-                using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(FilePath)))
+                try
                 {
-                    foreach (JsonProperty p in doc.RootElement.GetProperty("int").EnumerateObject()) values[p.Name] = p.Value.GetInt32();
-                    foreach (JsonProperty p in doc.RootElement.GetProperty("string").EnumerateObject()) values[p.Name] = p.Value.GetString();
+                    using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(FilePath)))
+                    {
+                        foreach (JsonProperty p in doc.RootElement.GetProperty("int").EnumerateObject()) values[p.Name] = p.Value.GetInt32();
+                        foreach (JsonProperty p in doc.RootElement.GetProperty("string").EnumerateObject()) values[p.Name] = p.Value.GetString();
+                    }
+                }
+                catch (JsonException)
+                {
+                    values.Clear(); // a file that can't be read: empty prefs, as the engine starts with
                 }
                 return values;
             }
