@@ -629,7 +629,7 @@ public class CLpurchaseManager : MonoBehaviour
                 case ItemsType.Feature:
                     if (item.ItemID == 1)
                     {
-                        instw.infiniteMission = 1;
+                        ins.missionWuxian = true;
                     }
                     else if (item.ItemID == 2)
                     {

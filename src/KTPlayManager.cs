@@ -180,7 +180,7 @@ public class KTPlayManager :  MonoBehaviour
                         // opening; any other value is ignored.
                         if ((int)(item.value) == 1)
                         {
-                            saveDataTw.infiniteMission = (int)FlagState.Yes;
+                            saveData.missionWuxian = true;
                         }
                         else if ((int)(item.value) == 2)
                         {

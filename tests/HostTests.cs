@@ -85,7 +85,7 @@ public class HostTests : GameTest
 		Assert.Equal(1, Save.GetPassengerTimesDroppedOff(3));
 		Assert.True(Save.TrainisOwend(101));
 		Assert.True(Save.IsUnlocked(1));
-		Assert.Equal(1, CLsaveData_tw.Instance.infiniteMission);
+		Assert.True(Save.missionWuxian); // what the missions screens read
 		Assert.Equal(1, CLsaveData_tw.Instance.openDoorDouble);
 
 		KTPlay.TestDeepLink("link_to_missions");
