@@ -76,6 +76,16 @@ public class CLadManager : MonoBehaviour
 
 	private void setAdInProgress(bool _adInProgress)
 	{
+		if (_adInProgress && !this.adInProgress)
+		{
+			this.oldTimeScale = Time.timeScale;
+			Time.timeScale = 0f;
+		}
+		else if (!_adInProgress && this.adInProgress)
+		{
+			Time.timeScale = this.oldTimeScale;
+		}
+		this.adInProgress = _adInProgress;
 	}
 
 	public bool IsAdInProgress()
@@ -120,6 +130,31 @@ public class CLadManager : MonoBehaviour
 	public bool ShowAd(CLadManager.e_adLocation location, CLadManager.AdResultAction _successCallback, CLadManager.AdResultAction _skipCallback, CLadManager.AdResultAction _failCallback)
 	{
 		bool flag = false;
+		for (int i = 0; i < this.adProviders.Count && !flag; i++)
+		{
+			CLadManager.e_adProvider adProvider = this.adProviders[this.nextAdProviderIndex];
+			this.nextAdProviderIndex = (this.nextAdProviderIndex + 1) % this.adProviders.Count;
+			if (this.isAdReady(adProvider, location))
+			{
+				flag = true;
+				this.successCallback = _successCallback;
+				this.skipCallback = _skipCallback;
+				this.failCallback = _failCallback;
+				this.setAdInProgress(true);
+				switch (adProvider)
+				{
+				case CLadManager.e_adProvider.UnityAds:
+					Advertisement.Show(this.stringForLocation(location), new ShowOptions
+					{
+						resultCallback = new Action<ShowResult>(this.handleAdResult_UnityAds)
+					});
+					break;
+				case CLadManager.e_adProvider.Chartboost:
+					ChartboostSDK.Chartboost.showRewardedVideo(ChartboostSDK.CBLocation.Default);
+					break;
+				}
+			}
+		}
 		return flag;
 	}
 

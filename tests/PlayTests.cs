@@ -333,4 +333,23 @@ public class PlayTests : GameTest
 		Assert.True(Save.bestScore >= distance);
 		Assert.Empty(EngineLoop.Exceptions);
 	}
+
+	[Fact]
+	public void AfterFiveSkippedChancesTheEndScreenShowsAnAdAndItsThanksPayCoins()
+	{
+		Game game = ShortRunToGameOverEnd();
+		for (int i = 0; i < 5; i++) Save.RecordAdSkipped();
+		int money = Save.money;
+		Call("GameUI_GameOverEnd.OnRestartButtonPressed");
+		HostStart.Wait(3f);
+		Assert.Contains("Thanks for watching! 50 coins", HostStart.ScreenText());
+		DismissDialog();
+		HostStart.Wait(3f);
+
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Equal(money + 50, Save.money);
+		Assert.Equal(0, Save.numAdSkipsSinceLastAdShown);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
 }

@@ -1,5 +1,7 @@
-// Stands in for the Chartboost SDK (ChartboostSDK): a rewarded video is always ready, since an ad asked for is
-// shown at once and watched to the end; the game asks for none, so its result events never fire.
+// Stands in for the Chartboost SDK (ChartboostSDK): it is initialised with its prefab, which the game instantiates just
+// before it subscribes, so each didInitialize subscriber hears success at once; a rewarded video asked to be cached is
+// ready; one asked to be shown is shown at once, with nothing to see, and watched to the end: completed, dismissed and
+// closed, the SDK's order of events.
 using System;
 using UnityEngine;
 
@@ -19,17 +21,31 @@ namespace ChartboostSDK
 
 	public static class Chartboost
 	{
-#pragma warning disable 0067
-		public static event Action<bool> didInitialize;
+		private static bool cached;
+
+		public static event Action<bool> didInitialize
+		{
+			add { value(true); }
+			remove { }
+		}
 		public static event Action<CBLocation> didCloseRewardedVideo;
 		public static event Action<CBLocation, int> didCompleteRewardedVideo;
 		public static event Action<CBLocation> didDismissRewardedVideo;
+#pragma warning disable 0067
 		public static event Action<CBLocation, CBImpressionError> didFailToLoadRewardedVideo;
 #pragma warning restore 0067
 
 		public static bool hasRewardedVideo(CBLocation location)
 		{
-			return true;
+			return cached;
+		}
+
+		public static void showRewardedVideo(CBLocation location)
+		{
+			Debug.Log("Chartboost: show rewarded video at " + location + ", watched to the end");
+			if (didCompleteRewardedVideo != null) didCompleteRewardedVideo(location, 0);
+			if (didDismissRewardedVideo != null) didDismissRewardedVideo(location);
+			if (didCloseRewardedVideo != null) didCloseRewardedVideo(location);
 		}
 
 		public static void setShouldRequestInterstitialsInFirstSession(bool shouldRequest)
@@ -43,6 +59,7 @@ namespace ChartboostSDK
 		public static void cacheRewardedVideo(CBLocation location)
 		{
 			Debug.Log("Chartboost: cache rewarded video at " + location);
+			cached = true;
 		}
 	}
 }
