@@ -206,7 +206,7 @@ public class GroundList : MonoBehaviour
 		foreach (int i in wantGroundTypes)
 		{
             // Besides being wanted and not loaded, a type must match the save's last ground unlock
-            // ID, so only that one type is ever loaded here.
+            // ID, which the grounds screen and the map set to the chosen ground.
             if (!IsGroundTypeLoaded(i) && Game.GetInstance().groundData.groundTypes[i].unlockID == CLsaveData.GetInstance().lastGroundUnlockID)
 			{
 				Debug.Log ("Starting loading ground type "+i);

@@ -107,6 +107,8 @@ public class GroundTypePanel : MonoBehaviour {
 			//  Do nothing
 		} else if (isUnlocked ()) {
 			// Select ground type
+			CLsaveData.GetInstance ().RecordGroundUnlocked (groundType.unlockID);
+			CLsaveData.GetInstance ().Save ();
 			Game.GetInstance().gameUI_groundTypesScreen.OnSelectGroundType(groundTypeNum, tutorial);
 		} else {
 			// Buy ground type

@@ -384,4 +384,22 @@ public class ShopTests : GameTest
 		Assert.False(game.isTutorial);
 		Assert.Empty(EngineLoop.Exceptions);
 	}
+
+	[Fact]
+	public void GroundsScreenChoosingAnOwnedEarlierGroundLoadsItAndTheNextStartIsOnIt()
+	{
+		Game game = StartPlayedOnce(save => { save.RecordTutorialCompletion(); save.Unlock(1); save.RecordGroundUnlocked(1); }); // Desert bought
+		Assert.Equal(1, game.startGroundType);
+		Call("GameUI_StartScreen.OnGroundTypesButtonPressed");
+		HostStart.Frames(5);
+
+		GroundPanel("Meadow").OnSelectOrBuyButtonPressed();
+		Call("GameUI_GroundTypesScreen.onDisappearAnimationCompleted");
+		HostStart.Wait(2f);
+
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Equal(0, game.startGroundType);
+		Assert.Empty(EngineLoop.Exceptions);
+		Assert.Equal(0, Restart().startGroundType);
+	}
 }
