@@ -2269,6 +2269,9 @@ public class Game : MonoBehaviour {
 			case e_gameState.AboutToContinue:
 				gameUI_game.OnPauseButtonPressed();
 				break;
+			case e_gameState.GameOver_Continue:
+				gameUI_gameOverContinue.HandleBackButton();
+				break;
 			case e_gameState.GameOver_Missions:
 				gameUI_gameOverMission.HandleBackButton();
 				break;

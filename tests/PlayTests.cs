@@ -109,8 +109,8 @@ public class PlayTests : GameTest
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
-	[Fact]
-	public void ACrashOffersAContinueThatPlaysOnAndLettingItRunOutEndsTheGame()
+	/// <summary>After the tutorial: a run long enough to earn a continue, into the edge: the continue screen.</summary>
+	private Game RunToTheContinueScreen()
 	{
 		Game game = PassTutorial();
 		TapToStart();
@@ -118,7 +118,13 @@ public class PlayTests : GameTest
 		Assert.True(game.distanceTravelledThisGame >= game.continueMinScore);
 		CrashAtTheEdge();
 		Assert.Equal(Game.e_gameState.GameOver_Continue, game.gameState);
+		return game;
+	}
 
+	[Fact]
+	public void ACrashOffersAContinueThatPlaysOnAndLettingItRunOutEndsTheGame()
+	{
+		Game game = RunToTheContinueScreen();
 		int money = Save.money;
 		HostStart.Wait(3f);
 		Call("GameUI_GameOverContinue.OnContinueCoinsButtonPressed");
@@ -350,6 +356,19 @@ public class PlayTests : GameTest
 		Assert.Equal(money + 50, Save.money);
 		Assert.Equal(0, Save.numAdSkipsSinceLastAdShown);
 		Assert.Equal(1f, Time.timeScale);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void BackOnTheContinueScreenSkipsItsCountdown()
+	{
+		Game game = RunToTheContinueScreen();
+		int skips = Save.numAdSkipsSinceLastAdShown;
+		HostStart.Wait(3f);
+		for (int i = 0; i < 4; i++) HostStart.Key("Escape"); // each back cuts two seconds
+		HostStart.Wait(1f);
+		Assert.Equal(Game.e_gameState.GameOver_Missions, game.gameState);
+		Assert.Equal(skips + 1, Save.numAdSkipsSinceLastAdShown);
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 }
