@@ -29,7 +29,7 @@ public class MapMissionShow : MonoBehaviour {
 		mapMissionText.text = GetMissionText (missionId, missionRequirement);
 
 		//-------是否已经完成----------
-		int progress = -100;//没有清值
+		int progress = (int)CLsaveData_tw.Instance.GetMapMissionsProgress( missionId );
 		if (progress == -100)//已经完成了
 		{
 			completeImage.SetActive( true );

@@ -108,22 +108,30 @@ public class ShopTests : GameTest
 
 	// ---- grounds and map ----
 
+	/// <summary>The newest area's map missions done, as the save holds them, and the map opened on them.</summary>
+	static void OpenTheMapWithItsMissionsDone()
+	{
+		foreach (int id in CLsaveData_tw.Instance.mapMissions.Keys.ToList()) CLsaveData_tw.Instance.mapMissions[id] = -100f;
+		Call("GameUI_StartScreen.MapButtonOnclick");
+		HostStart.Frames(5);
+	}
+
 	[Fact]
 	public void MapExploresThreeAreasThenStartsOnTheNewGround()
 	{
 		Game game = StartPlayedOnce(save => save.AddMoney(500, true, false));
-		Call("GameUI_StartScreen.MapButtonOnclick");
-		HostStart.Frames(5);
-		Assert.Equal(Game.e_gameState.Map, game.gameState);
-
 		for (int i = 0; i < 3; i++) // areas 1, 2 and 3 cost 100, 200 and 300
 		{
+			OpenTheMapWithItsMissionsDone();
+			Assert.Equal(Game.e_gameState.Map, game.gameState);
 			Call("GameUI_Map.ExploreButtonOnClick");
-			HostStart.Wait(1f);
+			HostStart.Wait(3f);
+			Call("GameUI_Map.CloseButtonOnClick");
 		}
 		Assert.Equal(3, CLsaveData_tw.Instance.unLockMaxGroundId);
 		Assert.Equal(0, Save.money);
 
+		Call("GameUI_StartScreen.MapButtonOnclick");
 		Call("GameUI_Map.StartButtonOnClick");
 		HostStart.Wait(3f);
 
@@ -138,8 +146,7 @@ public class ShopTests : GameTest
 	public void MapExploreWithTooFewCoinsOpensTheStoreAndUnlocksNothing()
 	{
 		Game game = StartPlayedOnce(save => save.RemoveMoney(50));
-		Call("GameUI_StartScreen.MapButtonOnclick");
-		HostStart.Frames(5);
+		OpenTheMapWithItsMissionsDone();
 		Assert.Contains("Meet 1 passengers", HostStart.ScreenText());
 
 		Call("GameUI_Map.ExploreButtonOnClick");
@@ -401,5 +408,28 @@ public class ShopTests : GameTest
 		Assert.Equal(0, game.startGroundType);
 		Assert.Empty(EngineLoop.Exceptions);
 		Assert.Equal(0, Restart().startGroundType);
+	}
+
+	[Fact]
+	public void MapShowsItsMissionsProgressAndExploresOnlyOnceTheyAreDone()
+	{
+		StartPlayedOnce(save => save.AddMoney(500, true, false));
+		Call("GameUI_StartScreen.MapButtonOnclick");
+		HostStart.Frames(5);
+		Assert.Contains("Meet 1 passengers(0/1)", HostStart.ScreenText());
+		Call("GameUI_Map.ExploreButtonOnClick");
+		Assert.Equal(0, CLsaveData_tw.Instance.unLockMaxGroundId);
+		Assert.Equal(600, Save.money);
+
+		Save.IncrementPassengerTimesDroppedOff(0); // a passenger met
+		Save.AddCarriage(Save.currentTrain); // a train upgraded
+		Call("GameUI_Map.CloseButtonOnClick");
+		Call("GameUI_StartScreen.MapButtonOnclick");
+		HostStart.Frames(5);
+		Assert.Contains("Meet 1 passengers(1/1)", HostStart.ScreenText());
+		Call("GameUI_Map.ExploreButtonOnClick");
+		Assert.Equal(1, CLsaveData_tw.Instance.unLockMaxGroundId);
+		Assert.Equal(500, Save.money);
+		Assert.Empty(EngineLoop.Exceptions);
 	}
 }
