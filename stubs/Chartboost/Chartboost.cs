@@ -1,7 +1,7 @@
 // Stands in for the Chartboost SDK (ChartboostSDK): it is initialised with its prefab, which the game instantiates just
 // before it subscribes, so each didInitialize subscriber hears success at once; a rewarded video asked to be cached is
-// ready; one asked to be shown is shown at once, with nothing to see, and watched to the end: completed, dismissed and
-// closed, the SDK's order of events.
+// ready; one asked to be shown is shown at once, with nothing to see, and watched to the end: its events report it
+// completed, then dismissed and closed.
 using System;
 using UnityEngine;
 
