@@ -63,8 +63,8 @@ public class PlayTests : GameTest
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
-	[Fact]
-	public void ACrashOffersAContinueThatPlaysOnAndLettingItRunOutEndsTheGame()
+	/// <summary>After the tutorial: a run long enough to earn a continue, into the edge: the continue screen.</summary>
+	private Game RunToTheContinueScreen()
 	{
 		Game game = PassTutorial();
 		TapToStart();
@@ -72,7 +72,13 @@ public class PlayTests : GameTest
 		Assert.True(game.distanceTravelledThisGame >= game.continueMinScore);
 		CrashAtTheEdge();
 		Assert.Equal(Game.e_gameState.GameOver_Continue, game.gameState);
+		return game;
+	}
 
+	[Fact]
+	public void ACrashOffersAContinueThatPlaysOnAndLettingItRunOutEndsTheGame()
+	{
+		Game game = RunToTheContinueScreen();
 		int money = Save.money;
 		HostStart.Wait(3f);
 		Call("GameUI_GameOverContinue.OnContinueCoinsButtonPressed");
@@ -285,6 +291,38 @@ public class PlayTests : GameTest
 		Assert.Equal(2, Save.totalGamesPlayed);
 		Assert.Equal(game.distanceTravelledThisGame, Save.bestScore);
 		Assert.True(Save.bestScore >= distance);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void AfterFiveSkippedChancesTheEndScreenShowsAnAdAndItsThanksPayCoins()
+	{
+		Game game = ShortRunToGameOverEnd();
+		for (int i = 0; i < 5; i++) Save.RecordAdSkipped();
+		int money = Save.money;
+		Call("GameUI_GameOverEnd.OnRestartButtonPressed");
+		HostStart.Wait(3f);
+		Assert.Contains("Thanks for watching! 50 coins", HostStart.ScreenText());
+		DismissDialog();
+		HostStart.Wait(3f);
+
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Equal(money + 50, Save.money);
+		Assert.Equal(0, Save.numAdSkipsSinceLastAdShown);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void BackOnTheContinueScreenSkipsItsCountdown()
+	{
+		Game game = RunToTheContinueScreen();
+		int skips = Save.numAdSkipsSinceLastAdShown;
+		HostStart.Wait(3f);
+		for (int i = 0; i < 4; i++) HostStart.Key("Escape"); // each back cuts two seconds
+		HostStart.Wait(1f);
+		Assert.Equal(Game.e_gameState.GameOver_Missions, game.gameState);
+		Assert.Equal(skips + 1, Save.numAdSkipsSinceLastAdShown);
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 }
