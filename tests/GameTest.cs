@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -44,6 +45,15 @@ public abstract class GameTest : IDisposable
 	protected static void Call(string typeAndMethod, string arg = null)
 	{
 		HostStart.Call(typeAndMethod, arg);
+	}
+
+	/// <summary>The engine's trigger message (OnTriggerEnter unless named) on a trigger, with the other
+	/// collider: the train's unless given.</summary>
+	protected static void Trigger(Component trigger, Component other = null, string message = "OnTriggerEnter")
+	{
+		if (other == null) other = Game.GetInstance().GetComponent<Train>().GetComponentInChildren<Collider>();
+		MethodInfo m = trigger.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		m.Invoke(trigger, m.GetParameters().Length == 0 ? new object[0] : new object[] { other });
 	}
 
 	protected static T Find<T>() where T : UnityEngine.Object

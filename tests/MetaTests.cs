@@ -204,7 +204,7 @@ public class MetaTests : GameTest
 		Assert.Equal(Game.e_gameState.GameOver_Missions, Game.GetInstance().gameState);
 		Call("GameUI_GameOverMission.nextButton");
 		Assert.Equal(Game.e_gameState.GameOver_End, Game.GetInstance().gameState);
-		HostStart.Wait(5f);
+		HostStart.Wait(8f); // after the progress panel and the screenshot's 3 s
 		CLratingDialog dialog = Find<CLratingDialog>();
 		Assert.NotNull(dialog);
 
@@ -286,6 +286,26 @@ public class MetaTests : GameTest
 		game.SetGameState(Game.e_gameState.Fruity);
 		HostStart.Frames(1);
 		Assert.Contains(reels, r => r.content.anchoredPosition.y != 0f);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void TheDebugMenusUnlockUnlocksTheNextObjectiveAndItsTextsCloseWithIt()
+	{
+		Game game = StartGame();
+		Call("GameUI_StartScreen.OnDebugMenuButtonPressed");
+		HostStart.Frames(2);
+		Assert.Contains("/UI/DebugMenu/debugMenuUI/unlockNextButtonText: Unlock Now: Desert", HostStart.ScreenText());
+
+		Call("GameUI_DebugMenu.OnUnlockNextButtonPressed");
+		Assert.True(Save.IsUnlocked(1));
+		Assert.Contains("Unlock Now: Express", HostStart.ScreenText());
+
+		Call("GameUI_DebugMenu.OnDebugMenuCloseButtonPressed");
+		HostStart.Wait(2f);
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.DoesNotContain("debugMenuUI", HostStart.ScreenText());
+		Assert.Equal(101, Save.currentLongTermUnlockID);
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -13,14 +12,6 @@ public class PlayTests : GameTest
 	{
 		HostStart.Frames(61);
 		HostStart.Tap(540, 960);
-	}
-
-	/// <summary>The engine's OnTriggerEnter on a trigger, with the train's collider as the other one.</summary>
-	private static void Trigger(Component trigger)
-	{
-		Collider other = Game.GetInstance().GetComponent<Train>().GetComponentInChildren<Collider>();
-		MethodInfo m = trigger.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		m.Invoke(trigger, m.GetParameters().Length == 0 ? new object[0] : new object[] { other });
 	}
 
 	/// <summary>Waits for the open dialog to accept a press, then presses the back button (its first button).</summary>
@@ -331,6 +322,44 @@ public class PlayTests : GameTest
 		Assert.Equal(2, Save.totalGamesPlayed);
 		Assert.Equal(game.distanceTravelledThisGame, Save.bestScore);
 		Assert.True(Save.bestScore >= distance);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void ARunPastABestScoreAbove20PassesItsBanner()
+	{
+		Game game = StartPlayedOnce(save => { save.RecordTutorialCompletion(); save.RecordEndResult(25, 0, 0, 0); });
+		TapToStart();
+		for (int i = 0; i < 60 && game.distanceTravelledThisGame <= 25; i++) HostStart.Wait(0.5f);
+		Assert.True(game.distanceTravelledThisGame > 25);
+		Banner banner = Assert.Single(UnityEngine.Object.FindObjectsOfType<Banner>());
+		Assert.Equal(50f, banner.transform.position.z); // at the best score, two units a point
+		Assert.Equal(3, banner.GetComponentsInChildren<BannerLocator>().Length); // the banner, a 2 and a 5
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void TheEndScreenShowsTheShareButtonAndSharesTheCrashPicture()
+	{
+		Game game = PassTutorial();
+		TapToStart();
+		for (int i = 0; i < 400 && game.distanceTravelledThisGame < game.screenshotMinScore; i++) HostStart.Wait(0.5f);
+		CrashAtTheEdge();
+		HostStart.Wait(13f); // no continue taken
+		Call("GameUI_GameOverMission.nextButton");
+		HostStart.Wait(2f);
+		Assert.Equal(Game.e_gameState.GameOver_End, game.gameState);
+		Assert.True(game.gameUI_gameOverEnd.shareButton.activeInHierarchy);
+		Assert.True(game.gameUI_gameOverEnd.gameOverScreenShotFlashAnimator.GetBool("flash"));
+		Call("ScreenShotFlash.DoScreenShot"); // the flash clip's event takes the picture
+		Assert.True(GameManager.GetInstance().GetComponent<ScreenShot>().haveScreenShot);
+
+		System.IO.TextWriter console = Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		Console.SetOut(log);
+		try { Call("GameUI_GameOverEnd.OnShareButtonPressed"); }
+		finally { Console.SetOut(console); }
+		Assert.Contains("SPAndroidShare: share an image of " + 256 * 512 * 3 + " bytes", log.ToString());
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 }

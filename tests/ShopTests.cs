@@ -275,6 +275,30 @@ public class ShopTests : GameTest
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
+	[Fact]
+	public void AlbumDragsToTheNextCharactersAndTheColliderChangesTab()
+	{
+		Game game = StartPlayedOnce();
+		Call("GameUI_StartScreen.OnAlbumButtonPressed");
+		HostStart.Frames(5);
+		GroundTypeInAlbum[] tabs = UnityEngine.Object.FindObjectsOfType<GroundTypeInAlbum>();
+		Collider2D marker = Find<Collider2D>(); // the object named "Collider" that a tab scrolls over
+		Trigger(tabs[0], marker, "OnTriggerEnter2D");
+		HostStart.Frames(30);
+		Assert.Equal("Farmer", game.gameUI_album.albumCharacterNameText.text);
+
+		HostStart.Swipe("left"); // a flick, which carries on past Cook
+		HostStart.Wait(1f);
+		Assert.Equal("Doctor", game.gameUI_album.albumCharacterNameText.text);
+
+		Trigger(tabs[0], marker, "OnTriggerExit2D");
+		Trigger(tabs[1], marker, "OnTriggerEnter2D");
+		HostStart.Frames(30);
+		Assert.Contains("Desert", game.gameUI_album.albumSubtitleText.text);
+		Assert.Equal("King", game.gameUI_album.albumCharacterNameText.text);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
 	// ---- station opening ----
 
 	[Fact]

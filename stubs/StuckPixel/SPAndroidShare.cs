@@ -17,7 +17,7 @@ namespace StuckPixel
 
 		public static void ShareByteArray(byte[] bytes, string subject, string text, bool isImage, bool chooser)
 		{
-			Debug.Log("SPAndroidShare: share " + bytes.Length + " bytes '" + subject + "' '" + text + "'");
+			Debug.Log("SPAndroidShare: share " + (isImage ? "an image of " : "") + bytes.Length + " bytes '" + subject + "' '" + text + "'");
 		}
 	}
 }

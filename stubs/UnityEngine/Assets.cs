@@ -43,7 +43,7 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; }
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void Apply() { }
-        public byte[] EncodeToJPG(int quality) { return new byte[0]; }
+        public byte[] EncodeToJPG(int quality) { return new byte[width * height * 3]; } // its blank pixels, unencoded
     }
 
     public class RenderTexture : Texture
