@@ -49,14 +49,6 @@ public abstract class GameTest : IDisposable
 		HostStart.Tap(540, 960);
 	}
 
-	/// <summary>The engine's OnTriggerEnter on a trigger, with the train's collider as the other one.</summary>
-	protected static void Trigger(Component trigger)
-	{
-		Collider other = Game.GetInstance().GetComponent<Train>().GetComponentInChildren<Collider>();
-		MethodInfo m = trigger.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		m.Invoke(trigger, m.GetParameters().Length == 0 ? new object[0] : new object[] { other });
-	}
-
 	/// <summary>Waits for the open dialog to accept a press, then presses the back button (its first button).</summary>
 	protected static void DismissDialog()
 	{
@@ -90,6 +82,15 @@ public abstract class GameTest : IDisposable
 	protected static void Call(string typeAndMethod, string arg = null)
 	{
 		HostStart.Call(typeAndMethod, arg);
+	}
+
+	/// <summary>The engine's trigger message (OnTriggerEnter unless named) on a trigger, with the other
+	/// collider: the train's unless given.</summary>
+	protected static void Trigger(Component trigger, Component other = null, string message = "OnTriggerEnter")
+	{
+		if (other == null) other = Game.GetInstance().GetComponent<Train>().GetComponentInChildren<Collider>();
+		MethodInfo m = trigger.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		m.Invoke(trigger, m.GetParameters().Length == 0 ? new object[0] : new object[] { other });
 	}
 
 	protected static T Find<T>() where T : UnityEngine.Object
