@@ -403,11 +403,10 @@ public class CharacterTypes : MonoBehaviour
 		// some error occurred
 
 		Debug.LogError("No valid character available!");
-		// Fallback when every weight is zero. It uses item 0 and the first entry of the filtered
-		// list, which need not be the same character.
+		// Fallback when every weight is zero, or the map has no open passengers: item 0.
 		characterID = 0;
 		lastSpawnZ[characterID] = currentDistance;
-		return characterTypes[0].prefab;
+		return this.characterTypes[0].prefab;
 	}
 
 	public CharacterType[] IdsConvertCharcterTypes(int[] ids)
