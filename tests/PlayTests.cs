@@ -18,9 +18,26 @@ public class PlayTests : GameTest
 	/// <summary>The engine's OnTriggerEnter on a trigger, with the train's collider as the other one.</summary>
 	private static void Trigger(Component trigger)
 	{
-		Collider other = Game.GetInstance().GetComponent<Train>().GetComponentInChildren<Collider>();
+		Collider other = Game.GetInstance().train.GetFirstCarriageTransform().GetComponent<Collider>();
 		MethodInfo m = trigger.GetType().GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		m.Invoke(trigger, m.GetParameters().Length == 0 ? new object[0] : new object[] { other });
+	}
+
+	/// <summary>Runs until the train's front reaches a thing on the ground ahead, then triggers it.</summary>
+	private static void Reach(Component thing)
+	{
+		Train train = Game.GetInstance().train;
+		for (int i = 0; i < 400 && train.GetFrontZ() < thing.transform.position.z - 1f; i++) HostStart.Wait(0.25f);
+		Trigger(thing);
+	}
+
+	/// <summary>The tutorial's trigger of a tip, once its ground tile is laid ahead.</summary>
+	private static TutorialTrigger Tip(TutorialTrigger.TutorialNum num)
+	{
+		TutorialTrigger tip = null;
+		for (int i = 0; i < 60 && (tip = Array.Find(UnityEngine.Object.FindObjectsOfType<TutorialTrigger>(), t => t.tutorialNum == num)) == null; i++)
+			HostStart.Wait(0.5f);
+		return tip;
 	}
 
 	/// <summary>Waits for the open dialog to accept a press, then presses the back button (its first button).</summary>
@@ -41,8 +58,7 @@ public class PlayTests : GameTest
 	{
 		Game game = StartGame();
 		TapToStart();
-		HostStart.Wait(8f);
-		Trigger(Find<TutorialTrigger>());
+		Trigger(Tip(TutorialTrigger.TutorialNum.End));
 		HostStart.Wait(2f);
 		DismissDialog();
 		HostStart.Wait(3f);
@@ -208,8 +224,7 @@ public class PlayTests : GameTest
 		TapToStart();
 		Assert.True(game.isTutorial);
 		Assert.Equal(0, game.startGroundType);
-		HostStart.Wait(8f);
-		Trigger(Find<TutorialTrigger>());
+		Trigger(Tip(TutorialTrigger.TutorialNum.End));
 		HostStart.Wait(3f);
 		Assert.Contains(": Tutorial complete", HostStart.ScreenText());
 		DismissDialog();
@@ -331,6 +346,63 @@ public class PlayTests : GameTest
 		Assert.Equal(2, Save.totalGamesPlayed);
 		Assert.Equal(game.distanceTravelledThisGame, Save.bestScore);
 		Assert.True(Save.bestScore >= distance);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void AGroupAheadBoardsAFullTrainDisappointsTheNextAndAStationPaysForThePassengersDroppedOff()
+	{
+		Game game = PassTutorial();
+		TapToStart();
+		CharacterGroup[] groups = Array.FindAll(UnityEngine.Object.FindObjectsOfType<CharacterGroup>(), g => g.enabled);
+		Array.Sort(groups, (a, b) => a.transform.position.z.CompareTo(b.transform.position.z));
+		Reach(groups[0]);
+		Assert.Equal(Train.e_trainState.StoppingForPickup, game.train.trainState);
+		HostStart.Wait(2f);
+		Assert.Contains("/passengersUI/text: 2/2", HostStart.ScreenText());
+
+		Reach(groups[1]);
+		HostStart.Frames(1);
+		Assert.Equal("bubble_sad(Clone)", groups[1].bubbleLocation.GetChild(0).name);
+		Assert.Equal(2, game.passengersDisappointedThisGame);
+
+		CharacterDropoff station = null;
+		for (int i = 0; i < 120 && (station = Find<CharacterDropoff>()) == null; i++) HostStart.Wait(0.5f);
+		int money = Save.money;
+		Reach(station);
+		HostStart.Wait(3f);
+		Assert.Contains("/passengersUI/text: 0/2", HostStart.ScreenText());
+		Assert.Equal(money + 2, Save.money); // a coin for each
+		CrashAtTheEdge();
+		Assert.Equal(Game.e_gameState.GameOver_Missions, game.gameState);
+		Assert.Empty(EngineLoop.Exceptions);
+
+		StartGame(); // the next session reads what the game over saved
+		Assert.Equal(2, Save.totalPassengersDroppedOff);
+		Assert.Equal(2, Save.totalPassengersDisappointed);
+		Assert.Equal(2f, CLsaveData_tw.Instance.activeMissions[0]); // pick up 5 passengers
+	}
+
+	[Fact]
+	public void TheTutorialShowsItsCoinsPickupAndDropOffTipsBeforeItsEnd()
+	{
+		StartGame();
+		TapToStart();
+		int money = Save.money;
+		string[] texts = { ": Collect coins", ": Stop to pick up", ": Drop off at the station" };
+		for (int n = 0; n < texts.Length; n++)
+		{
+			TutorialTrigger tip = Tip((TutorialTrigger.TutorialNum)n);
+			Reach(tip);
+			HostStart.Wait(2f); // the text comes in slowly
+			Assert.Contains(texts[n], HostStart.ScreenText());
+			DismissDialog();
+			Reach(tip.highlightLocator.GetComponent<MonoBehaviour>()); // what the tip points at
+		}
+		Reach(Tip(TutorialTrigger.TutorialNum.End));
+		HostStart.Wait(3f);
+		Assert.Contains(": Tutorial complete", HostStart.ScreenText());
+		Assert.Equal(money + 3, Save.money); // the coin, and one for each passenger dropped off
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 }
