@@ -49,6 +49,15 @@ public abstract class GameTest : IDisposable
 		HostStart.Tap(540, 960);
 	}
 
+	/// <summary>The tutorial's trigger of a tip, once its ground tile is laid ahead.</summary>
+	protected static TutorialTrigger Tip(TutorialTrigger.TutorialNum num)
+	{
+		TutorialTrigger tip = null;
+		for (int i = 0; i < 60 && (tip = Array.Find(UnityEngine.Object.FindObjectsOfType<TutorialTrigger>(), t => t.tutorialNum == num)) == null; i++)
+			HostStart.Wait(0.5f);
+		return tip;
+	}
+
 	/// <summary>Waits for the open dialog to accept a press, then presses the back button (its first button).</summary>
 	protected static void DismissDialog()
 	{
@@ -67,8 +76,7 @@ public abstract class GameTest : IDisposable
 	{
 		Game game = StartGame();
 		TapToStart();
-		HostStart.Wait(8f);
-		Trigger(Find<TutorialTrigger>());
+		Trigger(Tip(TutorialTrigger.TutorialNum.End));
 		HostStart.Wait(2f);
 		DismissDialog();
 		HostStart.Wait(3f);
@@ -88,7 +96,7 @@ public abstract class GameTest : IDisposable
 	/// collider: the train's unless given.</summary>
 	protected static void Trigger(Component trigger, Component other = null, string message = "OnTriggerEnter")
 	{
-		if (other == null) other = Game.GetInstance().GetComponent<Train>().GetComponentInChildren<Collider>();
+		if (other == null) other = Game.GetInstance().train.GetFirstCarriageTransform().GetComponent<Collider>();
 		MethodInfo m = trigger.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		m.Invoke(trigger, m.GetParameters().Length == 0 ? new object[0] : new object[] { other });
 	}
