@@ -110,7 +110,8 @@ public static class HostStart
 		return all[n];
 	}
 
-	/// <summary>The lines of `list Type`: Type#N, the object's path, its layer, whether it is inactive, and the texts it shows.</summary>
+	/// <summary>The lines of `list Type`: Type#N, the object's path, its layer, whether it is inactive or disabled, where it
+	/// stands along the track (z) when it is not UI, and the texts it shows.</summary>
 	public static string ListText(string typeName)
 	{
 		StringBuilder sb = new StringBuilder();
@@ -121,6 +122,8 @@ public static class HostStart
 			Text[] texts = Array.FindAll(g.GetComponentsInChildren<Text>(), t => t.enabled && t.text != "");
 			sb.Append(typeName).Append('#').Append(i).Append(' ').Append(PathOf(g.transform))
 				.Append(g.layer == 0 ? "" : " layer " + LayerMask.LayerToName(g.layer)).Append(g.activeInHierarchy ? "" : " (inactive)")
+				.Append(all[i] is Behaviour && !((Behaviour)all[i]).enabled ? " (disabled)" : "")
+				.Append(g.GetComponent<RectTransform>() == null ? " at z " + g.transform.position.z.ToString("0.#", CultureInfo.InvariantCulture) : "")
 				.Append(texts.Length == 0 ? "" : ": " + string.Join(" | ", Array.ConvertAll(texts, t => t.text.Replace("\n", " | "))))
 				.Append('\n');
 		}
@@ -143,7 +146,7 @@ public static class HostStart
 		foreach (MethodInfo m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 		{
 			ParameterInfo[] ps = m.GetParameters();
-			int given = arg == null ? 0 : 1;
+			int given = arg == null || (ps.Length == 0 && m.Name.StartsWith("OnTrigger")) ? 0 : 1; // a trigger message may take no collider
 			if (m.Name != methodName || ps.Length < given || (ps.Length > given && !ps[given].IsOptional)) continue;
 			object[] args = new object[ps.Length];
 			for (int i = 0; i < ps.Length; i++)
