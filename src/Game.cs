@@ -3605,10 +3605,10 @@ public class Game : MonoBehaviour {
 	// // // // // // // // //
 		
 	private void perfSettingsSetAndSave(int frameRate, bool halfRes, int qualityLevel, bool antialiasing) {
-		_perfSettingsSet(frameRate, halfRes, qualityLevel, antialiasing);
 		CLsaveData saveData = CLsaveData.GetInstance();
 		saveData.SetPerfSettings(frameRate, halfRes, qualityLevel, antialiasing);
 		saveData.Save();
+		PerfSettingsSetFromSaveData();
 	}
 	
 	// // // // // // // // //

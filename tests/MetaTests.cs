@@ -163,6 +163,8 @@ public class MetaTests : GameTest
 		HostStart.Command("focus false");
 		Assert.Empty(Manager.Instance.scheduled);
 		HostStart.Command("focus true");
+		Call("GameUI_Settings.OnBatterySaverButtonPressed");
+		Assert.Equal("Battery saver: On", TextOf("/UI/Settings/settingsUI/settingsBatterySaverButtonText"));
 
 		CloseSettings();
 		Assert.Equal(Game.e_gameState.StartScreen, Game.GetInstance().gameState);
@@ -173,6 +175,7 @@ public class MetaTests : GameTest
 		Assert.Equal(0f, AudioListener.volume);
 		Assert.Equal(CLsaveData.e_controlMethod.TurnButtons, CLsaveData.GetInstance().controlMethod);
 		Assert.False(CLsaveData.GetInstance().notificationsEnabled);
+		Assert.Equal(30, Application.targetFrameRate); // the saver holds after the start's performance check
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
