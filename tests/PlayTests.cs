@@ -405,26 +405,39 @@ public class PlayTests : GameTest
 		Assert.Equal(2f, CLsaveData_tw.Instance.activeMissions[0]); // pick up 5 passengers
 	}
 
-	[Fact]
-	public void TheTutorialShowsItsCoinsPickupAndDropOffTipsBeforeItsEnd()
+	/// <summary>Runs up to a tutorial tip and past what it points at: its text shows in between.</summary>
+	private static void TipShows(TutorialTrigger.TutorialNum num, string text)
 	{
-		StartGame();
+		TutorialTrigger tip = Tip(num);
+		Reach(tip);
+		HostStart.Wait(2f); // the text comes in slowly
+		Assert.Contains(text, HostStart.ScreenText());
+		DismissDialog();
+		Reach(tip.highlightLocator.GetComponent<MonoBehaviour>());
+	}
+
+	[Fact]
+	public void TheTutorialShowsItsCoinsPickupPassengersAndDropOffTipsBeforeItsEnd()
+	{
+		Game game = StartGame();
 		TapToStart();
 		int money = Save.money;
-		string[] texts = { ": Collect coins", ": Stop to pick up", ": Drop off at the station" };
-		for (int n = 0; n < texts.Length; n++)
-		{
-			TutorialTrigger tip = Tip((TutorialTrigger.TutorialNum)n);
-			Reach(tip);
-			HostStart.Wait(2f); // the text comes in slowly
-			Assert.Contains(texts[n], HostStart.ScreenText());
-			DismissDialog();
-			Reach(tip.highlightLocator.GetComponent<MonoBehaviour>()); // what the tip points at
-		}
+		TipShows(TutorialTrigger.TutorialNum.Coins, ": Collect coins");
+		TipShows(TutorialTrigger.TutorialNum.Pickup, ": Stop to pick up");
+		HostStart.Wait(2f);
+		CharacterDropoff station = Array.Find(UnityEngine.Object.FindObjectsOfType<CharacterDropoff>(), d => d.transform.parent.name.StartsWith("ground_station"));
+		Reach(station); // a station on the way makes room for a third passenger
+		HostStart.Wait(3f);
+		Reach(Array.Find(UnityEngine.Object.FindObjectsOfType<CharacterGroup>(), g => g.enabled && g.transform.position.z > station.transform.position.z));
+		HostStart.Wait(3f);
+		Assert.Equal(3, game.passengersCollectedThisGame);
+		Assert.Contains(": Pick up passengers", HostStart.ScreenText());
+		DismissDialog();
+		TipShows(TutorialTrigger.TutorialNum.DropOff, ": Drop off at the station");
 		Reach(Tip(TutorialTrigger.TutorialNum.End));
 		HostStart.Wait(3f);
 		Assert.Contains(": Tutorial complete", HostStart.ScreenText());
-		Assert.Equal(money + 3, Save.money); // the coin, and one for each passenger dropped off
+		Assert.Equal(money + 5, Save.money); // the coin, and one for each passenger dropped off
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 }
