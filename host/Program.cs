@@ -45,8 +45,9 @@ public static class HostStart
 		Finger(TouchPhase.Ended, new Vector2(x, y), Vector2.zero);
 	}
 
-	/// <summary>A finger from the middle of the screen, moving one inch over three frames.</summary>
-	public static void Swipe(string dir)
+	/// <summary>A finger from the middle of the screen, moving so many inches (one unless given) evenly over so many
+	/// seconds (three frames unless given), then lifted.</summary>
+	public static void Swipe(string dir, float inches = 1f, float seconds = 0.05f)
 	{
 		Vector2 d;
 		switch (dir)
@@ -58,10 +59,11 @@ public static class HostStart
 			default: throw new ArgumentException("swipe left|right|up|down");
 		}
 		float inch = Screen.dpi > 0 ? Screen.dpi : 160f;
+		int frames = Math.Max(1, (int)Math.Round(seconds * 60f));
 		Vector2 pos = new Vector2(Screen.width / 2f, Screen.height / 2f);
-		Vector2 step = d * (inch / 3f);
+		Vector2 step = d * (inch * inches / frames);
 		Finger(TouchPhase.Began, pos, Vector2.zero);
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < frames; i++)
 		{
 			pos += step;
 			Finger(TouchPhase.Moved, pos, step);
@@ -208,6 +210,7 @@ public static class HostStart
 			case "wait/2": Wait(float.Parse(w[1], CultureInfo.InvariantCulture)); break;
 			case "tap/3": Tap(float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture)); break;
 			case "swipe/2": Swipe(w[1]); break;
+			case "swipe/4": Swipe(w[1], float.Parse(w[2], CultureInfo.InvariantCulture), float.Parse(w[3], CultureInfo.InvariantCulture)); break;
 			case "key/2": Key(w[1]); break;
 			case "call/2": Call(w[1], null); break;
 			case "call/3": Call(w[1], w[2]); break;

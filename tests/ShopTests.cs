@@ -139,6 +139,14 @@ public class ShopTests : GameTest
 		Assert.Equal(1, game.startGroundType);
 		Assert.Equal(3, CLsaveData_tw.Instance.curGroundId);
 		Assert.True(Save.IsUnlocked(1));
+
+		Call("GameUI_StartScreen.MapButtonOnclick"); // a drag back to the first map, and a start there
+		HostStart.Frames(5);
+		HostStart.Swipe("up", 2f, 1f);
+		HostStart.Wait(1f);
+		Call("GameUI_Map.StartButtonOnClick");
+		HostStart.Wait(3f);
+		Assert.Equal(0, game.startGroundType);
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
@@ -283,9 +291,9 @@ public class ShopTests : GameTest
 	}
 
 	[Fact]
-	public void AlbumDragsToTheNextCharactersAndTheColliderChangesTab()
+	public void AlbumDragsToTheNextCharactersAChosenPairAndTheColliderChangesTab()
 	{
-		Game game = StartPlayedOnce();
+		Game game = StartPlayedOnce(save => { save.IncrementPassengerTimesDroppedOff(0); save.IncrementPassengerTimesDroppedOff(1); });
 		Call("GameUI_StartScreen.OnAlbumButtonPressed");
 		HostStart.Frames(5);
 		GroundTypeInAlbum[] tabs = UnityEngine.Object.FindObjectsOfType<GroundTypeInAlbum>();
@@ -297,6 +305,11 @@ public class ShopTests : GameTest
 		HostStart.Swipe("left"); // a flick, which carries on past Cook
 		HostStart.Wait(1f);
 		Assert.Equal("Doctor", game.gameUI_album.albumCharacterNameText.text);
+		HostStart.Swipe("right", 0.5f, 1f); // a slow drag lands on the next one
+		HostStart.Wait(1f);
+		Assert.Equal("Cook", game.gameUI_album.albumCharacterNameText.text);
+		Call("GameUI_Album.selectButton");
+		Assert.Equal(1, Save.trySelectCharaterId);
 
 		Trigger(tabs[0], marker, "OnTriggerExit2D");
 		Trigger(tabs[1], marker, "OnTriggerEnter2D");
