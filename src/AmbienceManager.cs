@@ -39,8 +39,9 @@ public class AmbienceManager : MonoBehaviour
             }
         }
 
-        //update clock
-        timeSinceVolumeSet += GameManager.GetInstance().GetUIDeltaTime();
+        //update clock; it stops once on fadeTime, so the fade's last frame applies the final gain
+        float delta = GameManager.GetInstance().GetUIDeltaTime();
+        timeSinceVolumeSet = timeSinceVolumeSet < fadeTime ? Mathf.Min(timeSinceVolumeSet + delta, fadeTime) : timeSinceVolumeSet + delta;
     }
 
     public AudioClip GetClip()

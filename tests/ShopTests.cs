@@ -391,6 +391,10 @@ public class ShopTests : GameTest
 		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
 		Assert.Equal(1, game.startGroundType);
 		Assert.False(game.isTutorial);
+		AudioSource before = game.ambienceManagers[0].GetComponent<AudioSource>(), now = game.ambienceManagers[1].GetComponent<AudioSource>();
+		Assert.Null(before.clip); // the first ground's ambience faded out and stopped, the new one faded in to full
+		Assert.False(before.isPlaying);
+		Assert.Equal(1f, now.volume);
 		Assert.Equal(100, Save.money);
 		Assert.True(Save.IsUnlocked(1));
 		Assert.Empty(EngineLoop.Exceptions);
