@@ -74,6 +74,10 @@ public class CLdialog : MonoBehaviour
         if ( _bgButton == null )
         {
             _bgButton = backgroundImage.gameObject.GetComponent<Button>();
+            if ( _bgButton == null )
+            {
+                _bgButton = backgroundImage.gameObject.AddComponent<Button>();
+            }
             _bgButton.interactable = false;
         }
     }
