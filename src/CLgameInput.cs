@@ -102,9 +102,11 @@ public class CLgameInput : MonoBehaviour
 	void Start()
     {
         float dpi = Screen.dpi;
+        if (dpi == 0)
+            dpi = 160f;
         Debug.Log("Screen size " + Screen.width + "x" + Screen.height + " (dpi " + dpi + ") = " + (float)Screen.width / dpi + "x" + (float)Screen.height / dpi + "inches");
-        // Example: 0.3 in at 326 dpi gives about 98 px. Screen.dpi can report 0 when unknown,
-        // which makes every threshold 0.
+        // Example: 0.3 in at 326 dpi gives about 98 px. Screen.dpi can report 0 when unknown;
+        // 160, the baseline density, stands in then, so no threshold is 0.
         tapMaxDist = tapMaxDistInches * dpi;
         swipeImmediateDist = swipeImmediateDistInches * dpi;
         swipeStartDist = swipeStartDistInches * dpi;
