@@ -491,12 +491,13 @@ public class CLgameInput : MonoBehaviour
     }
 
     /// <summary>
-    /// Unlike the ended path, this neither fires a tap nor sets isTouchEnded.
+    /// Unlike the ended path, this fires no tap.
     /// </summary>
     void handleTouchCanceled(Vector2 pos)
     {
         logTouch(TouchType.MoveOrEnd, pos.x, pos.y, swipeStarted, gestureHandled, gestureHandledColor);
         Game.GetInstance().HandleTouchCanceled(pos);
+        isTouchEnded = true;
     }
 
     /////DEBUGGING/////
@@ -566,8 +567,8 @@ public class CLgameInput : MonoBehaviour
 
         List<TouchHistoryEntry> touchHistory = getTouchHistory();
 
-        // Once a gesture fires, entries back to the last SwipeStart or the last handled entry take
-        // the gesture colour, so the whole swipe path shows its result.
+        // Once a gesture fires, entries back to the last SwipeStart, the touch's Start or the last
+        // handled entry take the gesture colour, so the whole swipe path shows its result.
         if(handled && touchHistory.Count>0)
         {
             bool changedAll = false;
@@ -579,7 +580,7 @@ public class CLgameInput : MonoBehaviour
                     changedAll = true;  //don't change any before this one
                 else
                 {
-                    if(t.touchType == TouchType.SwipeStart)
+                    if(t.touchType == TouchType.SwipeStart || t.touchType == TouchType.Start)
                         changedAll = true;  //don't change any before this one
 
                     t.color = c;
