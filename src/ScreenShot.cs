@@ -46,6 +46,8 @@ public class ScreenShot : MonoBehaviour {
 
 		RenderTexture.active = null;
 		screenShotCamera.targetTexture = null;
+		screenShotRenderTexture.Release ();
+		Destroy (screenShotRenderTexture);
 		screenShotCamera.gameObject.SetActive (false);
 		QualitySettings.antiAliasing = cachedAntiAliasing;
 

@@ -359,8 +359,10 @@ public class PlayTests : GameTest
 		Assert.Equal(Game.e_gameState.GameOver_End, game.gameState);
 		Assert.True(game.gameUI_gameOverEnd.shareButton.activeInHierarchy);
 		Assert.True(game.gameUI_gameOverEnd.gameOverScreenShotFlashAnimator.GetBool("flash"));
+		ulong memory = Texture.currentTextureMemory;
 		Call("ScreenShotFlash.DoScreenShot"); // the flash clip's event takes the picture
 		Assert.True(GameManager.GetInstance().GetComponent<ScreenShot>().haveScreenShot);
+		Assert.Equal(memory, Texture.currentTextureMemory); // its render texture was released
 
 		System.IO.TextWriter console = Console.Out;
 		System.IO.StringWriter log = new System.IO.StringWriter();

@@ -1,5 +1,6 @@
 // Stands in for UnityEngine's asset classes (Sprite, AudioClip, Material, Mesh, CombineInstance, Texture, Texture2D,
-// RenderTexture): blank placeholders that hold what the code sets. Nothing is drawn or played.
+// RenderTexture): blank placeholders that hold what the code sets. Nothing is drawn or played; a render texture
+// counts its device memory in Texture.currentTextureMemory from its first use to its Release.
 namespace UnityEngine
 {
     public class Sprite : Object { }
@@ -33,6 +34,8 @@ namespace UnityEngine
 
     public class Texture : Object
     {
+        // Bytes of device memory that textures now hold (render textures here).
+        public static ulong currentTextureMemory { get; internal set; }
         public int width { get; set; }
         public int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
@@ -48,7 +51,16 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public static RenderTexture active { get; set; }
+        static RenderTexture _active;
+        bool created;
+
+        public static RenderTexture active
+        {
+            get { return _active; }
+            set { _active = value; if (value != null && !value.created) { value.created = true; currentTextureMemory += value.Bytes; } }
+        }
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+        public void Release() { if (created) { created = false; currentTextureMemory -= Bytes; } }
+        ulong Bytes { get { return (ulong)(width * height * 4); } }
     }
 }
