@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -26,7 +27,7 @@ public class CharacterTypes : MonoBehaviour
 		public byte quality;
 
 		/// <summary>
-		/// Numeric fields arrive as strings and are parsed with the current culture; a malformed
+		/// Numeric fields arrive as strings and are parsed with the invariant culture; a malformed
 		/// value throws. Each rule is a float list of type, parameter and scale, in that order.
 		/// </summary>
 		public void DeserializeData(JSONObject json)
@@ -34,7 +35,7 @@ public class CharacterTypes : MonoBehaviour
 			
 			editorName = json.GetString("Editor Name");
 			nameKey =  json.GetString("Name Key");	
-			probability = float.Parse(json.GetString("probability"));	
+			probability = float.Parse(json.GetString("probability"), CultureInfo.InvariantCulture);	
 			enabled = int.Parse(json.GetString("enabled"))==1;
 			quality = byte.Parse(json.GetString("quality"));
 
@@ -287,34 +288,32 @@ public class CharacterTypes : MonoBehaviour
 						break;
 						
 					case CharacterTypes.e_characterRuleType.BestDistanceLessThan:
-						// These distance and games-played rules compare the save data against the
-						// current distance, not against ruleParam.
-						if (CLsaveData.GetInstance().bestScore  < currentDistance)
+						if (CLsaveData.GetInstance().bestScore  < rule.ruleParam)
 							p = p * rule.probabilityScale;
 						break;
 						
 					case CharacterTypes.e_characterRuleType.BestDistanceMoreThan:
-						if (CLsaveData.GetInstance().bestScore  >= currentDistance)
+						if (CLsaveData.GetInstance().bestScore  >= rule.ruleParam)
 							p = p * rule.probabilityScale;
 						break;
 
 					case CharacterTypes.e_characterRuleType.TotalDistanceLessThan:
-						if (CLsaveData.GetInstance().totalDistanceTravelledForward  < currentDistance)
+						if (CLsaveData.GetInstance().totalDistanceTravelledForward  < rule.ruleParam)
 							p = p * rule.probabilityScale;
 						break;
 						
 					case CharacterTypes.e_characterRuleType.TotalDistanceMoreThan:
-						if (CLsaveData.GetInstance().totalDistanceTravelledForward  >= currentDistance)
+						if (CLsaveData.GetInstance().totalDistanceTravelledForward  >= rule.ruleParam)
 							p = p * rule.probabilityScale;
 						break;
 						
 					case CharacterTypes.e_characterRuleType.TotalGamesPlayedLessThan:
-						if (CLsaveData.GetInstance().totalGamesPlayed  < currentDistance)
+						if (CLsaveData.GetInstance().totalGamesPlayed  < rule.ruleParam)
 							p = p * rule.probabilityScale;
 						break;
 						
 					case CharacterTypes.e_characterRuleType.TotalGamesPlayedMoreThan:
-						if (CLsaveData.GetInstance().totalGamesPlayed  >= currentDistance)
+						if (CLsaveData.GetInstance().totalGamesPlayed  >= rule.ruleParam)
 							p = p * rule.probabilityScale;
 						break;
 					

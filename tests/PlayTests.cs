@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -440,4 +441,40 @@ public class PlayTests : GameTest
 		Assert.Equal(money + 5, Save.money); // the coin, and one for each passenger dropped off
 		Assert.Empty(EngineLoop.Exceptions);
 	}
+
+	[Fact]
+	public void APassengersRulesReadInACommaDecimalLocaleBarItByTheirThresholds()
+	{
+		StartPlayedOnce(save => { save.RecordTutorialCompletion(); save.RecordEndResult(400, 0, 0, 0); });
+		Assert.True(Save.totalGamesPlayed >= 2);
+		TapToStart();
+		HostStart.Wait(2f);
+		CharacterTypes types = GameManager.GetInstance().characterTypes;
+		CharacterGroup[] groups = Array.FindAll(UnityEngine.Object.FindObjectsOfType<CharacterGroup>(), g => g.enabled);
+		Assert.NotEmpty(groups);
+		// each rule holds for this player (best 400, 400 travelled, two games or more) and takes Char1 out
+		foreach (string rule in new[] { "[2, 1000, 0]", "[4, 1000, 0]", "[7, 2, 0]" })
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				types.characterTypes[1].DeserializeData(new JSONObject("{\"Editor Name\": \"Char1\", \"Name Key\": \"Character.Char1\", \"probability\": \"0.5\", \"enabled\": \"1\", \"quality\": \"0\", \"rules\": [" + rule + "]}"));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+			Assert.Equal(0.5f, types.characterTypes[1].probability);
+			foreach (CharacterGroup group in groups)
+				for (int i = 0; i < 3; i++)
+				{
+					int id;
+					types.ChooseRandomCharacterPrefab(group, out id);
+					Assert.Equal(0, id);
+				}
+		}
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
 }
