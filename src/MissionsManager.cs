@@ -88,7 +88,7 @@ public class MissionsManager : MonoBehaviour
       while (loop) {
         m = _missionsData.RandomMission ();
         loop = GetSelectTypeMission (m.missionType).Count > 0;
-        if (m.condition.condition != MissionsData.MissionsCondition.None)
+        if (!loop && m.condition.condition != MissionsData.MissionsCondition.None)
           switch (m.condition.condition) {
           case MissionsData.MissionsCondition.Train:
             TrainTypes.TrainType v = GameManager.GetInstance ().trainTypes.trainTypesDic [m.condition.target];
@@ -307,9 +307,9 @@ public class MissionsManager : MonoBehaviour
       List<MapMissionData.MapMission> listbyType = GetSelectTypeMission (mt);
       foreach (var m in listbyType) {
         var currentMapUnlockData = _mapUnlockData.mapunlockDatasDic [CLsaveData_tw.Instance.unLockMaxGroundId];
-        // As in the other overload, a finished mission stops the loop for all remaining ones.
+        // A finished mission is skipped; the others still gain progress.
         if (CLsaveData_tw.Instance.GetMapMissionsProgress (m.id) == -100)
-          return;
+          continue;
         switch (m.mmType) {
         case MapMissionData.MapMissionsType.LevelUpXXXTrainLevel:
           // For these types num is replaced by the current level or passenger count, so the value

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -477,4 +478,25 @@ public class PlayTests : GameTest
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
+	[Fact]
+	public void AReplacedMissionIsNeverOneOfATypeAlreadyHeldThoughItsConditionIsMet()
+	{
+		StartPlayedOnce(save => save.missionWuxian = true); // unlimited missions, bought before
+		// every mission asks for the train the player owns, as a data row's "condition": [1, 100] does
+		foreach (MissionsData.Mission m in GameManager.GetInstance().missionData.missionTypes)
+			m.condition = new MissionsData.Condition { condition = MissionsData.MissionsCondition.Train, target = Save.currentTrain.trainType.unlockID };
+		Call("GameUI_StartScreen.OnMissionButtonPressed");
+		MissionBar bar = Array.Find(UnityEngine.Object.FindObjectsOfType<MissionBar>(), b => b.name == "bar0");
+		for (int i = 0; i < 5; i++)
+		{
+			int replaced = bar.mission.id;
+			Call("GameUI_Missions.OnPressBottomButton"); // choose which to replace
+			bar.tog.isOn = true;
+			Call("GameUI_Missions.ToggleChanged");
+			Call("GameUI_Missions.OnPressBottomButton");
+			Assert.False(CLsaveData_tw.Instance.activeMissions.ContainsKey(replaced));
+			Assert.Equal(3, MissionsManager.Instance._activeMission.Select(m => m.missionType).Distinct().Count());
+		}
+		Assert.Empty(EngineLoop.Exceptions);
+	}
 }
