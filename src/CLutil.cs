@@ -19,9 +19,7 @@ public class CLutil  {
 
   public static int GetCurrentTimestamp(){
     if(!epochSet){
-     // Time and date are given without a kind, so ToUniversalTime treats them as local, shifting
-     // the epoch by the machine's UTC offset.
-     epoch = new DateTime(1970,1,1).ToUniversalTime();
+     epoch = new DateTime(1970,1,1,0,0,0,DateTimeKind.Utc);
      epochSet = true;
     }
     

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -252,6 +253,35 @@ public class MetaTests : GameTest
 		HostStart.Command("focus true");
 		HostStart.Command("focus false"); // again: replaced, not stacked
 		Assert.Equal(count, Manager.Instance.scheduled.Count);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	/// <summary>The app starts anew (its time is read afresh) in the given time zone.</summary>
+	private static void InTimeZone(string zone)
+	{
+		Environment.SetEnvironmentVariable("TZ", zone);
+		TimeZoneInfo.ClearCachedData();
+		typeof(CLutil).GetField("epochSet", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+	}
+
+	[Fact]
+	public void TheFreeGiftsWaitHoldsWhenThePlayerComesBackInAnotherTimeZone()
+	{
+		string zone = Environment.GetEnvironmentVariable("TZ");
+		try
+		{
+			InTimeZone("UTC");
+			StartPlayedOnce(save => save.RecordCollectFreeGift());
+			int wait = Save.GetTimeToFreeGift();
+			Assert.True(wait > 60);
+			InTimeZone("Asia/Shanghai"); // eight hours ahead
+			StartGame();
+			Assert.InRange(Save.GetTimeToFreeGift(), wait - 60, wait);
+		}
+		finally
+		{
+			InTimeZone(zone);
+		}
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
