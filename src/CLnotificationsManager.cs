@@ -163,7 +163,7 @@ public class CLnotificationsManager : MonoBehaviour
         }
         
         //Random timing notifications
-        int currentRandomNotificationPeriodLength = randomNotificationPeriodLengthDev;
+        int currentRandomNotificationPeriodLength = Debug.isDebugBuild ? randomNotificationPeriodLengthDev : randomNotificationPeriodLengthProd;
         // The array is reused here for random-prompt keys. randomNotificationKeys needs at least
         // as many entries as randomNotificationTimings, so each timing gets a distinct key.
         consistentRandomOrderSaleNotifications = System.Linq.Enumerable.Take(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Range(0, randomNotificationKeys.Length), x => Random.value), randomNotificationTimings.Length).ToArray();

@@ -246,6 +246,7 @@ public class MetaTests : GameTest
 		var texts = Manager.Instance.scheduled.Select(n => n.text).ToList();
 		Assert.Contains("Come back for a free gift", texts);
 		Assert.Equal(3, texts.Count(t => t == "Your trains miss you")); // one per random timing
+		Assert.All(Manager.Instance.scheduled.Where(n => n.text == "Your trains miss you"), n => Assert.True(n.triggerInSeconds > 86400 - 3600)); // a release build: the production period, a day
 		Assert.All(Manager.Instance.scheduled, n => Assert.True(n.triggerInSeconds >= 60));
 		Assert.Equal(Manager.Instance.scheduled.Count, Manager.Instance.scheduled.Select(n => n.id).Distinct().Count());
 		int count = Manager.Instance.scheduled.Count;

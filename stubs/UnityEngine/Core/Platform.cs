@@ -113,6 +113,8 @@ namespace UnityEngine
         public static void LogError(object message) { Console.WriteLine("Error: " + Text(message)); }
 
         public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
+
+        public static bool isDebugBuild { get { return false; } }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
