@@ -3435,7 +3435,7 @@ public class Game : MonoBehaviour {
 				break;
 		
 			case LoadingState.WaitForMinimumTime:
-				if (loadingTimeSinceStart > 0.5f) {
+				if (loadingTimeSinceStart > minLoadingTime) {
 					SetGameState(e_gameState.StartScreen);
 					setLoadingState(LoadingState.Idle);
 				}
