@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -245,6 +246,7 @@ public class MetaTests : GameTest
 		var texts = Manager.Instance.scheduled.Select(n => n.text).ToList();
 		Assert.Contains("Come back for a free gift", texts);
 		Assert.Equal(3, texts.Count(t => t == "Your trains miss you")); // one per random timing
+		Assert.All(Manager.Instance.scheduled.Where(n => n.text == "Your trains miss you"), n => Assert.True(n.triggerInSeconds > 86400 - 3600)); // a release build: the production period, a day
 		Assert.All(Manager.Instance.scheduled, n => Assert.True(n.triggerInSeconds >= 60));
 		Assert.Equal(Manager.Instance.scheduled.Count, Manager.Instance.scheduled.Select(n => n.id).Distinct().Count());
 		int count = Manager.Instance.scheduled.Count;
@@ -252,6 +254,35 @@ public class MetaTests : GameTest
 		HostStart.Command("focus true");
 		HostStart.Command("focus false"); // again: replaced, not stacked
 		Assert.Equal(count, Manager.Instance.scheduled.Count);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	/// <summary>The app starts anew (its time is read afresh) in the given time zone.</summary>
+	private static void InTimeZone(string zone)
+	{
+		Environment.SetEnvironmentVariable("TZ", zone);
+		TimeZoneInfo.ClearCachedData();
+		typeof(CLutil).GetField("epochSet", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+	}
+
+	[Fact]
+	public void TheFreeGiftsWaitHoldsWhenThePlayerComesBackInAnotherTimeZone()
+	{
+		string zone = Environment.GetEnvironmentVariable("TZ");
+		try
+		{
+			InTimeZone("UTC");
+			StartPlayedOnce(save => save.RecordCollectFreeGift());
+			int wait = Save.GetTimeToFreeGift();
+			Assert.True(wait > 60);
+			InTimeZone("Asia/Shanghai"); // eight hours ahead
+			StartGame();
+			Assert.InRange(Save.GetTimeToFreeGift(), wait - 60, wait);
+		}
+		finally
+		{
+			InTimeZone(zone);
+		}
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 

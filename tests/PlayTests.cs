@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -440,6 +442,63 @@ public class PlayTests : GameTest
 		HostStart.Wait(3f);
 		Assert.Contains(": Tutorial complete", HostStart.ScreenText());
 		Assert.Equal(money + 5, Save.money); // the coin, and one for each passenger dropped off
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void APassengersRulesReadInACommaDecimalLocaleBarItByTheirThresholds()
+	{
+		StartPlayedOnce(save => { save.RecordTutorialCompletion(); save.RecordEndResult(400, 0, 0, 0); });
+		Assert.True(Save.totalGamesPlayed >= 2);
+		TapToStart();
+		HostStart.Wait(2f);
+		CharacterTypes types = GameManager.GetInstance().characterTypes;
+		CharacterGroup[] groups = Array.FindAll(UnityEngine.Object.FindObjectsOfType<CharacterGroup>(), g => g.enabled);
+		Assert.NotEmpty(groups);
+		// each rule holds for this player (best 400, 400 travelled, two games or more) and takes Char1 out
+		foreach (string rule in new[] { "[2, 1000, 0]", "[4, 1000, 0]", "[7, 2, 0]" })
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				types.characterTypes[1].DeserializeData(new JSONObject("{\"Editor Name\": \"Char1\", \"Name Key\": \"Character.Char1\", \"probability\": \"0.5\", \"enabled\": \"1\", \"quality\": \"0\", \"rules\": [" + rule + "]}"));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+			Assert.Equal(0.5f, types.characterTypes[1].probability);
+			foreach (CharacterGroup group in groups)
+				for (int i = 0; i < 3; i++)
+				{
+					int id;
+					types.ChooseRandomCharacterPrefab(group, out id);
+					Assert.Equal(0, id);
+				}
+		}
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void AReplacedMissionIsNeverOneOfATypeAlreadyHeldThoughItsConditionIsMet()
+	{
+		StartPlayedOnce(save => save.missionWuxian = true); // unlimited missions, bought before
+		// every mission asks for the train the player owns, as a data row's "condition": [1, 100] does
+		foreach (MissionsData.Mission m in GameManager.GetInstance().missionData.missionTypes)
+			m.condition = new MissionsData.Condition { condition = MissionsData.MissionsCondition.Train, target = Save.currentTrain.trainType.unlockID };
+		Call("GameUI_StartScreen.OnMissionButtonPressed");
+		MissionBar bar = Array.Find(UnityEngine.Object.FindObjectsOfType<MissionBar>(), b => b.name == "bar0");
+		for (int i = 0; i < 5; i++)
+		{
+			int replaced = bar.mission.id;
+			Call("GameUI_Missions.OnPressBottomButton"); // choose which to replace
+			bar.tog.isOn = true;
+			Call("GameUI_Missions.ToggleChanged");
+			Call("GameUI_Missions.OnPressBottomButton");
+			Assert.False(CLsaveData_tw.Instance.activeMissions.ContainsKey(replaced));
+			Assert.Equal(3, MissionsManager.Instance._activeMission.Select(m => m.missionType).Distinct().Count());
+		}
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 }
