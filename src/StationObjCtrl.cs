@@ -179,20 +179,19 @@ public class StationObjCtrl : MonoBehaviour {
         iTween.MoveTo (train, args);
     }
 		
-	void PassangersMoveEnd()//一个乘客到天窗动画移动完调用的方法
+	void PassangersMoveEnd(GameObject passanger)//一个乘客到天窗动画移动完调用的方法
 	{
 		audioSource1.PlayOneShot (Game.GetInstance ().dropOffPassengerSound);//播放声音
-		// alredyDrop counts completions in order, so each finished tween handles the next
-		// passenger in the list.
-		BoxCollider boxCollider = passangersObj [alredyDrop].AddComponent <BoxCollider> ();//添加盒子碰撞器
-		Rigidbody rigidBody1 = passangersObj [alredyDrop].AddComponent <Rigidbody> ();//添加刚体
+		// Each finished tween hands over its own passenger; alredyDrop counts the completions.
+		BoxCollider boxCollider = passanger.AddComponent <BoxCollider> ();//添加盒子碰撞器
+		Rigidbody rigidBody1 = passanger.AddComponent <Rigidbody> ();//添加刚体
 		GameObject ss = (GameObject)Instantiate (Game.GetInstance ().prefab_PassangerCoin);//创建要掉落的现金
 		ss.transform.parent = transform;//设置父对象为火车站控制对象
 		Rigidbody rigidBody2 = ss.AddComponent <Rigidbody> ();//添加一个刚体
 		ss.layer = LayerMask.NameToLayer ("Station");//设置对象的层级为Station层
 		// Coin z is kept within [-3.36, -2.9], just in front of the passenger.
-		float playerZ = Mathf.Clamp(passangersObj [alredyDrop].transform.position.z-0.9f,-3.36f,-2.9f);
-		ss.transform.position = new Vector3 (passangersObj [alredyDrop].transform.position.x, passangersObj [alredyDrop].transform.position.y, playerZ);//设置物体出现的位置
+		float playerZ = Mathf.Clamp(passanger.transform.position.z-0.9f,-3.36f,-2.9f);
+		ss.transform.position = new Vector3 (passanger.transform.position.x, passanger.transform.position.y, playerZ);//设置物体出现的位置
         // Seeding by the drop index gives the same launch at every stop: 5.5 to 7.5 units upward.
         System.Random mRandom1 = new System.Random (alredyDrop);//产生一个相对独立的伪随机数生产器，保证产生的伪随机数可以预测.
         float power = mRandom1.Next(550,750)/100f;
@@ -239,6 +238,7 @@ public class StationObjCtrl : MonoBehaviour {
 		args.Add ("position", targetPos);
 		args.Add ("oncomplete", "PassangersMoveEnd");//移动完成后调用的方法
 		args.Add ("oncompletetarget", gameObject);//调用方法的对象
+		args.Add ("oncompleteparams", passanger);
 		iTween.MoveTo (passanger, args);
 	}
 }

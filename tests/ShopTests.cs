@@ -365,6 +365,27 @@ public class ShopTests : GameTest
 		Assert.Equal(100, Save.money);
 	}
 
+	[Fact]
+	public void EachStationPassengerIsThrownWithItsCoinWhenItsOwnMoveEnds()
+	{
+		Game game = StartPlayedOnce(save => { for (int id = 0; id < 4; id++) save.IncrementPassengerTimesDroppedOff(id); });
+		Call("GameUI_StartScreen.kaiMenYingye");
+		HostStart.Frames(10);
+		Call("GameUI_StartOpen.StartOpenButton");
+		StationObjCtrl station = Find<StationObjCtrl>();
+		GameObject[] passengers = station.passangersObj.ToArray();
+		Assert.Equal(4, passengers.Length);
+		for (int i = 0; i < 900 && station.passangersObj.Count > 0; i++)
+		{
+			HostStart.Frames(1);
+			foreach (GameObject p in passengers) // a passenger still moving is not thrown yet
+				Assert.False(p.GetComponent<Rigidbody>() != null && p.GetComponent<iTween>() != null, p.name + " thrown while still moving");
+		}
+		Assert.Empty(station.passangersObj);
+		Assert.Equal(4, passengers.Count(p => p.GetComponent<Rigidbody>() != null));
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
 	// ---- grounds screen ----
 
 	/// <summary>The grounds screen's panel of a ground (its first and last panels are the tutorial and coming-soon ones).</summary>

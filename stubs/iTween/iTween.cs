@@ -1,6 +1,7 @@
 // Stands in for iTween: MoveTo and RotateTo add a tween component to the object, which runs on the stand-in's
 // frame time (Time.deltaTime) over "time" (default 1 s) or at "speed", after "delay", in world or local space
-// ("islocal"), then calls "oncomplete" by name on "oncompletetarget" (else on the moved object).
+// ("islocal"), then calls "oncomplete" by name on "oncompletetarget" (else on the moved object), with
+// "oncompleteparams" if given.
 using System;
 using System.Collections;
 using UnityEngine;
@@ -91,7 +92,8 @@ public class iTween : MonoBehaviour
 		if (args.Contains("oncomplete"))
 		{
 			GameObject target = args.Contains("oncompletetarget") ? (GameObject)args["oncompletetarget"] : gameObject;
-			target.SendMessage((string)args["oncomplete"]);
+			if (args.Contains("oncompleteparams")) target.SendMessage((string)args["oncomplete"], args["oncompleteparams"]);
+			else target.SendMessage((string)args["oncomplete"]);
 		}
 	}
 
