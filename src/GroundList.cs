@@ -261,12 +261,16 @@ public class GroundList : MonoBehaviour
 		Debug.Log ("LOAD[2] " + (t5-t3));
 		
 		AssetBundle bundle = www.assetBundle;
+		www.Dispose ();
 		if (bundle != null)
 		{
 			loadedAssetBundles[loadGroundType] = bundle;
 		} else
 		{
 			Debug.LogError ("bundle is NULL");
+			// Finishing with no main object lets the loader reset instead of staying in Loading.
+			setLoadingState (e_loadingState.FinishedLoading);
+			yield break;
 		}
 		
 		AssetBundleRequest abr = bundle.LoadAllAssetsAsync ();
@@ -365,12 +369,13 @@ public class GroundList : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Expects mainLoadedObject to be set; it is cleared here so a later load cannot reuse it.
+	/// A missing mainLoadedObject counts as one without GroundTypeData; it is cleared here so a
+	/// later load cannot reuse it.
 	/// </summary>
 	private void processLoadedGroundType ()
 	{
         int num = loadGroundType;
-        GroundTypeData data = mainLoadedObject.GetComponent <GroundTypeData> ();
+        GroundTypeData data = mainLoadedObject != null ? mainLoadedObject.GetComponent <GroundTypeData> () : null;
         mainLoadedObject = null;
 		
 		if (data != null)
@@ -380,6 +385,13 @@ public class GroundList : MonoBehaviour
 		} else
 		{
         	Debug.Log ("Resource didn't contain a GrondTypeData component");
+			// The type stays unloaded and is loaded again, so its bundle is let go here.
+			if (loadedAssetBundles.ContainsKey (num))
+			{
+				loadedAssetBundles[num].Unload (true);
+				loadedAssetBundles.Remove (num);
+				loadedAssetBundleObjects.Remove (num);
+			}
         }
 		
 	}

@@ -127,6 +127,8 @@ namespace UnityEngine
 
         public byte[] bytes { get { return new byte[0]; } }
 
+        public void Dispose() { }
+
         public AssetBundle assetBundle
         {
             get
