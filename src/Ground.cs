@@ -156,7 +156,7 @@ public class Ground : MonoBehaviour
 			int z = Mathf.RoundToInt(_z - base.transform.position.z) >> 1;
 			
 			// Rows are stored in reverse order of z: cell row z is at index Length - (z + 2).
-			if (walkableCells.Length - (z + 2) < walkableCells.Length && x < walkableCells[walkableCells.Length - (z + 2)].isWalkable.Length)
+			if (walkableCells.Length - (z + 2) >= 0 && walkableCells.Length - (z + 2) < walkableCells.Length && x >= 0 && x < walkableCells[walkableCells.Length - (z + 2)].isWalkable.Length)
 			{
 				walkableCells[walkableCells.Length - (z + 2)].isWalkable[x] = false;
 			}
@@ -168,7 +168,7 @@ public class Ground : MonoBehaviour
 		
 			int z = Mathf.RoundToInt(_z - base.transform.position.z) >> 1;
 			
-			if (walkableCells.Length - (z + 2) < walkableCells.Length && x < walkableCells[walkableCells.Length - (z + 2)].isWalkable.Length)
+			if (walkableCells.Length - (z + 2) >= 0 && walkableCells.Length - (z + 2) < walkableCells.Length && x >= 0 && x < walkableCells[walkableCells.Length - (z + 2)].isWalkable.Length)
 			{
 				walkableCells[walkableCells.Length - (z + 2)].isWalkable[x] = true;
 			}

@@ -278,6 +278,21 @@ public class PlayTests : GameTest
 	}
 
 	[Fact]
+	public void ACellMarkedOutsideAGroundTileLeavesTheTileAsItWas()
+	{
+		StartGame();
+		Ground ground = Find<Ground>();
+		float z = ground.transform.position.z;
+		string grid = string.Join(",", Array.ConvertAll(ground.walkableCells, row => string.Join("", row.isWalkable)));
+		ground.MakeGroundUnwalkableAt(-14f, z); // left of the first column, as a crossing or plough at the edge
+		ground.MakeGroundUnwalkableAt(0f, z + 2 * ground.walkableCells.Length); // past the last row
+		ground.MakeGroundWalkableAt(-14f, z);
+		ground.MakeGroundWalkableAt(0f, z + 2 * ground.walkableCells.Length);
+		Assert.Equal(grid, string.Join(",", Array.ConvertAll(ground.walkableCells, row => string.Join("", row.isWalkable))));
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
 	public void ASwipeBackTheWayTheTrackCameIsIgnoredAndAShortRunEndsWithoutAContinue()
 	{
 		Game game = PassTutorial();
