@@ -575,7 +575,7 @@ public class GroundList : MonoBehaviour
 					if (dif.magnitude < 0.1f)
 					{
 						Vector3 eu = tf.eulerAngles;
-						if (Mathf.DeltaAngle (eu.y, rot) < 1f)
+						if (Mathf.Abs (Mathf.DeltaAngle (eu.y, rot)) < 1f)
 						{
 							return tl;
 						}
