@@ -165,9 +165,9 @@ public class TrackList : MonoBehaviour
 	public int GetTrackEndDirection()
 	{
 		TrackListEntry trackListEntry = trackList[trackList.Count - 1];
-		// Turns the snapped Y rotation into a quarter-turn count. For example, 270 becomes 3. A
-		// value of 360 would give 4, which GetTrackCoordsAndDirection treats as the default case.
-		return (Mathf.RoundToInt(trackListEntry.endRot.y / 90.0f));
+		// Turns the snapped Y rotation into a quarter-turn count. For example, 270 becomes 3, and
+		// 360 wraps to 0.
+		return (Mathf.RoundToInt(trackListEntry.endRot.y / 90.0f) % 4);
 	}
 
 	public void GetTrackEndPositionAndRotation(out Vector3 pos, out float rot)
@@ -219,7 +219,7 @@ public class TrackList : MonoBehaviour
 		Vector3 pos;
 		float rot;
 		GetTrackEndPositionAndRotation(out pos, out rot);
-		direction = Mathf.RoundToInt(rot / 90.0f);
+		direction = Mathf.RoundToInt(rot / 90.0f) % 4;
 		switch (direction) {
 		case 0:
 			x = pos.x;
@@ -719,9 +719,10 @@ public class TrackList : MonoBehaviour
 					distanceMoved += moveDist;
 					moveDist = 0.0f;
 					trackPos.currentPos = Vector3.Lerp(waypoints[trackPos.trackSectionIndex].position, waypoints[trackPos.trackSectionIndex+1].position, trackPos.trackSectionFrac);
-					// Unlike the forward move, rotation here is not blended; it takes the
-					// section's start waypoint rotation.
-					trackPos.currentRot = waypoints[trackPos.trackSectionIndex].eulerAngles;
+					// As in the forward move, the turn is blended by frac along the shorter way.
+					Vector3 newRot = waypoints[trackPos.trackSectionIndex].eulerAngles;
+					newRot.y += Mathf.DeltaAngle(newRot.y, waypoints[trackPos.trackSectionIndex+1].eulerAngles.y) * trackPos.trackSectionFrac;
+					trackPos.currentRot = newRot;
 				}
 			}
 		}
