@@ -29,8 +29,8 @@ public class Train : MonoBehaviour {
     {
         int numCoalCars = currentTrain.trainType.startCoalCars;
         // This skips the engine at index 0 and the numCoalCars cars after it, giving the first
-        // passenger carriage. It reads trainCarriages_station, so the station train must already
-        // have been built.
+        // passenger carriage. It reads the run's trainCarriages, where passengers board and leave,
+        // so the run's train must already have been built.
         return trainCarriages[numCoalCars+1].gameObject.transform;
     }
     #endregion
@@ -210,7 +210,7 @@ public class Train : MonoBehaviour {
 		int numCoalCars = currentTrain.trainType.startCoalCars; //acquire the CLsaveData trainType
 		int numCarriages = currentTrain.trainType.startCarriages + currentTrain.extraCarriages; //acquire the CLsaveData trainType
 		
-		createTrain (parent, enginePrefab, coalCarPrefab, numCoalCars, carriagePrefab, 6, moveForwardAmount);
+		createTrain (parent, enginePrefab, coalCarPrefab, numCoalCars, carriagePrefab, numCarriages, moveForwardAmount);
 	}
 
 	public void Reset(float moveForwardAmount) {
