@@ -21,6 +21,7 @@ public class VoxelExplosion : MonoBehaviour
   {
     public GameObject gameObject;
     public Vector3 direction;
+    public Vector3 startDirection;
     public float lifetime;
   }
   private particle[] particles;
@@ -54,6 +55,7 @@ public class VoxelExplosion : MonoBehaviour
       // deactivate it; we will activate it when we call activate
       p.gameObject.SetActive(false);
       p.direction = dir;
+      p.startDirection = dir;
       p.lifetime = Random.Range(minLifetime, maxLifetime);
       particles[i] = p;
     }
@@ -69,6 +71,9 @@ public class VoxelExplosion : MonoBehaviour
       particle p = particles[i];
       p.gameObject.transform.position = pos;
       p.gameObject.SetActive(true);
+      // a replay bursts outward again instead of keeping the gravity gathered by the last run
+      p.direction = p.startDirection;
+      particles[i] = p;
     }
     active = true;
     age = 0;
