@@ -20,8 +20,8 @@ public class CombineMeshes : MonoBehaviour
 
         Vector3 position = transform.position;
 
-        // Moving the parent to the origin makes each child's world matrix relative to the parent's
-        // position, so the combined mesh lines up once the position is restored.
+        // The parent waits at the origin while the matrices are taken. Each is taken relative to
+        // this object, so its position, rotation and scale are applied once, when it draws the mesh.
         transform.position = Vector3.zero;
 
         for (int i = 0; i < meshFilters.Length; i++)
@@ -36,7 +36,7 @@ public class CombineMeshes : MonoBehaviour
 
             combine[count].mesh = meshFilters[i].sharedMesh;
 
-            combine[count].transform = meshFilters[i].transform.localToWorldMatrix;
+            combine[count].transform = transform.worldToLocalMatrix * meshFilters[i].transform.localToWorldMatrix;
 
             // Merged sources are hidden; if this object is also a source, it is reactivated below.
             meshFilters[i].gameObject.SetActive(false);
@@ -48,8 +48,10 @@ public class CombineMeshes : MonoBehaviour
 
         transform.position = position;
 
+        // Skipped filters leave trailing slots with no mesh, so only the filled ones are combined.
+        System.Array.Resize(ref combine, count);
+
         transform.GetComponent<MeshFilter>().mesh = new Mesh();
-        // Unused slots in combine are left with a null mesh.
         transform.GetComponent<MeshFilter>().mesh.CombineMeshes(combine);
         transform.gameObject.SetActive(true);
     }

@@ -174,6 +174,24 @@ namespace UnityEngine
             }
         }
 
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                Matrix4x4 m = new Matrix4x4();
+                Vector3 o = InverseTransformPoint(Vector3.zero);
+                Vector3[] axes = { InverseTransformPoint(new Vector3(1f, 0f, 0f)) - o, InverseTransformPoint(new Vector3(0f, 1f, 0f)) - o, InverseTransformPoint(new Vector3(0f, 0f, 1f)) - o, o };
+                for (int c = 0; c < 4; c++)
+                {
+                    m[0, c] = axes[c].x;
+                    m[1, c] = axes[c].y;
+                    m[2, c] = axes[c].z;
+                }
+                m[3, 3] = 1f;
+                return m;
+            }
+        }
+
         static Vector3 Mul(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
 
         static Vector3 Div(Vector3 a, Vector3 b)
