@@ -47,11 +47,13 @@ public class GameUI_GameOverMission : MonoBehaviour
             } else {
               Game.GetInstance ().sencondComfirm.ShowSencondComfirm (IapAndroidData.IapAndroidLabel.renwuwuxian, (bool ret) => {
                 if (ret) {
-                  // After purchase, keep adding until all three slots are filled.
+                  // After purchase, keep adding until all three slots are filled or an add fails.
                   while (MissionsManager.Instance._activeMission.Count < 3) {
                     if (MissionsManager.Instance.OnAddActiveMission (false)) {
                       RefreshShow ();
                       Game.GetInstance ().PlaySound (addMissionClip);
+                    } else {
+                      break;
                     }
                   }
                 }
