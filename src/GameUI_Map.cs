@@ -256,6 +256,9 @@ else
         mainCamera.enabled = true;
         mapCamera.enabled = false;
         CancelInvoke();
+        // The cancelled steps would have ended the explore: Start follows the camera's map again.
+        isExplor = false;
+        moveEnd();
 
         // Empties mapList as the maps are destroyed so show() knows to rebuild them.
         while (mapList.Count > 0) {
@@ -268,7 +271,7 @@ else
     #region 解锁新地图
     void showUnlockDialog() {
       // Looks up the newly reached area; the dialog only shows when it unlocks passengers, and a
-      // train unlock alone shows no dialog.
+      // train unlock alone or nothing shows no dialog and gives Start back at once.
       MapUnlockData.MapUnlock mapUnlock = GameManager.GetInstance().mapUnlockData.mapunlockDatasDic[maxAreaMapId];
 
 		bool isTrainUnlock=false;
@@ -283,7 +286,7 @@ else
 			}
 		}
 
-		if(mapUnlock.GetNextUnlockLocalPassengers()!=null)
+		if(mapUnlock.GetNextUnlockLocalPassengers()!=null && mapUnlock.GetNextUnlockLocalPassengers().Length>0)
 		{
 			print("下一关有解析乘客");
 			isPassengerUnlock=true;
@@ -309,6 +312,10 @@ else
 					isExplor=false;
 				}, false
 				);
+		}else
+		{
+			startButton.SetActive(true);
+			isExplor=false;
 		}
     }
     #endregion

@@ -453,6 +453,35 @@ public class ShopTests : GameTest
 	}
 
 	[Fact]
+	public void MapGivesItsStartBackAfterAnExploreWithNoNewPassengersAndAfterClosingDuringOne()
+	{
+		Game game = StartPlayedOnce(save => {
+			CLsaveData_tw.Instance.unLockMaxGroundId = 1; // the next area, 2, brings neither a train nor passengers
+			MissionsManager.Instance.ClearProgressAndGetMapMissions();
+			CLsaveData_tw.Instance.SaveToPlayerPrefs();
+			save.AddMoney(500, true, false);
+		});
+		OpenTheMapWithItsMissionsDone();
+		Call("GameUI_Map.ExploreButtonOnClick");
+		HostStart.Wait(3f);
+		Assert.Equal(2, CLsaveData_tw.Instance.unLockMaxGroundId);
+		Assert.False(game.gameUI_dialogManager.IsDialogVisible()); // no "New passengers!"
+		Assert.True(game.gameUI_map.startButton.activeInHierarchy);
+
+		Call("GameUI_Map.CloseButtonOnClick");
+		OpenTheMapWithItsMissionsDone();
+		Call("GameUI_Map.ExploreButtonOnClick"); // area 3, closed before its clouds open
+		HostStart.Wait(0.3f);
+		Call("GameUI_Map.CloseButtonOnClick");
+		HostStart.Wait(2f);
+		OpenTheMapWithItsMissionsDone();
+		HostStart.Wait(1f);
+		Assert.Equal(3, CLsaveData_tw.Instance.unLockMaxGroundId);
+		Assert.True(game.gameUI_map.startButton.activeInHierarchy);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
 	public void ADebugMenuSaleShowsItsTimeOnTheStartScreenAndOutlivesTheNextStart()
 	{
 		Game game = StartPlayedOnce();
