@@ -92,6 +92,7 @@ public class GameUI_StartScreen : MonoBehaviour
             }
             else
             {
+                isOpen = false;
                 startOpenParent.SetActive(false);
             }
             // Game.canOpen must mirror isOpen on every path, since other screens read the flag
@@ -119,6 +120,7 @@ public class GameUI_StartScreen : MonoBehaviour
                 else
                 {
                     print("没有乘客，等到有乘客了再说吧");
+                    isOpen = false;
                     startOpenParent.SetActive(false);
                 }
                 Game.GetInstance().canOpen = this.isOpen;
@@ -161,6 +163,7 @@ public class GameUI_StartScreen : MonoBehaviour
                 }
                 else
                 {
+                    isOpen = false;
                     startOpenParent.SetActive(false);
                 }
                 Game.GetInstance().canOpen = this.isOpen;

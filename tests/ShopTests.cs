@@ -365,6 +365,26 @@ public class ShopTests : GameTest
 		Assert.Equal(100, Save.money);
 	}
 
+	[Fact]
+	public void StationShutsOnceItsWaitingPassengersAreSeenInTheAlbum()
+	{
+		Game game = StartPlayedOnce(save => save.IncrementPassengerTimesDroppedOff(0)); // never opened: no cooldown
+		Assert.True(game.canOpen);
+		Call("GameUI_StartScreen.OnAlbumButtonPressed");
+		HostStart.Frames(5);
+		UnityEngine.Object.FindObjectsOfType<GroundTypeInAlbum>().First(t => t.groundType.unlockID == 0).SelectGround(true);
+		HostStart.Frames(30);
+		Assert.True(Save.HaveSeenCharacterInAlbum(0));
+		Call("GameUI_Album.OnAlbumCloseButtonPressed");
+		HostStart.Frames(2);
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+
+		Assert.False(game.canOpen);
+		Call("GameUI_StartScreen.kaiMenYingye");
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
 	// ---- grounds screen ----
 
 	/// <summary>The grounds screen's panel of a ground (its first and last panels are the tutorial and coming-soon ones).</summary>
