@@ -132,7 +132,8 @@ public class GameUI_Album : MonoBehaviour
         {
             if (albumCharacter.ContainsKey(chas[i]))
             {
-            
+                // The open tab's own copy is the one looked up by ID while the tab shows.
+                albumCharacter[chas[i]] = curTabParent.transform.GetChild(i).gameObject;
                 int timesDroppedOffI = CLsaveData.GetInstance().GetPassengerTimesDroppedOff(chas[i]);
                 MeshRenderer characterMeshRenderer = albumCharacter[chas[i]].GetComponent<MeshRenderer>();
                 // Characters never dropped off are drawn with the hidden material, keeping their
@@ -193,8 +194,8 @@ public class GameUI_Album : MonoBehaviour
                     go.transform.GetChild(j).gameObject.layer = layer;
                 }
                 offset++;
-                // A character appearing in several maps keeps the first instance and its material
-                // as the one looked up by ID.
+                // A character appearing in several maps keeps the first instance's material; the
+                // instance looked up by ID is the open tab's, set as the tab opens.
                 if (!albumCharacter.ContainsKey(characterId))
                 {
                     albumCharacter.Add(characterId, go);
