@@ -17,12 +17,20 @@ public class MissionBar : MonoBehaviour {
 
     int curMissionLv;
     string format = string.Empty;
+    GameUI_GameOverMission gameOverMission;
+    System.Action onWatchAdDone;
     void Awake()
     {
-        Game.GetInstance().gameUI_gameOverMission.onWatchAdDone += delegate()
+        gameOverMission = Game.GetInstance().gameUI_gameOverMission;
+        onWatchAdDone = delegate()
         {
             rewardNum.text += "<color=#40F100FF>x2</color>";
         };
+        gameOverMission.onWatchAdDone += onWatchAdDone;
+    }
+    void OnDestroy()
+    {
+        gameOverMission.onWatchAdDone -= onWatchAdDone;
     }
     public void Show(MissionsData.Mission _mis, MissionBarStyle barStyle = MissionBarStyle.Defual)
     {
