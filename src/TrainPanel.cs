@@ -314,6 +314,8 @@ public class TrainPanel : MonoBehaviour
 				useContainer.SetActive(false);
 				detailsContainer.SetActive(true);
 
+				headerFuelIcon.enabled = true;
+				headerRepairIcon.enabled = true;
 				RepopulateHeader();
                 bg.enabled = false;
                 otherTrainCarriages.gameObject.SetActive(false);
