@@ -105,6 +105,7 @@ public class GameUI_Fruity : MonoBehaviour
     payoutsUI.SetActive (false);
 
     setInitialStatusText ();
+    spinButton.interactable = true;
 
     // play in animation
     fruityAnimator.SetBool ("onscreen", true);
@@ -527,6 +528,7 @@ public class GameUI_Fruity : MonoBehaviour
             } else {
               fruityAnimator.SetBool ("onscreen", false);
               startState (State.Stopped_WaitingToSpin);
+              spinButton.interactable = false; // no spin is left while it hides
             }
           }
         }
@@ -602,6 +604,7 @@ public class GameUI_Fruity : MonoBehaviour
             } else {
               fruityAnimator.SetBool ("onscreen", false);
               startState (State.Stopped_WaitingToSpin);
+              spinButton.interactable = false; // no spin is left while it hides
             }
           }
         }
