@@ -22,7 +22,7 @@ public class GameUI_Pause : MonoBehaviour
         {
             if (i >= missionsBar.Length)
             {
-                return;
+                break;
             }
             missionsBar[i].gameObject.SetActive(true);
             missionsBar[i].Show(_list[i]);
