@@ -135,8 +135,8 @@ public class GameUI_Store : MonoBehaviour
 		if(!this.enabled)
 			return;
 		
-		// stateAge grows every call, but setState does not reset it, so after the first 0.5 s
-		// every delay check in the switch already passes.
+		// stateAge grows every call and setState resets it, so each delay check counts from the
+		// state's start.
 		stateAge += GameManager.GetInstance().GetUIDeltaTime();
 
 		// These flags are fixed locals, so only NotInitialised to Active and Restoring to Active
@@ -221,6 +221,7 @@ public class GameUI_Store : MonoBehaviour
 			return;
 		
 		state = newState;
+		stateAge = 0.0f;
 		
 		switch(state)
 		{
