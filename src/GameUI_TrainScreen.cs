@@ -177,7 +177,7 @@ public class GameUI_TrainScreen : MonoBehaviour
 				}
 				else
 				{
-					rectTransform.anchoredPosition = new Vector2(0.0f, -(offsetY - 10.0f));
+					rectTransform.anchoredPosition = new Vector2(0.0f, -(offsetY + 10.0f));
 
                     print("rectTransform.sizeDelta.y = " +rectTransform.sizeDelta.y);
 
