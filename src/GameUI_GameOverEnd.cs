@@ -488,14 +488,12 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 			}
 			
 			if (Game.GetInstance().gameStateAgeCrossedThreshold(t9)) {				
-				// The popup chain runs once per game, and tutorial games are marked first. Whether
-				// or not the rating dialog or a tip appears, the flag ends up true.
+				// The popup chain runs once per game; a tutorial game is only marked, with no rating
+				// dialog or tip. Whether or not one appears, the flag ends up true.
 				if (!gameOverHaveSeenPopup) {
 					if (Game.GetInstance().isTutorial) {
 						gameOverHaveSeenPopup = true;
-					}
-					
-					if (Game.GetInstance().TryToShowRatingDialog()) {				
+					} else if (Game.GetInstance().TryToShowRatingDialog()) {				
 						gameOverHaveSeenPopup = true;
 
 					} else if (Game.GetInstance().TryToShowTip()) {				
