@@ -188,10 +188,10 @@ else
 				cloudCtrl.SetCloudActive(true);
 			}
 
-            // One map per frame; a map is added to mapList only after its frame, so mapList.Count
-            // lags during creation.
-            yield return 1;
+            // One map per frame; a map is added to mapList as it is made, so a close in the
+            // middle destroys it.
             mapList.Add(mapClone);
+            yield return 1;
         }
     }
 
@@ -256,6 +256,7 @@ else
         mainCamera.enabled = true;
         mapCamera.enabled = false;
         CancelInvoke();
+        StopAllCoroutines(); // maps still being created
         // The cancelled steps would have ended the explore: Start follows the camera's map again.
         isExplor = false;
         moveEnd();
