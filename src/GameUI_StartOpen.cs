@@ -457,6 +457,7 @@ public class GameUI_StartOpen : MonoBehaviour
     private void backAnimComplete()
     {
         stationCamera.enabled = false;
+        StopAllCoroutines(); // the counting and building of an opening cut short
 
         if (Game.GetInstance().gameState == Game.e_gameState.StartOpen)
         {
