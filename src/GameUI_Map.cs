@@ -188,10 +188,10 @@ else
 				cloudCtrl.SetCloudActive(true);
 			}
 
-            // One map per frame; a map is added to mapList only after its frame, so mapList.Count
-            // lags during creation.
-            yield return 1;
+            // One map per frame; a map is added to mapList as it is made, so a close in the
+            // middle destroys it.
             mapList.Add(mapClone);
+            yield return 1;
         }
     }
 
@@ -256,6 +256,10 @@ else
         mainCamera.enabled = true;
         mapCamera.enabled = false;
         CancelInvoke();
+        StopAllCoroutines(); // maps still being created
+        // The cancelled steps would have ended the explore: Start follows the camera's map again.
+        isExplor = false;
+        moveEnd();
 
         // Empties mapList as the maps are destroyed so show() knows to rebuild them.
         while (mapList.Count > 0) {
@@ -268,7 +272,7 @@ else
     #region 解锁新地图
     void showUnlockDialog() {
       // Looks up the newly reached area; the dialog only shows when it unlocks passengers, and a
-      // train unlock alone shows no dialog.
+      // train unlock alone or nothing shows no dialog and gives Start back at once.
       MapUnlockData.MapUnlock mapUnlock = GameManager.GetInstance().mapUnlockData.mapunlockDatasDic[maxAreaMapId];
 
 		bool isTrainUnlock=false;
@@ -283,7 +287,7 @@ else
 			}
 		}
 
-		if(mapUnlock.GetNextUnlockLocalPassengers()!=null)
+		if(mapUnlock.GetNextUnlockLocalPassengers()!=null && mapUnlock.GetNextUnlockLocalPassengers().Length>0)
 		{
 			print("下一关有解析乘客");
 			isPassengerUnlock=true;
@@ -309,6 +313,10 @@ else
 					isExplor=false;
 				}, false
 				);
+		}else
+		{
+			startButton.SetActive(true);
+			isExplor=false;
 		}
     }
     #endregion

@@ -386,6 +386,26 @@ public class ShopTests : GameTest
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
+	[Fact]
+	public void StationShutsOnceItsWaitingPassengersAreSeenInTheAlbum()
+	{
+		Game game = StartPlayedOnce(save => save.IncrementPassengerTimesDroppedOff(0)); // never opened: no cooldown
+		Assert.True(game.canOpen);
+		Call("GameUI_StartScreen.OnAlbumButtonPressed");
+		HostStart.Frames(5);
+		UnityEngine.Object.FindObjectsOfType<GroundTypeInAlbum>().First(t => t.groundType.unlockID == 0).SelectGround(true);
+		HostStart.Frames(30);
+		Assert.True(Save.HaveSeenCharacterInAlbum(0));
+		Call("GameUI_Album.OnAlbumCloseButtonPressed");
+		HostStart.Frames(2);
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+
+		Assert.False(game.canOpen);
+		Call("GameUI_StartScreen.kaiMenYingye");
+		Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
 	// ---- grounds screen ----
 
 	/// <summary>The grounds screen's panel of a ground (its first and last panels are the tutorial and coming-soon ones).</summary>
@@ -474,6 +494,35 @@ public class ShopTests : GameTest
 			Assert.Equal(Game.e_gameState.StartScreen, game.gameState);
 		}
 		Assert.Equal(4, CLsaveData_tw.Instance.unLockMaxGroundId);
+		Assert.Empty(EngineLoop.Exceptions);
+	}
+
+	[Fact]
+	public void MapGivesItsStartBackAfterAnExploreWithNoNewPassengersAndAfterClosingDuringOne()
+	{
+		Game game = StartPlayedOnce(save => {
+			CLsaveData_tw.Instance.unLockMaxGroundId = 1; // the next area, 2, brings neither a train nor passengers
+			MissionsManager.Instance.ClearProgressAndGetMapMissions();
+			CLsaveData_tw.Instance.SaveToPlayerPrefs();
+			save.AddMoney(500, true, false);
+		});
+		OpenTheMapWithItsMissionsDone();
+		Call("GameUI_Map.ExploreButtonOnClick");
+		HostStart.Wait(3f);
+		Assert.Equal(2, CLsaveData_tw.Instance.unLockMaxGroundId);
+		Assert.False(game.gameUI_dialogManager.IsDialogVisible()); // no "New passengers!"
+		Assert.True(game.gameUI_map.startButton.activeInHierarchy);
+
+		Call("GameUI_Map.CloseButtonOnClick");
+		OpenTheMapWithItsMissionsDone();
+		Call("GameUI_Map.ExploreButtonOnClick"); // area 3, closed before its clouds open
+		HostStart.Wait(0.3f);
+		Call("GameUI_Map.CloseButtonOnClick");
+		HostStart.Wait(2f);
+		OpenTheMapWithItsMissionsDone();
+		HostStart.Wait(1f);
+		Assert.Equal(3, CLsaveData_tw.Instance.unLockMaxGroundId);
+		Assert.True(game.gameUI_map.startButton.activeInHierarchy);
 		Assert.Empty(EngineLoop.Exceptions);
 	}
 
