@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Application, Screen, SystemInfo and Debug (to standard output), the RuntimePlatform,
 // SystemLanguage and NetworkReachability enums, and the SerializeField, HideInInspector and RequireComponent
-// attributes. The device is an Android phone of 1080x1920 at 320 dpi, in English, online.
+// attributes. The device is an Android phone of 1080x1920 at 320 dpi, in English, online; the build is a release
+// (not a development) build.
 using System;
 using System.Globalization;
 using System.IO;
