@@ -156,40 +156,23 @@ namespace UnityEngine
             if (direction != Vector3.zero) rotation = Quaternion.LookRotation(direction);
         }
 
-        public Matrix4x4 localToWorldMatrix
-        {
-            get
-            {
-                Matrix4x4 m = new Matrix4x4();
-                Vector3 o = position;
-                Vector3[] axes = { TransformPoint(new Vector3(1f, 0f, 0f)) - o, TransformPoint(new Vector3(0f, 1f, 0f)) - o, TransformPoint(new Vector3(0f, 0f, 1f)) - o, o };
-                for (int c = 0; c < 4; c++)
-                {
-                    m[0, c] = axes[c].x;
-                    m[1, c] = axes[c].y;
-                    m[2, c] = axes[c].z;
-                }
-                m[3, 3] = 1f;
-                return m;
-            }
-        }
+        public Matrix4x4 localToWorldMatrix { get { return Affine(TransformPoint, position); } }
 
-        public Matrix4x4 worldToLocalMatrix
+        public Matrix4x4 worldToLocalMatrix { get { return Affine(InverseTransformPoint, InverseTransformPoint(Vector3.zero)); } }
+
+        // The matrix of an affine map, from where it takes the unit axes and the origin (o).
+        static Matrix4x4 Affine(System.Func<Vector3, Vector3> point, Vector3 o)
         {
-            get
+            Matrix4x4 m = new Matrix4x4();
+            Vector3[] axes = { point(new Vector3(1f, 0f, 0f)) - o, point(new Vector3(0f, 1f, 0f)) - o, point(new Vector3(0f, 0f, 1f)) - o, o };
+            for (int c = 0; c < 4; c++)
             {
-                Matrix4x4 m = new Matrix4x4();
-                Vector3 o = InverseTransformPoint(Vector3.zero);
-                Vector3[] axes = { InverseTransformPoint(new Vector3(1f, 0f, 0f)) - o, InverseTransformPoint(new Vector3(0f, 1f, 0f)) - o, InverseTransformPoint(new Vector3(0f, 0f, 1f)) - o, o };
-                for (int c = 0; c < 4; c++)
-                {
-                    m[0, c] = axes[c].x;
-                    m[1, c] = axes[c].y;
-                    m[2, c] = axes[c].z;
-                }
-                m[3, 3] = 1f;
-                return m;
+                m[0, c] = axes[c].x;
+                m[1, c] = axes[c].y;
+                m[2, c] = axes[c].z;
             }
+            m[3, 3] = 1f;
+            return m;
         }
 
         static Vector3 Mul(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
