@@ -27,48 +27,48 @@ public class Banner : MonoBehaviour
 	public void SetNumber(int number)
 	{
 		Transform nextLocator = base.GetComponent<BannerLocator>().NextLocator;
-		string text = number.ToString();
-		for (int i = 0; i < text.Length; i++)
+		string digits = number.ToString();
+		for (int i = 0; i < digits.Length; i++)
 		{
-			GameObject prefab_ = this.prefab_0;
-			switch (text[i])
+			GameObject digitPrefab = this.prefab_0;
+			switch (digits[i])
 			{
 			case '0':
-				prefab_ = this.prefab_0;
+				digitPrefab = this.prefab_0;
 				break;
 			case '1':
-				prefab_ = this.prefab_1;
+				digitPrefab = this.prefab_1;
 				break;
 			case '2':
-				prefab_ = this.prefab_2;
+				digitPrefab = this.prefab_2;
 				break;
 			case '3':
-				prefab_ = this.prefab_3;
+				digitPrefab = this.prefab_3;
 				break;
 			case '4':
-				prefab_ = this.prefab_4;
+				digitPrefab = this.prefab_4;
 				break;
 			case '5':
-				prefab_ = this.prefab_5;
+				digitPrefab = this.prefab_5;
 				break;
 			case '6':
-				prefab_ = this.prefab_6;
+				digitPrefab = this.prefab_6;
 				break;
 			case '7':
-				prefab_ = this.prefab_7;
+				digitPrefab = this.prefab_7;
 				break;
 			case '8':
-				prefab_ = this.prefab_8;
+				digitPrefab = this.prefab_8;
 				break;
 			case '9':
-				prefab_ = this.prefab_9;
+				digitPrefab = this.prefab_9;
 				break;
 			}
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(prefab_);
-			gameObject.transform.SetParent(nextLocator, false);
-			nextLocator = gameObject.GetComponent<BannerLocator>().NextLocator;
+			GameObject digit = UnityEngine.Object.Instantiate<GameObject>(digitPrefab);
+			digit.transform.SetParent(nextLocator, false);
+			nextLocator = digit.GetComponent<BannerLocator>().NextLocator;
 		}
-		GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this.prefab_end);
-		gameObject2.transform.SetParent(nextLocator, false);
+		GameObject end = UnityEngine.Object.Instantiate<GameObject>(this.prefab_end);
+		end.transform.SetParent(nextLocator, false);
 	}
 }
