@@ -42,8 +42,8 @@ public class AdLibaoManager
         int randomProbability = Random.Range(-lbjl_probability, lbjl_probability);
         double totalProbability = (randomProbability / 100f);
         // Example: value 100, offset -15 gives -15, so the bundle holds 85.
-        int value = System.Convert.ToInt32(lbjl_value * totalProbability);
-        libao.value = lbjl_value + value;
+        int valueOffset = System.Convert.ToInt32(lbjl_value * totalProbability);
+        libao.value = lbjl_value + valueOffset;
 
         return libao;
     }
