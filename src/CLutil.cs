@@ -62,18 +62,18 @@ public class CLutil  {
 
   	public static string Format_HHMMSS(int totalSeconds){
 		if(totalSeconds >= 3600){
-			int num = totalSeconds/3600;
+			int hours = totalSeconds/3600;
 			// Example: 3725 seconds gives 01, 02, 05.
-			int num2 = (totalSeconds/60)%60;
-			int num3 = totalSeconds%60;
+			int minutes = (totalSeconds/60)%60;
+			int seconds = totalSeconds%60;
 			
-			return num.ToString("00") + "小时" + num2.ToString("00") + "分" + num3.ToString("00") + "秒";
+			return hours.ToString("00") + "小时" + minutes.ToString("00") + "分" + seconds.ToString("00") + "秒";
 		}
 		else{
-			int num = totalSeconds/60;
-			int num2 = totalSeconds%60;
+			int minutes = totalSeconds/60;
+			int seconds = totalSeconds%60;
 			
-			return num.ToString("00") + "分" + num2.ToString("00") + "秒";
+			return minutes.ToString("00") + "分" + seconds.ToString("00") + "秒";
 		}
 	}
 
@@ -83,14 +83,14 @@ public class CLutil  {
 		// hours because only Hours is used.
 		TimeSpan realTime = new TimeSpan(0,0,MissionsManager.Instance.GetRefreshTime());
 
-		return String.Format(SmartLocalization.LanguageManager.Instance.GetTextValue("Station.Time"),Convert.ToInt32(realTime.Hours).ToString(),realTime.Minutes,realTime.Seconds);
+		return String.Format(SmartLocalization.LanguageManager.Instance.GetTextValue("Station.Time"),realTime.Hours.ToString(),realTime.Minutes,realTime.Seconds);
 	}
 	
 	public static string Format_HHMM(int totalSeconds){
-		int num = totalSeconds/3600;
-		int num2 = (totalSeconds/60)%60;
+		int hours = totalSeconds/3600;
+		int minutes = (totalSeconds/60)%60;
 		
-		return num.ToString("00") + "小时" + num2.ToString("00") + "分";
+		return hours.ToString("00") + "小时" + minutes.ToString("00") + "分";
 	}
 
 	public static string GetHierarchyPath(GameObject gameObject){
