@@ -129,14 +129,14 @@ public class CLadManager : MonoBehaviour
 
 	public bool ShowAd(CLadManager.e_adLocation location, CLadManager.AdResultAction _successCallback, CLadManager.AdResultAction _skipCallback, CLadManager.AdResultAction _failCallback)
 	{
-		bool flag = false;
-		for (int i = 0; i < this.adProviders.Count && !flag; i++)
+		bool adShown = false;
+		for (int i = 0; i < this.adProviders.Count && !adShown; i++)
 		{
 			CLadManager.e_adProvider adProvider = this.adProviders[this.nextAdProviderIndex];
 			this.nextAdProviderIndex = (this.nextAdProviderIndex + 1) % this.adProviders.Count;
 			if (this.isAdReady(adProvider, location))
 			{
-				flag = true;
+				adShown = true;
 				this.successCallback = _successCallback;
 				this.skipCallback = _skipCallback;
 				this.failCallback = _failCallback;
@@ -155,7 +155,7 @@ public class CLadManager : MonoBehaviour
 				}
 			}
 		}
-		return flag;
+		return adShown;
 	}
 
 	private void clearCallbacks()
