@@ -16,12 +16,12 @@ public class MapMissionData : MonoBehaviour
     private void Awake()
     {
         JSONObject json = LoadManager.GetGamedata(DataType.mapmission);
-        List<JSONObject> arry = json.GetListValue();
-        mapMissionaTypes = new MapMission[arry.Count];
-        for (int i = 0; i < arry.Count; ++i)
+        List<JSONObject> jsonList = json.GetListValue();
+        mapMissionaTypes = new MapMission[jsonList.Count];
+        for (int i = 0; i < jsonList.Count; ++i)
         {
             mapMissionaTypes[i] = new MapMission();
-            mapMissionaTypes[i].DeserializeData(arry[i]);
+            mapMissionaTypes[i].DeserializeData(jsonList[i]);
             // A repeated id in the table throws here.
             mapMissionaTypesDic.Add(mapMissionaTypes[i].id, mapMissionaTypes[i]);
         }

@@ -19,12 +19,12 @@ public class MapUnlockData : MonoBehaviour
     private void Awake()
     {
         JSONObject json = LoadManager.GetGamedata(DataType.mapunlock);
-        List<JSONObject> arry = json.GetListValue();
-        mapunlockDatas = new MapUnlock[arry.Count];
-        for (int i = 0; i < arry.Count; ++i)
+        List<JSONObject> jsonList = json.GetListValue();
+        mapunlockDatas = new MapUnlock[jsonList.Count];
+        for (int i = 0; i < jsonList.Count; ++i)
         {
             mapunlockDatas[i] = new MapUnlock();
-            mapunlockDatas[i].DeserializeData(arry[i]);
+            mapunlockDatas[i].DeserializeData(jsonList[i]);
             mapunlockDatasDic.Add(mapunlockDatas[i].id, mapunlockDatas[i]);
         }
     }
@@ -147,12 +147,12 @@ public class MapUnlockData : MonoBehaviour
             unlockCost = int.Parse(json.GetString("unlockCost", string.Empty));
 
             //任务条件数组      
-            JSONObject array = json.GetValue("Requirement Number");
-            List<JSONObject> arry = array.GetListValue();
-            missionRequirements = new int[arry.Count][];
-            for (int i = 0; i < arry.Count; ++i)
+            JSONObject requirementArry = json.GetValue("Requirement Number");
+            List<JSONObject> requirementList = requirementArry.GetListValue();
+            missionRequirements = new int[requirementList.Count][];
+            for (int i = 0; i < requirementList.Count; ++i)
             {
-                missionRequirements[i] = arry[i].GetListInt().ToArray();
+                missionRequirements[i] = requirementList[i].GetListInt().ToArray();
             }
 
             JSONObject unlockArry = json.GetValue("unlock");

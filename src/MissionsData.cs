@@ -21,12 +21,12 @@ public class MissionsData : MonoBehaviour
     private void Awake()
     {
         JSONObject json = LoadManager.GetGamedata(DataType.mission);
-        List<JSONObject> arry = json.GetListValue();
-        missionTypes = new Mission[arry.Count];
-        for (int i = 0; i < arry.Count; ++i)
+        List<JSONObject> jsonList = json.GetListValue();
+        missionTypes = new Mission[jsonList.Count];
+        for (int i = 0; i < jsonList.Count; ++i)
         {
             missionTypes[i] = new Mission();
-            missionTypes[i].DeserializeData(arry[i]);
+            missionTypes[i].DeserializeData(jsonList[i]);
             missionDic.Add(missionTypes[i].id, missionTypes[i]);
         }
     }
@@ -86,11 +86,11 @@ public class MissionsData : MonoBehaviour
             // must have at least two elements, [condition, target].
             if (json.HasValue("condition"))
             {
-                List<int> arry = json.GetValue("condition").GetListInt();
+                List<int> conditionValues = json.GetValue("condition").GetListInt();
 
                 condition = new Condition();
-                condition.condition = (MissionsCondition)arry[0];
-                condition.target = arry[1];
+                condition.condition = (MissionsCondition)conditionValues[0];
+                condition.target = conditionValues[1];
             }
 
             // targeList and rewardList are required; a row without them fails here.
@@ -104,24 +104,24 @@ public class MissionsData : MonoBehaviour
         /// <returns></returns>
         public object GetConditionData()
         {
-            object con = null;
+            object conditionData = null;
             // Condition None and any other unlisted value leave the result null.
             switch (condition.condition)
             {
                 case MissionsCondition.Train:
                     TrainTypes trainTypes = GameManager.GetInstance().trainTypes;
-                    con = trainTypes.GetTrainTypeByItemId(condition.target);
+                    conditionData = trainTypes.GetTrainTypeByItemId(condition.target);
                     break;
                 case MissionsCondition.Ground:
-                    con = Game.GetInstance().groundData.GetGroundType(condition.target);
+                    conditionData = Game.GetInstance().groundData.GetGroundType(condition.target);
                     break;
                 case MissionsCondition.Character:
                     // Here target is used as an array index, unlike Train, which is looked up by
                     // item id.
-                    con = GameManager.GetInstance().characterTypes.characterTypes[condition.target];
+                    conditionData = GameManager.GetInstance().characterTypes.characterTypes[condition.target];
                     break;
             }
-            return con;
+            return conditionData;
         }
 
         /// <summary>
@@ -130,26 +130,26 @@ public class MissionsData : MonoBehaviour
         /// <returns></returns>
         public string GetConditionDescribe()
         {
-            string texts = string.Empty;
-            object obj = GetConditionData();
+            string conditionNameKey = string.Empty;
+            object conditionData = GetConditionData();
 
-            // For condition None, texts stays empty, and the text lookup gets an empty key. For
+            // For condition None, the key stays empty, and the text lookup gets an empty key. For
             // the other conditions, a null lookup result throws on member access.
             switch (condition.condition)
             {
                 case MissionsCondition.Train:
-                    texts = (obj as TrainTypes.TrainType).trainNameKey;
+                    conditionNameKey = (conditionData as TrainTypes.TrainType).trainNameKey;
                     break;
                 case MissionsCondition.Ground:
-                    texts = (obj as GroundData.GroundType).nameKey;
+                    conditionNameKey = (conditionData as GroundData.GroundType).nameKey;
                     break;
                 case MissionsCondition.Character:
-                    texts = (obj as CharacterTypes.CharacterType).nameKey;
+                    conditionNameKey = (conditionData as CharacterTypes.CharacterType).nameKey;
                     break;
 
             }
 
-            return LanguageManager.Instance.GetTextValue(texts);
+            return LanguageManager.Instance.GetTextValue(conditionNameKey);
         }
     }
 
