@@ -46,13 +46,13 @@ public class MissionsManager : MonoBehaviour
     {
       OnRefreshData ();
       // Iterates a copy of the saved map so the lookup loop sees a fixed set of entries.
-      var d = new Dictionary<int, float> (CLsaveData_tw.Instance.activeMissions);
+      var missionProgress = new Dictionary<int, float> (CLsaveData_tw.Instance.activeMissions);
       lastTotalDistanceNum = 0f;
       // Restores the carried-over distance for a Total-type distance mission, because
       // MissionGather adds the run's distance onto this base rather than accumulating it.
-      foreach (var v in d)
-        if (_missionsData.GetMissionById (v.Key).missionType == MissionsData.MissionsType.DistanceNum && _missionsData.GetMissionById (v.Key).statisticsType == MissionsData.StatisticsType.Total)
-          lastTotalDistanceNum = v.Value;
+      foreach (var entry in missionProgress)
+        if (_missionsData.GetMissionById (entry.Key).missionType == MissionsData.MissionsType.DistanceNum && _missionsData.GetMissionById (entry.Key).statisticsType == MissionsData.StatisticsType.Total)
+          lastTotalDistanceNum = entry.Value;
     }
 
     private void Update ()
@@ -67,9 +67,9 @@ public class MissionsManager : MonoBehaviour
     {
       _activeMission.Clear ();
       _curMissionLv = CLsaveData_tw.Instance.curMissionLv;
-      Dictionary<int, float> d = CLsaveData_tw.Instance.activeMissions;
-      foreach (var v in d)
-        _activeMission.Add (_missionsData.GetMissionById (v.Key));
+      Dictionary<int, float> missionProgress = CLsaveData_tw.Instance.activeMissions;
+      foreach (var entry in missionProgress)
+        _activeMission.Add (_missionsData.GetMissionById (entry.Key));
     }
 
     /// <summary>
@@ -91,12 +91,12 @@ public class MissionsManager : MonoBehaviour
         if (!loop && m.condition.condition != MissionsData.MissionsCondition.None)
           switch (m.condition.condition) {
           case MissionsData.MissionsCondition.Train:
-            TrainTypes.TrainType v = GameManager.GetInstance ().trainTypes.trainTypesDic [m.condition.target];
-            loop = !v.UnlockState ();
+            TrainTypes.TrainType trainType = GameManager.GetInstance ().trainTypes.trainTypesDic [m.condition.target];
+            loop = !trainType.UnlockState ();
             break;
           case MissionsData.MissionsCondition.Ground:
-            GroundData.GroundType v1 = GameManager.GetInstance ().groundData.groundTypesDic [m.condition.target];
-            loop = !v1.IsUnlocked ();
+            GroundData.GroundType groundType = GameManager.GetInstance ().groundData.groundTypesDic [m.condition.target];
+            loop = !groundType.IsUnlocked ();
             break;
           case MissionsData.MissionsCondition.Character:
             loop = !(GameManager.GetInstance ().characterTypes.GetCharcterIdToCharacterPair (m.condition.target) == GameManager.GetInstance ().characterTypes.GetCharcterIdToCharacterPair (CLsaveData.GetInstance ().trySelectCharaterId));
@@ -128,18 +128,18 @@ public class MissionsManager : MonoBehaviour
     {
       // Seconds left until the next automatic mission, clamped to 0 and just under one day; for
       // example 7200 minus 1800 elapsed gives 5400.
-      int f = CLutil.GetCurrentTimestamp () - CLsaveData_tw.Instance.missionRefreshTime;
-      return Mathf.Clamp (addMissionTime - f, 0, 24 * 60 * 60 - 60);
+      int elapsed = CLutil.GetCurrentTimestamp () - CLsaveData_tw.Instance.missionRefreshTime;
+      return Mathf.Clamp (addMissionTime - elapsed, 0, 24 * 60 * 60 - 60);
     }
 
     public int GetAutoAddMissionNum ()
     {
       // Number of whole refresh periods elapsed; 15000 seconds since the last refresh gives 15000
       // / 7200 = 2 missions due.
-      int f = CLutil.GetCurrentTimestamp () - CLsaveData_tw.Instance.missionRefreshTime;
-      if (addMissionTime > f)
+      int elapsed = CLutil.GetCurrentTimestamp () - CLsaveData_tw.Instance.missionRefreshTime;
+      if (addMissionTime > elapsed)
         return 0;
-      return f / addMissionTime;
+      return elapsed / addMissionTime;
     }
 
     /// <summary>
@@ -149,15 +149,15 @@ public class MissionsManager : MonoBehaviour
     {
       // Per-run missions that are not finished restart at 0 each game, while -100 marks a finished
       // mission and is kept so it can still be rewarded.
-      Dictionary<int, float> d = new Dictionary<int, float> (CLsaveData_tw.Instance.activeMissions);
+      Dictionary<int, float> missionProgress = new Dictionary<int, float> (CLsaveData_tw.Instance.activeMissions);
       lastTotalDistanceNum = 0f;
-      foreach (var v in d) {
-        if (v.Value != -100 && _missionsData.GetMissionById (v.Key).statisticsType == MissionsData.StatisticsType.Single) {
-          CLsaveData_tw.Instance.activeMissions [v.Key] = 0;
+      foreach (var entry in missionProgress) {
+        if (entry.Value != -100 && _missionsData.GetMissionById (entry.Key).statisticsType == MissionsData.StatisticsType.Single) {
+          CLsaveData_tw.Instance.activeMissions [entry.Key] = 0;
         }
         // Snapshot the Total distance progress so the next run's distance is added onto it.
-        if (_missionsData.GetMissionById (v.Key).missionType == MissionsData.MissionsType.DistanceNum && _missionsData.GetMissionById (v.Key).statisticsType == MissionsData.StatisticsType.Total)
-          lastTotalDistanceNum = v.Value;
+        if (_missionsData.GetMissionById (entry.Key).missionType == MissionsData.MissionsType.DistanceNum && _missionsData.GetMissionById (entry.Key).statisticsType == MissionsData.StatisticsType.Total)
+          lastTotalDistanceNum = entry.Value;
       }
     }
 
@@ -168,19 +168,19 @@ public class MissionsManager : MonoBehaviour
 
     private List<MapMissionData.MapMission> GetSelectTypeMission (MapMissionData.MapMissionsType mType)
     {
-      Dictionary<int, float> list = CLsaveData_tw.Instance.mapMissions;
-      List<MapMissionData.MapMission> l = new List<MapMissionData.MapMission> ();
+      Dictionary<int, float> mapMissions = CLsaveData_tw.Instance.mapMissions;
+      List<MapMissionData.MapMission> missions = new List<MapMissionData.MapMission> ();
       // None means every map mission currently held, regardless of type.
       if (mType == MapMissionData.MapMissionsType.None) {
-        foreach (var id in list)
-          l.Add (_mapMissionData.mapMissionaTypesDic [id.Key]);
-        return l;
+        foreach (var entry in mapMissions)
+          missions.Add (_mapMissionData.mapMissionaTypesDic [entry.Key]);
+        return missions;
       } else {
-        foreach (var id in list)
-          if (_mapMissionData.mapMissionaTypesDic [id.Key].mmType == mType)
-            l.Add (_mapMissionData.mapMissionaTypesDic [id.Key]);
+        foreach (var entry in mapMissions)
+          if (_mapMissionData.mapMissionaTypesDic [entry.Key].mmType == mType)
+            missions.Add (_mapMissionData.mapMissionaTypesDic [entry.Key]);
       }
-      return l;
+      return missions;
     }
 
     /// <summary>
@@ -189,15 +189,15 @@ public class MissionsManager : MonoBehaviour
     /// </summary>
     public bool IsMisssionComplete (int id = -1)
     {
-      Dictionary<int, float> d = CLsaveData_tw.Instance.activeMissions;
+      Dictionary<int, float> missionProgress = CLsaveData_tw.Instance.activeMissions;
       if (id != -1) {
-        if (d.ContainsKey (id))
-          return d [id] == -100;
+        if (missionProgress.ContainsKey (id))
+          return missionProgress [id] == -100;
         else
           return false;
       } else {
-        foreach (var v in d)
-          if (v.Value == -100)
+        foreach (var entry in missionProgress)
+          if (entry.Value == -100)
             return true;
       }
       return false;
@@ -207,20 +207,20 @@ public class MissionsManager : MonoBehaviour
     {
       // Iterates a copy because finished entries may be removed from the saved map inside the
       // loop.
-      Dictionary<int, float> d = new Dictionary<int, float> (CLsaveData_tw.Instance.activeMissions);
+      Dictionary<int, float> missionProgress = new Dictionary<int, float> (CLsaveData_tw.Instance.activeMissions);
       _curMissionLv = CLsaveData_tw.Instance.curMissionLv;
-      foreach (var v in d)
-        if (v.Value == -100) {
+      foreach (var entry in missionProgress)
+        if (entry.Value == -100) {
           if (isGetReward) {
             // The reward is picked by the current mission level, so rewardList needs an entry for
             // every level.
-            CLsaveData.GetInstance ().AddMoney (_missionsData.GetMissionById (v.Key).rewardList [_curMissionLv], true, false);
+            CLsaveData.GetInstance ().AddMoney (_missionsData.GetMissionById (entry.Key).rewardList [_curMissionLv], true, false);
           }
           if (isCompleteRemove) {
             // Freeing a slot from a full set of three starts the refresh countdown from now.
             if (CLsaveData_tw.Instance.activeMissions.Count == 3)
               CLsaveData_tw.Instance.missionRefreshTime = CLutil.GetCurrentTimestamp ();
-            CLsaveData_tw.Instance.activeMissions.Remove (v.Key);
+            CLsaveData_tw.Instance.activeMissions.Remove (entry.Key);
             CLsaveData_tw.Instance.SaveToPlayerPrefs ();
             MissionGather (MapMissionData.MapMissionsType.DoneMissions, 1);
           }
@@ -259,8 +259,8 @@ public class MissionsManager : MonoBehaviour
       // Progress is counted only while the start screen buttons are meant to be shown.
       if (!CLsaveData.GetInstance ().ShouldShowStartScreenButtons ())
         return;
-      List<MissionsData.Mission> list = GetSelectTypeMission (mt);
-      foreach (var m in list) {
+      List<MissionsData.Mission> missions = GetSelectTypeMission (mt);
+      foreach (var m in missions) {
         // A finished or condition-failing mission ends the whole loop with return, so later
         // missions of the same type are not counted this call.
         if (CLsaveData_tw.Instance.activeMissions [m.id] == -100f)
@@ -303,7 +303,7 @@ public class MissionsManager : MonoBehaviour
     /// <param name="num">Number.</param>
     public void MissionGather (MapMissionData.MapMissionsType mt = MapMissionData.MapMissionsType.None, int num = 1)
     {
-      Dictionary<int, float> list = CLsaveData_tw.Instance.mapMissions;
+      Dictionary<int, float> mapMissions = CLsaveData_tw.Instance.mapMissions;
       List<MapMissionData.MapMission> listbyType = GetSelectTypeMission (mt);
       foreach (var m in listbyType) {
         var currentMapUnlockData = _mapUnlockData.mapunlockDatasDic [CLsaveData_tw.Instance.unLockMaxGroundId];
