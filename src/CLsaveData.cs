@@ -890,13 +890,13 @@ public class CLsaveData : MonoBehaviour {
 
 	public int GetLevelUpNumAllTrain()
 	{
-		int num = 0;
+		int extraCarriageCount = 0;
 		foreach (var trainDetail in ownedTrains)
 		{
 			// Sums extra carriages across all owned trains. Start carriages are not included.
-			num = num + trainDetail.extraCarriages;
+			extraCarriageCount = extraCarriageCount + trainDetail.extraCarriages;
 		}
-		return num;
+		return extraCarriageCount;
 	}
 
 	public OwnedTrain GetOwnedTrain( TrainTypes.TrainType trainType )
@@ -1476,28 +1476,28 @@ public class CLsaveData : MonoBehaviour {
 			totalGamesPlayed >= kMinGamesPlayedForFlashSale &&
 			numGamesSinceLastSeenFlashSale >= kMinGamesPlayedSinceLastSeenFlashSale )
 		{
-			bool cooldownApplies = false;
+			bool cooldownOver = false;
 			// The first flash sale waits on time since install. Later ones wait on time since the
 			// last one was seen. Both the real-time and game-time minimums must be met.
 			if ( numFlashSalesSeen == 0 )
 			{
 				if ( realTimeSinceInstall >= kMinRealTimeBeforeFirstFlashSale && gameTimeTotal >= kMinGameTimeBeforeFirstFlashSale )
 				{
-					cooldownApplies = true;
+					cooldownOver = true;
 				}
 			}
 			else if ( numFlashSalesSeen > 0 )
 			{
 				if ( realTimeSinceLastSeenFlashSale >= kMinRealTimeSinceLastSeenFlashSale && gameTimeSinceLastSeenFlashSale >= kMinGameTimeSinceLastSeenFlashSale )
 				{
-					cooldownApplies = true;
+					cooldownOver = true;
 				}
 			}
 			
 			// After a purchase, the wait depends on whether that purchase was at sale or full
 			// price. It needs both real time and game time since the purchase. Without a purchase,
 			// there is no wait.
-			if ( cooldownApplies &&
+			if ( cooldownOver &&
 				((havePurchased && lastPurchaseWasSale && realTimeSinceLastPurchase >= kMinRealTimeSinceLastSalePurchase_FlashSale && gameTimeSinceLastPurchase >= kMinGameTimeSinceLastSalePurchase_FlashSale) ||
 				(havePurchased && !lastPurchaseWasSale && realTimeSinceLastPurchase >= kMinRealTimeSinceLastFullPricePurchase_FlashSale && gameTimeSinceLastPurchase >= kMinGameTimeSinceLastFullPricePurchase_FlashSale) ||
 					!havePurchased) )
@@ -1937,9 +1937,9 @@ public class CLsaveData : MonoBehaviour {
 		}
 		if ( currentLongTermUnlockID > 0 )
 		{
-			CLlongTermObjectives.LongTermObjective ltu = GameManager.GetInstance().longTermObjectives.GetObjectiveFromUnlockID(currentLongTermUnlockID);
+			CLlongTermObjectives.LongTermObjective objective = GameManager.GetInstance().longTermObjectives.GetObjectiveFromUnlockID(currentLongTermUnlockID);
 			// A saved unlock ID with no matching objective counts as corruption.
-			if ( ltu == null )
+			if ( objective == null )
 			{
 				// ID we saved for current unlock not found
 				return false;
@@ -1953,7 +1953,7 @@ public class CLsaveData : MonoBehaviour {
 			// Progress is held one below the target. For example, with 50 required and 60 saved,
 			// it loads as 49, so the unlock completes through ProcessUnlocks on the next drop-off
 			// rather than silently on load.
-			currentLongTermUnlockProgress = Mathf.Clamp(currentLongTermUnlockProgress, 0, ltu.passengersRequired-1);
+			currentLongTermUnlockProgress = Mathf.Clamp(currentLongTermUnlockProgress, 0, objective.passengersRequired-1);
 		}
 		
 		lastGroundUnlockID = getShort( KEY_LastGroundUnlockID, 0 );
@@ -2362,14 +2362,14 @@ public class CLsaveData : MonoBehaviour {
 			OwnedTrain ot = new OwnedTrain();
 			ot.trainType = null;
 			
-			int unlockID;
-			if ( !int.TryParse( entry[0], out unlockID ) )
+			int trainID;
+			if ( !int.TryParse( entry[0], out trainID ) )
 			{
 				return false;
 			}
 			// The first field is the train ID written by serializeTrains. A type that is no longer
 			// known fails the whole load.
-			ot.trainType = GameManager.GetInstance().trainTypes.GetTrainType( unlockID );
+			ot.trainType = GameManager.GetInstance().trainTypes.GetTrainType( trainID );
 			if ( ot.trainType == null )
 			{
 				return false;
