@@ -1023,7 +1023,7 @@ public class Game : MonoBehaviour {
 			// after 4 or more fails the final curve applies in full.
 			float startSpeed = 2f * scoreToSpeedTutorialInitial.ValueForInput(distanceTravelledThisGame);
 			float endSpeed = 2f * scoreToSpeedTutorialFinal.ValueForInput(distanceTravelledThisGame);
-			return CLutil.MapRange_clamp((float)CLsaveData.GetInstance().currentTutorialFails, 0f, 4f, startSpeed, endSpeed);
+			return CLutil.MapRange_clamp(CLsaveData.GetInstance().currentTutorialFails, 0f, 4f, startSpeed, endSpeed);
 		}
 		else {
 			float startSpeed = 2f * scoreToSpeedInitial.ValueForInput(distanceTravelledThisGame);
@@ -1031,7 +1031,7 @@ public class Game : MonoBehaviour {
 
 			// Blends from the initial to the final speed curve as totalGamesPlayed goes from 5 to
 			// 20, clamped at both ends.
-			float ret =  (float)CLutil.MapRange_clamp(CLsaveData.GetInstance().totalGamesPlayed, 5f, 20f, startSpeed, endSpeed);
+			float ret =  CLutil.MapRange_clamp(CLsaveData.GetInstance().totalGamesPlayed, 5f, 20f, startSpeed, endSpeed);
 
 			if (numContinuesThisGame > 0) {
 				// After a continue, the multiplier curve is fed distance since the continue, so
@@ -1143,7 +1143,7 @@ public class Game : MonoBehaviour {
 							}
 
 							float reverseBufferDelta = reverseSpeed * GameManager.GetInstance().GetGameDeltaTime();
-							trackList.MoveBufferBackward((float)reverseBufferDelta);
+							trackList.MoveBufferBackward(reverseBufferDelta);
 							
 							// Halved to convert track units into score units, as with the forward
 							// distance.
@@ -1174,7 +1174,7 @@ public class Game : MonoBehaviour {
 							// Fraction of a track piece the buffer may run past the track end: a
 							// full piece when the next piece in the current direction is clear,
 							// half a piece when it is blocked.
-							float howFarTheBufferIsAfterciplinary = canMakeMove ? 1f : 0.5f;			
+							float maxDistPastEnd = canMakeMove ? 1f : 0.5f;			
 							float baseSpeed = GetBufferAndBaseTrainSpeed();
 							
 							if (bufferState == e_bufferState.Starting) {
@@ -1200,7 +1200,7 @@ public class Game : MonoBehaviour {
 							if (!isBufferBlockedByObject) {
 								
 								float moveDelta = GameManager.GetInstance().GetGameDeltaTime() * baseSpeed;
-								distanceMovedThisFrame = trackList.MoveBufferForward(moveDelta, howFarTheBufferIsAfterciplinary);
+								distanceMovedThisFrame = trackList.MoveBufferForward(moveDelta, maxDistPastEnd);
 								// Movement the buffer could not make on the current piece; it is
 								// applied to the new piece if a move is added this frame.
 								float leftoverMoveDelta = moveDelta - distanceMovedThisFrame;
@@ -1229,11 +1229,11 @@ public class Game : MonoBehaviour {
 										else {
 											haveMadeMove = true;
 											if (leftoverMoveDelta > 0f)
-											trackList.MoveBufferForward(leftoverMoveDelta, howFarTheBufferIsAfterciplinary); // move the buffer a bit with the track it just moved to
+											trackList.MoveBufferForward(leftoverMoveDelta, maxDistPastEnd); // move the buffer a bit with the track it just moved to
 											isBufferBlockedByGround = false;
 										}
 									}
-									else if (distancePastEnd >= howFarTheBufferIsAfterciplinary) {
+									else if (distancePastEnd >= maxDistPastEnd) {
 										isBufferBlockedByGround = true;
 									}
 									
@@ -2312,7 +2312,7 @@ public class Game : MonoBehaviour {
 		
 		CLsaveData saveData = CLsaveData.GetInstance();
 
-		saveData.RecordEndResult(distanceTravelledThisGame, (int)Mathf.FloorToInt(distanceReversedThisGame), passengersDroppedOffThisGame, passengersDisappointedThisGame);
+		saveData.RecordEndResult(distanceTravelledThisGame, Mathf.FloorToInt(distanceReversedThisGame), passengersDroppedOffThisGame, passengersDisappointedThisGame);
 		saveData.Save();
 		
 		GetComponent<CLgameCenterManager>().PostScore(distanceTravelledThisGame);
@@ -2766,17 +2766,17 @@ public class Game : MonoBehaviour {
 		else {
 
 			int characterID;
-			GameObject passangerCoin = currentCharacterGroup.GetFirstCharacter(out characterID);
+			GameObject character = currentCharacterGroup.GetFirstCharacter(out characterID);
 
-			if (passangerCoin != null) {
+			if (character != null) {
 
-				passangerCoin.transform.SetParent(dynamicObjectParent, true);
+				character.transform.SetParent(dynamicObjectParent, true);
 
 				PickupCharacterListEntry newPickupCharacterListEntry = new PickupCharacterListEntry();
 
 				newPickupCharacterListEntry.characterID = characterID;
-				newPickupCharacterListEntry.gameObject = passangerCoin;
-				newPickupCharacterListEntry.fromPos = passangerCoin.transform.position;
+				newPickupCharacterListEntry.gameObject = character;
+				newPickupCharacterListEntry.fromPos = character.transform.position;
 				newPickupCharacterListEntry.toTransform = train.GetFirstCarriageTransform();
 				newPickupCharacterListEntry.frac = 0f;
 
@@ -3504,9 +3504,9 @@ public class Game : MonoBehaviour {
 			// mean. Example: 14 frames totalling 0.25 s give 56 fps.
 			res.perfCheckTimes = (from v in res.perfCheckTimes orderby v select v).ToArray();
 		
-			int num = res.perfCheckTimes.Length;
+			int frameCount = res.perfCheckTimes.Length;
 		
-			for (int j = 0; j < num - 6; j++) {
+			for (int j = 0; j < frameCount - 6; j++) {
 				float val = res.perfCheckTimes[j+3];
 			
 				if (j < res.min) res.min = val;
@@ -3515,7 +3515,7 @@ public class Game : MonoBehaviour {
 				res.total += val;
 			}
 		
-			float meanFPS = (float)(num - 6) / res.total;
+			float meanFPS = (frameCount - 6) / res.total;
 		
 			// Takes the first setting, in array order, that reaches 55 fps, or else the first not
 			// marked only60 that reaches 28 fps. If none does, it retries at half resolution. At
