@@ -641,9 +641,9 @@ public class CLsaveData : MonoBehaviour {
 	{
 		// Removal never goes below zero. With money at 30 and m at 50, 30 is removed and
 		// totalMoneyRemoved grows by 30, not 50.
-		int a = Mathf.Min( money, m );
-		money -= a;
-		totalMoneyRemoved += a;
+		int removed = Mathf.Min( money, m );
+		money -= removed;
+		totalMoneyRemoved += removed;
 	}
 	
 	public void AddSpin()
@@ -842,9 +842,9 @@ public class CLsaveData : MonoBehaviour {
 		foreach ( KeyValuePair<int, int> pair in droppedOffPassengers )
 		{
 			int charID = pair.Key;
-			int val = pair.Value;
+			int timesDroppedOff = pair.Value;
 			// Only characters with a positive drop-off count and no album sighting are counted.
-			if ( val > 0 && !seenInAlbumPassengers.Contains(charID) )
+			if ( timesDroppedOff > 0 && !seenInAlbumPassengers.Contains(charID) )
 			{
 				count++;
 			}
