@@ -125,9 +125,9 @@ public class AdsManager : MonoBehaviour
     {
         if (Application.platform != RuntimePlatform.IPhonePlayer)
             return AdsType.UnityAds;
-        List<AdsEntity> list = new List<AdsEntity>();
+        List<AdsEntity> networks = new List<AdsEntity>();
         for (int i = 0; i < adsWeights.Length; i++)
-            list.Add(new AdsEntity { Name = i, Weight = adsWeights[i] });
-        return (AdsType)AdsRandomHelper.GetRandomList(list, 1)[0].Name;
+            networks.Add(new AdsEntity { Name = i, Weight = adsWeights[i] });
+        return (AdsType)AdsRandomHelper.GetRandomList(networks, 1)[0].Name;
     }
 }
