@@ -2900,23 +2900,23 @@ public class Game : MonoBehaviour {
 		else {
 			int takingCharacterID = train.RemovePassenger();
 
-			GameObject dropoffResidentPassangerCoin = currentDropoff.DropoffCharacter(takingCharacterID);
+			GameObject dropoffResident = currentDropoff.DropoffCharacter(takingCharacterID);
 
-			if (dropoffResidentPassangerCoin == null) {
+			if (dropoffResident == null) {
 				currentDropoff = null;
 				return true;
 			}
 			else {
 				
-				Vector3 settledPosition = dropoffResidentPassangerCoin.transform.position;
+				Vector3 settledPosition = dropoffResident.transform.position;
 				
 				// The resident starts at the carriage and arcs to the spot where the station
 				// placed it.
-				dropoffResidentPassangerCoin.transform.position = train.GetFirstCarriageTransform().position;
+				dropoffResident.transform.position = train.GetFirstCarriageTransform().position;
 
 				DropoffCharacterListEntry newDropoffCharacterEntry = new DropoffCharacterListEntry();
 
-				newDropoffCharacterEntry.gameObject = dropoffResidentPassangerCoin;
+				newDropoffCharacterEntry.gameObject = dropoffResident;
 				newDropoffCharacterEntry.characterID = takingCharacterID;
 				newDropoffCharacterEntry.fromTransform = train.GetFirstCarriageTransform();
 				newDropoffCharacterEntry.toPos = settledPosition;
