@@ -16,10 +16,10 @@ public class AnimAndSoundTrigger : MonoBehaviour
 
 	private void OnTriggerEnter()
 	{
-		Animator component = base.GetComponent<Animator>();
-		if (component.GetInteger("state") == 0)
+		Animator animator = base.GetComponent<Animator>();
+		if (animator.GetInteger("state") == 0)
 		{
-			component.SetInteger("state", 1);
+			animator.SetInteger("state", 1);
 			this.PlayRandomSound();
 		}
 	}

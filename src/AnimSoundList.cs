@@ -37,8 +37,8 @@ public class AnimSoundList : MonoBehaviour
 		{
 			return;
 		}
-		int num = (this.lastSoundNum + 1) % this.sounds.Length;
-		AnimSoundList.AnimSound animSound = this.sounds[num];
+		int soundNum = (this.lastSoundNum + 1) % this.sounds.Length;
+		AnimSoundList.AnimSound animSound = this.sounds[soundNum];
 		if (animSound.stopBeforePlaying)
 		{
 			this.audioSource.Stop();
@@ -56,6 +56,6 @@ public class AnimSoundList : MonoBehaviour
 				this.audioSource.PlayOneShot(animSound.clip);
 			}
 		}
-		this.lastSoundNum = num;
+		this.lastSoundNum = soundNum;
 	}
 }

@@ -37,25 +37,25 @@ public class AnimSounds : MonoBehaviour
 		{
 			return;
 		}
-		int num = 0;
+		int clipNum = 0;
 		switch (this.method)
 		{
 		case AnimSounds.e_method.Sequential:
-			num = (this.lastClipNum + 1) % this.clips.Length;
+			clipNum = (this.lastClipNum + 1) % this.clips.Length;
 			break;
 		case AnimSounds.e_method.Random:
 			do
 			{
-				num = UnityEngine.Random.Range(0, this.clips.Length);
+				clipNum = UnityEngine.Random.Range(0, this.clips.Length);
 			}
-			while (this.clips.Length > 1 && num == this.lastClipNum);
+			while (this.clips.Length > 1 && clipNum == this.lastClipNum);
 			break;
 		}
 		if (this.stopBeforeEverySound)
 		{
 			this.audioSource.Stop();
 		}
-		this.audioSource.PlayOneShot(this.clips[num]);
-		this.lastClipNum = num;
+		this.audioSource.PlayOneShot(this.clips[clipNum]);
+		this.lastClipNum = clipNum;
 	}
 }

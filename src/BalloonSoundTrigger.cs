@@ -23,14 +23,14 @@ public class BalloonSoundTrigger : MonoBehaviour
 	private void Update()
 	{
 		float y = this.animatedChild.position.y;
-		float num = y - this.lastY;
+		float deltaY = y - this.lastY;
 		this.timeSinceLastSound += GameManager.GetInstance().GetUIDeltaTime();
-		if (this.lastDeltaY <= 0f && num > 0f && this.timeSinceLastSound >= 1f && this.sounds.Length > 0)
+		if (this.lastDeltaY <= 0f && deltaY > 0f && this.timeSinceLastSound >= 1f && this.sounds.Length > 0)
 		{
 			base.GetComponent<AudioSource>().PlayOneShot(this.sounds[UnityEngine.Random.Range(0, this.sounds.Length)]);
 			this.timeSinceLastSound = 0f;
 		}
 		this.lastY = y;
-		this.lastDeltaY = num;
+		this.lastDeltaY = deltaY;
 	}
 }
