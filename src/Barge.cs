@@ -34,24 +34,24 @@ public class Barge : MonoBehaviour
 	{
 		this.started = false;
 		this.currentSpeed = 0f;
-		int andIncrementNumBarges = Game.GetInstance().GetAndIncrementNumBarges();
-		if (andIncrementNumBarges == 0)
+		int bargeNum = Game.GetInstance().GetAndIncrementNumBarges();
+		if (bargeNum == 0)
 		{
 			this.targetX = 0;
 			this.targetSpeed = this.maxSpeed;
 			this.showTargetMarker = true;
 		}
-		else if (andIncrementNumBarges == 1)
+		else if (bargeNum == 1)
 		{
-			this.targetX = Mathf.RoundToInt((float)(UnityEngine.Random.Range(-2, 2) * 2));
+			this.targetX = Mathf.RoundToInt(UnityEngine.Random.Range(-2, 2) * 2);
 			this.targetSpeed = UnityEngine.Random.Range((this.minSpeed + this.maxSpeed) / 2f, this.maxSpeed);
 			this.showTargetMarker = true;
 		}
 		else
 		{
-			this.targetX = Mathf.RoundToInt((float)(UnityEngine.Random.Range(-3, 2) * 2));
+			this.targetX = Mathf.RoundToInt(UnityEngine.Random.Range(-3, 2) * 2);
 			this.targetSpeed = UnityEngine.Random.Range(this.minSpeed, this.maxSpeed);
-			this.showTargetMarker = (andIncrementNumBarges < 3);
+			this.showTargetMarker = (bargeNum < 3);
 		}
 		this.targetMarker.SetActive(false);
 	}
@@ -63,7 +63,7 @@ public class Barge : MonoBehaviour
 			if (this.targetMarker != null && this.showTargetMarker)
 			{
 				Vector3 position = this.targetMarker.transform.position;
-				position.x = (float)this.targetX;
+				position.x = this.targetX;
 				this.targetMarker.transform.position = position;
 				this.targetMarker.SetActive(true);
 			}
@@ -71,18 +71,18 @@ public class Barge : MonoBehaviour
 		}
 		if (this.started)
 		{
-			Vector3 position2 = base.transform.position;
-			if (position2.x != (float)this.targetX)
+			Vector3 bargePosition = base.transform.position;
+			if (bargePosition.x != this.targetX)
 			{
-				float num = Mathf.Abs(position2.x - (float)this.targetX);
-				position2.x = Mathf.SmoothDamp(position2.x, (float)this.targetX, ref this.currentSpeed, 0.5f, this.targetSpeed);
-				base.transform.position = position2;
-				float num2 = Mathf.Abs(position2.x - (float)this.targetX);
-				if (num > this.soundTriggerDistanceX && num2 <= this.soundTriggerDistanceX && this.arriveSound != null)
+				float distanceBefore = Mathf.Abs(bargePosition.x - this.targetX);
+				bargePosition.x = Mathf.SmoothDamp(bargePosition.x, this.targetX, ref this.currentSpeed, 0.5f, this.targetSpeed);
+				base.transform.position = bargePosition;
+				float distanceAfter = Mathf.Abs(bargePosition.x - this.targetX);
+				if (distanceBefore > this.soundTriggerDistanceX && distanceAfter <= this.soundTriggerDistanceX && this.arriveSound != null)
 				{
 					base.GetComponent<AudioSource>().PlayOneShot(this.arriveSound);
 				}
-				if (num > this.animTriggerDistanceX && num2 <= this.animTriggerDistanceX)
+				if (distanceBefore > this.animTriggerDistanceX && distanceAfter <= this.animTriggerDistanceX)
 				{
 					if (this.gateOpenSound != null)
 					{
@@ -90,7 +90,7 @@ public class Barge : MonoBehaviour
 					}
 					base.GetComponent<Animator>().SetBool("open", true);
 				}
-				if (num > this.crossableDistanceX && num2 <= this.crossableDistanceX)
+				if (distanceBefore > this.crossableDistanceX && distanceAfter <= this.crossableDistanceX)
 				{
 					base.GetComponentInParent<Ground>().MakeGroundWalkableAt(base.transform.position.x, base.transform.position.z);
 					if (this.targetMarker != null)
