@@ -58,12 +58,12 @@ public class Ground : MonoBehaviour
 		}
 		else if(minSafeHeights.Length != walkableCells.Length - 1)
 		{
-			float[] property = minSafeHeights;
+			float[] oldSafeHeights = minSafeHeights;
 			
 			minSafeHeights = new float[walkableCells.Length - 1];
 			for(int i = 0; i < minSafeHeights.Length; i++)
 			{
-				minSafeHeights[i] = (i < property.Length) ? property[i] : 1.5f;
+				minSafeHeights[i] = (i < oldSafeHeights.Length) ? oldSafeHeights[i] : 1.5f;
 			}
 		}
 		
@@ -118,9 +118,9 @@ public class Ground : MonoBehaviour
 					
 					if(spawnLocation != null && pickupPrefab != null)
 					{
-						GameObject periodGameObject = (GameObject)GameObject.Instantiate(pickupPrefab, spawnLocation.position, Quaternion.identity);
+						GameObject pickup = GameObject.Instantiate(pickupPrefab, spawnLocation.position, Quaternion.identity);
 						
-						periodGameObject.transform.parent = base.transform;
+						pickup.transform.parent = base.transform;
 						
 						pickupsSpawned++;
 					}
@@ -137,11 +137,11 @@ public class Ground : MonoBehaviour
 	{
 		// Local z in 2-unit cells, e.g. a point 5 units into the tile rounds to 5 and shifts to
 		// row 2.
-		int height = Mathf.RoundToInt(_z - base.transform.position.z) >> 1;
+		int row = Mathf.RoundToInt(_z - base.transform.position.z) >> 1;
 		
-		if (height >= 0 && height < minSafeHeights.Length)
+		if (row >= 0 && row < minSafeHeights.Length)
 		{
-			return minSafeHeights[height];
+			return minSafeHeights[row];
 		}
 		
 		// Positions outside this tile get 20 as their safe height.
