@@ -156,7 +156,7 @@ public class CLtrafficLaneController : MonoBehaviour {
 		   > vehicles[vehicles.Count-1].vehicleProperties.length + distanceToNextVehicle)
 		{
 			vehicle newVehicle = new vehicle();
-			newVehicle.gameObject = Instantiate(vehiclePrefabs[Random.Range(0, vehiclePrefabs.Length)], laneStartLocator.position, laneStartLocator.rotation) as GameObject;
+			newVehicle.gameObject = Instantiate(vehiclePrefabs[Random.Range(0, vehiclePrefabs.Length)], laneStartLocator.position, laneStartLocator.rotation);
 			newVehicle.gameObject.transform.SetParent(gameObject.transform, true);
 			newVehicle.vehicleProperties = newVehicle.gameObject.GetComponent<CLvehicleProperties>();
 

@@ -66,7 +66,7 @@ public class CharacterDropoff : MonoBehaviour {
 		// Characters face 90 degrees off the locator's forward direction.
 		characterEuler.y -= 90f;
 
-		GameObject newCharacter = Instantiate(characterPrefab, characterPosition, Quaternion.Euler(characterEuler)) as GameObject;
+		GameObject newCharacter = Instantiate(characterPrefab, characterPosition, Quaternion.Euler(characterEuler));
 
 		newCharacter.transform.parent = transform;
 

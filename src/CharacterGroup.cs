@@ -58,7 +58,7 @@ public class CharacterGroup : MonoBehaviour {
 			Vector3 characterEuler = characterLocation.eulerAngles;
 			characterEuler.y -= 90f;
 
-			entry.gameObject = Instantiate(characterPrefab, characterPosition, Quaternion.Euler(characterEuler)) as GameObject;
+			entry.gameObject = Instantiate(characterPrefab, characterPosition, Quaternion.Euler(characterEuler));
 			entry.gameObject.transform.parent = transform;
 
 			characters.Add(entry);

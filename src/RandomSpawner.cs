@@ -63,7 +63,7 @@ public class RandomSpawner : MonoBehaviour
 		{
 			Transform location = spawnLocations[ locationIndices[ n ] ];
 			
-			GameObject spawn = (GameObject)Instantiate( prefabs[ prefabIndices[ n ] ], location.position, location.rotation );
+			GameObject spawn = Instantiate( prefabs[ prefabIndices[ n ] ], location.position, location.rotation );
 			spawn.transform.SetParent( transform, true );
 		}
 	}

@@ -354,7 +354,7 @@ public class TrackList : MonoBehaviour
 		useHandcar = !useHandcar;
 		// The new vehicle copies the old one's transform. Characters and the animator "moving"
 		// state are not carried across.
-		GameObject newBuffer = Instantiate((useHandcar ? prefab_buffer_handcar : prefab_buffer_train), buffer.transform.position, buffer.transform.rotation) as GameObject;
+		GameObject newBuffer = Instantiate((useHandcar ? prefab_buffer_handcar : prefab_buffer_train), buffer.transform.position, buffer.transform.rotation);
 		newBuffer.transform.SetParent (Game.GetInstance().trackParent, true);
 		Destroy (buffer);
 		buffer = newBuffer;
@@ -447,7 +447,7 @@ public class TrackList : MonoBehaviour
 	public void AddTrackPrefab(GameObject prefab)
 	{
 		// Instantiate the track piece and update track position
-    GameObject newInstance = (GameObject) Instantiate(prefab, new Vector3(0,0,0), Quaternion.identity);
+    GameObject newInstance = Instantiate(prefab, new Vector3(0,0,0), Quaternion.identity);
     newInstance.transform.parent = Game.GetInstance().trackParent;
 		if (trackList.Count > 0)
 		{
