@@ -73,8 +73,8 @@ public class Snowplough : MonoBehaviour
 	/// </summary>
 	void round( ref float x, ref float z )
 	{
-		x = (int)( Mathf.RoundToInt( x ) >> 1 ) << 1;
-		z = (int)( Mathf.RoundToInt( z ) >> 1 ) << 1;
+		x = ( Mathf.RoundToInt( x ) >> 1 ) << 1;
+		z = ( Mathf.RoundToInt( z ) >> 1 ) << 1;
 	}
 
 	void stop()
