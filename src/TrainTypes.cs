@@ -98,8 +98,7 @@ public class TrainTypes : MonoBehaviour
                 return 0;
             }
             int distance = distanceBeforeRefuel;
-            float num = 40f;
-            return 10 * Mathf.CeilToInt(distance / num / 10f);
+            return 10 * Mathf.CeilToInt(distance / 40f / 10f);
         }
 
         public int GetRepairCost(int repairPercentage)
@@ -109,8 +108,7 @@ public class TrainTypes : MonoBehaviour
                 return 0;
             }
             int distance = distanceBeforeRepair;
-            float num = 30f;
-            return 10 * Mathf.CeilToInt(distance / num / 10f);
+            return 10 * Mathf.CeilToInt(distance / 30f / 10f);
         }
         
         public bool UnlockState()
