@@ -227,10 +227,10 @@ public class GroundData : MonoBehaviour
 	{
       
         JSONObject json = LoadManager.GetGamedata(DataType.ground);      
-        List<JSONObject> jsonOj = json.GetListValue();
-        for (int i = 0; i < jsonOj.Count; i++)
+        List<JSONObject> groundRows = json.GetListValue();
+        for (int i = 0; i < groundRows.Count; i++)
         {
-            groundTypes[i].DeserializeData(jsonOj[i]);
+            groundTypes[i].DeserializeData(groundRows[i]);
             groundTypes[i].InitItem(ItemsType.Ground, groundTypes[i].unlockID, 1);
             groundTypesDic.Add(groundTypes[i].unlockID, groundTypes[i]);
         }

@@ -15,13 +15,13 @@ public class OpenDoorData : MonoBehaviour
     private void Awake()
     {
         JSONObject json = LoadManager.GetGamedata(DataType.opendoor);
-        List<JSONObject> arry = json.GetListValue();
-        openDoorDatas = new OpenDoor[arry.Count];
+        List<JSONObject> rows = json.GetListValue();
+        openDoorDatas = new OpenDoor[rows.Count];
 
-        for (int i = 0; i < arry.Count; ++i)
+        for (int i = 0; i < rows.Count; ++i)
         {
             openDoorDatas[i] = new OpenDoor();
-            openDoorDatas[i].DeserializeData(arry[i]);
+            openDoorDatas[i].DeserializeData(rows[i]);
         }
     }
 
