@@ -348,13 +348,13 @@ public class CharacterTypes : MonoBehaviour
 					}
 				}
 				
-				float timeSinceLastSpawn;
+				float previousSpawnZ;
 				// The stored value is the z position of the last spawn, not a time. A repeat
 				// within 2 units scales by 0.0001, within 30 by 0.01, within 60 by 0.1.
-				var canFind = lastSpawnZ.TryGetValue(characterType.ItemID, out timeSinceLastSpawn);
+				var canFind = lastSpawnZ.TryGetValue(characterType.ItemID, out previousSpawnZ);
 				if (canFind)
 				{
-					float spawnDistance = currentDistance - timeSinceLastSpawn;
+					float spawnDistance = currentDistance - previousSpawnZ;
 					if (spawnDistance < 2.0f)
 						p *= 0.0001f; 
 					else if (spawnDistance < 30.0f)
