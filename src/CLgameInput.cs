@@ -104,7 +104,7 @@ public class CLgameInput : MonoBehaviour
         float dpi = Screen.dpi;
         if (dpi == 0)
             dpi = 160f;
-        Debug.Log("Screen size " + Screen.width + "x" + Screen.height + " (dpi " + dpi + ") = " + (float)Screen.width / dpi + "x" + (float)Screen.height / dpi + "inches");
+        Debug.Log("Screen size " + Screen.width + "x" + Screen.height + " (dpi " + dpi + ") = " + Screen.width / dpi + "x" + Screen.height / dpi + "inches");
         // Example: 0.3 in at 326 dpi gives about 98 px. Screen.dpi can report 0 when unknown;
         // 160, the baseline density, stands in then, so no threshold is 0.
         tapMaxDist = tapMaxDistInches * dpi;
@@ -346,7 +346,7 @@ public class CLgameInput : MonoBehaviour
         }
 
         // Degrees in (-180, 180]: 0 is right and 90 is up, since screen y grows upward.
-        float a = Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg;
+        float angle = Mathf.Atan2(d.y, d.x) * Mathf.Rad2Deg;
         Game g = Game.GetInstance();
         // While Playing, the left and right sectors shrink by this margin when moving horizontally
         // and grow when moving vertically, which favours turning over carrying straight on.
@@ -355,17 +355,17 @@ public class CLgameInput : MonoBehaviour
         {
             // When heading horizontally, left needs over 145 or under -165 degrees, and right
             // needs between -35 and 15 degrees.
-            if (a > 125f + marginOfError || a < -145f - marginOfError)
+            if (angle > 125f + marginOfError || angle < -145f - marginOfError)
             {
                 gestureHandledColor = leftCol;
                 g.HandleInputLeft();
             }
-			else if (a < 35f - marginOfError && a > -55f + marginOfError)
+			else if (angle < 35f - marginOfError && angle > -55f + marginOfError)
 			{
 				gestureHandledColor = rightCol;
 				g.HandleInputRight();
 			}
-			else if (a > 0)
+			else if (angle > 0)
 			{
 				gestureHandledColor = upCol;
 				g.HandleInputUp();
@@ -380,17 +380,17 @@ public class CLgameInput : MonoBehaviour
         {
             // When heading vertically, left needs over 105 or under -125 degrees, and right needs
             // between -75 and 55 degrees.
-            if (a > 125f - marginOfError || a < -145f + marginOfError)
+            if (angle > 125f - marginOfError || angle < -145f + marginOfError)
             {
                 gestureHandledColor = leftCol;
                 g.HandleInputLeft();
             }
-			else if (a < 35f + marginOfError && a > -55f - marginOfError)
+			else if (angle < 35f + marginOfError && angle > -55f - marginOfError)
 			{
 				gestureHandledColor = rightCol;
 				g.HandleInputRight();
 			}
-			else if (a > 0)
+			else if (angle > 0)
 			{
 				gestureHandledColor = upCol;
 				g.HandleInputUp();
@@ -405,17 +405,17 @@ public class CLgameInput : MonoBehaviour
         {
 			// Outside Playing, the unbiased sectors apply: left over 125 or under -145, right
 			// between -55 and 35, otherwise up or down by the sign of the angle.
-			if(a > 125f || a < -145f)
+			if(angle > 125f || angle < -145f)
 			{
 				gestureHandledColor = leftCol;
 				g.HandleInputLeft();
 			}
-			else if(a < 35f && a > -55f)
+			else if(angle < 35f && angle > -55f)
 			{
 				gestureHandledColor = rightCol;
 				g.HandleInputRight();
 			}
-			else if(a > 0)
+			else if(angle > 0)
 			{
 				gestureHandledColor = upCol;
 				g.HandleInputUp();
@@ -589,15 +589,15 @@ public class CLgameInput : MonoBehaviour
             }
         }
 
-        TouchHistoryEntry t2 = new TouchHistoryEntry();
-        t2.touchType = touchType;
-        t2.touchPos.x = x / Screen.width;
-        t2.touchPos.y = y / Screen.height;
-        t2.time = Time.time;    //for path fading
-        t2.handled = handled;
+        TouchHistoryEntry newEntry = new TouchHistoryEntry();
+        newEntry.touchType = touchType;
+        newEntry.touchPos.x = x / Screen.width;
+        newEntry.touchPos.y = y / Screen.height;
+        newEntry.time = Time.time;    //for path fading
+        newEntry.handled = handled;
         // Before a swipe starts, entries are always drawn as not handled.
-        t2.color = started ? (handled ? handledCol : c) : notHandledCol;
+        newEntry.color = started ? (handled ? handledCol : c) : notHandledCol;
 
-        touchHistory.Add(t2);
+        touchHistory.Add(newEntry);
     }
 }
