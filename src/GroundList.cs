@@ -243,10 +243,10 @@ public class GroundList : MonoBehaviour
 	private IEnumerator doLoad_AssetBundle ()
 	{
 		
-		String path1 = System.IO.Path.Combine (Application.streamingAssetsPath, groundTypes[loadGroundType].assetBundleName);
-		String name2 = groundTypes[loadGroundType].assetBundleName;
-		Debug.Log ("LOAD[1] "+path1+" / "+name2);
-		if (System.IO.File.Exists (path1))
+		String bundlePath = System.IO.Path.Combine (Application.streamingAssetsPath, groundTypes[loadGroundType].assetBundleName);
+		String bundleName = groundTypes[loadGroundType].assetBundleName;
+		Debug.Log ("LOAD[1] "+bundlePath+" / "+bundleName);
+		if (System.IO.File.Exists (bundlePath))
 		{
 			Debug.Log ("Asset Bundle file exists");
 		} else
@@ -254,11 +254,11 @@ public class GroundList : MonoBehaviour
 			Debug.LogError ("Asset Bundle file doesn't exist!");
 		}
 		
-		float t3 = Time.realtimeSinceStartup;
-		WWW www = new WWW (path1);
+		float loadStartTime = Time.realtimeSinceStartup;
+		WWW www = new WWW (bundlePath);
 		yield return www;
-		float t5 = Time.realtimeSinceStartup;
-		Debug.Log ("LOAD[2] " + (t5-t3));
+		float bundleLoadedTime = Time.realtimeSinceStartup;
+		Debug.Log ("LOAD[2] " + (bundleLoadedTime-loadStartTime));
 		
 		AssetBundle bundle = www.assetBundle;
 		www.Dispose ();
@@ -275,8 +275,8 @@ public class GroundList : MonoBehaviour
 		
 		AssetBundleRequest abr = bundle.LoadAllAssetsAsync ();
 		yield return abr;
-		float t7 = Time.realtimeSinceStartup;
-		Debug.Log ("LOAD[3] " + (t7-t5));
+		float assetsLoadedTime = Time.realtimeSinceStartup;
+		Debug.Log ("LOAD[3] " + (assetsLoadedTime-bundleLoadedTime));
 		
 		// A copy of the asset array is kept so each object can be destroyed one by one at unload.
 		loadedAssetBundleObjects[loadGroundType] = (UnityEngine.Object[])abr.allAssets.Clone ();
@@ -286,7 +286,7 @@ public class GroundList : MonoBehaviour
 		{
 			// The main object is the asset whose name equals the bundle name; if none matches, it
 			// keeps its previous value.
-			if (o.name == name2)
+			if (o.name == bundleName)
 			{
 				mainLoadedObject = o as GameObject;
 			}
@@ -305,28 +305,28 @@ public class GroundList : MonoBehaviour
 		
 		if (loadedAssetBundles.ContainsKey (groundType))
 		{
-			float t1x = Time.realtimeSinceStartup;			
-			int c = 0;
-			foreach (UnityEngine.Object obb in loadedAssetBundleObjects[groundType])
+			float destroyStartTime = Time.realtimeSinceStartup;			
+			int destroyedCount = 0;
+			foreach (UnityEngine.Object asset in loadedAssetBundleObjects[groundType])
 			{
-				Destroy (obb);
-				c++;
+				Destroy (asset);
+				destroyedCount++;
 				// Yields after every 5 destroyed assets to spread the cost over several frames.
-				if ((c % 5) == 0)
+				if ((destroyedCount % 5) == 0)
 				{
 					yield return new WaitForSeconds (0.01f);
 				}
 			}
 			yield return new WaitForSeconds (0.01f);
-			float t2x = Time.realtimeSinceStartup;
-			Debug.Log ("Unloaded Assets from AssetBundle "+groundType+" in "+(t2x-t1x)+" seconds");
+			float destroyEndTime = Time.realtimeSinceStartup;
+			Debug.Log ("Unloaded Assets from AssetBundle "+groundType+" in "+(destroyEndTime-destroyStartTime)+" seconds");
 			
-			float t1 = Time.realtimeSinceStartup;			
+			float unloadStartTime = Time.realtimeSinceStartup;			
 			// Unload(true) also frees every object loaded from the bundle, so it runs after the
 			// manual destroy pass.
 			loadedAssetBundles[groundType].Unload (true);
-			float t2 = Time.realtimeSinceStartup;
-			Debug.Log ("Unloaded AssetBundle "+groundType+" in "+(t2-t1)+" seconds");
+			float unloadEndTime = Time.realtimeSinceStartup;
+			Debug.Log ("Unloaded AssetBundle "+groundType+" in "+(unloadEndTime-unloadStartTime)+" seconds");
 			
 			loadedAssetBundles.Remove (groundType);
 			loadedAssetBundleObjects.Remove (groundType);
@@ -342,14 +342,14 @@ public class GroundList : MonoBehaviour
 	private IEnumerator doLoad_Resources ()
 	{
 		
-		float t3 = Time.realtimeSinceStartup;
+		float requestStartTime = Time.realtimeSinceStartup;
 		Debug.Log ("LOAD");
 		ResourceRequest rr = Resources.LoadAsync<GameObject> (groundTypes[loadGroundType].dataPrefabPath);
-		float t4 = Time.realtimeSinceStartup;
-		Debug.Log ("LOAD STARTED "+(t4-t3));
+		float requestStartedTime = Time.realtimeSinceStartup;
+		Debug.Log ("LOAD STARTED "+(requestStartedTime-requestStartTime));
 		yield return rr;
-		float t5 = Time.realtimeSinceStartup;
-		Debug.Log ("LOAD FINISHED "+(t5-t4));
+		float requestFinishedTime = Time.realtimeSinceStartup;
+		Debug.Log ("LOAD FINISHED "+(requestFinishedTime-requestStartedTime));
 		
 		
 		mainLoadedObject = rr.asset as GameObject;
@@ -374,23 +374,23 @@ public class GroundList : MonoBehaviour
 	/// </summary>
 	private void processLoadedGroundType ()
 	{
-        int num = loadGroundType;
+        int groundType = loadGroundType;
         GroundTypeData data = mainLoadedObject != null ? mainLoadedObject.GetComponent <GroundTypeData> () : null;
         mainLoadedObject = null;
 		
 		if (data != null)
 		{
             
-            groundTypeData[num] = data;
+            groundTypeData[groundType] = data;
 		} else
 		{
         	Debug.Log ("Resource didn't contain a GrondTypeData component");
 			// The type stays unloaded and is loaded again, so its bundle is let go here.
-			if (loadedAssetBundles.ContainsKey (num))
+			if (loadedAssetBundles.ContainsKey (groundType))
 			{
-				loadedAssetBundles[num].Unload (true);
-				loadedAssetBundles.Remove (num);
-				loadedAssetBundleObjects.Remove (num);
+				loadedAssetBundles[groundType].Unload (true);
+				loadedAssetBundles.Remove (groundType);
+				loadedAssetBundleObjects.Remove (groundType);
 			}
         }
 		
@@ -411,7 +411,7 @@ public class GroundList : MonoBehaviour
 			groundList.RemoveAt (groundList.Count-1);
 			
 			if (item.ground != null && item.ground.gameObject != null)
-				Destroy ((GameObject)item.ground.gameObject);
+				Destroy (item.ground.gameObject);
 		}
 		
 		groundPrefabLastZ.Clear ();
@@ -464,14 +464,14 @@ public class GroundList : MonoBehaviour
 		
 		for (int i=0; i<groundList.Count; i++)
 		{
-			GroundListEntry gle1 = groundList[i];
+			GroundListEntry gle = groundList[i];
 			
-			if (gle1.ground != null)
-			if (gle1.endPos.z < beforeZ)
+			if (gle.ground != null)
+			if (gle.endPos.z < beforeZ)
 			{
-				Destroy ((GameObject)gle1.ground.gameObject);
-				gle1.ground = null;
-				groundList[i] = gle1;
+				Destroy (gle.ground.gameObject);
+				gle.ground = null;
+				groundList[i] = gle;
 				
 
 				// A type is released only when the next piece is of another type and no later
@@ -479,16 +479,16 @@ public class GroundList : MonoBehaviour
 				if (i < groundList.Count-1)
 				{
 					bool foundAnother = false;
-					if (gle1.groundTypeNum != groundList[i+1].groundTypeNum)
+					if (gle.groundTypeNum != groundList[i+1].groundTypeNum)
 					{
 						for (int j=i+1; j<groundList.Count && (foundAnother == false); j++)
 						{
-							if (groundList[j].groundTypeNum == gle1.groundTypeNum)
+							if (groundList[j].groundTypeNum == gle.groundTypeNum)
 								foundAnother = true;
 						}
 						
 						if (foundAnother == false)
-							SetGroundTypeNotRequired (gle1.groundTypeNum);
+							SetGroundTypeNotRequired (gle.groundTypeNum);
 						
 					}
 				}
@@ -521,9 +521,9 @@ public class GroundList : MonoBehaviour
 				int cx1 = Mathf.RoundToInt (x1 / 2) + 6;
 				int cx2 = Mathf.RoundToInt (x2 / 2) + 6;
 				
-				int innerWidth = gle.ground.walkableCells.Length;
-				if (! gle.ground.walkableCells[innerWidth-cz1-1].isWalkable[cx1]) return false;
-				if (! gle.ground.walkableCells[innerWidth-cz2-1].isWalkable[cx2]) return false;
+				int numRows = gle.ground.walkableCells.Length;
+				if (! gle.ground.walkableCells[numRows-cz1-1].isWalkable[cx1]) return false;
+				if (! gle.ground.walkableCells[numRows-cz2-1].isWalkable[cx2]) return false;
 				
 				// z distance isn't 1, so must cross i lines
 				if (cz1 != cz2)
@@ -625,7 +625,7 @@ public class GroundList : MonoBehaviour
 	/// </summary>
 	public int ChooseRandomGroundPrefabNum (float z)
 	{
-		GroundData.e_edgeType pet = groundList[groundList.Count-1].endEdgeType;
+		GroundData.e_edgeType prevEndEdgeType = groundList[groundList.Count-1].endEdgeType;
 		// At most 100 candidates are kept; later valid prefabs are dropped once the arrays fill.
 		int[] prefabNum = new int[100];
 		float[] prefabProbability = new float[100];
@@ -653,15 +653,14 @@ public class GroundList : MonoBehaviour
 					// Skip prefabs that shouldn't appear a the start of a group
 					continue;
 				
-				int startEdgeType1 = (int)gp.startEdgeType;
-				if (startEdgeType1 != (int)pet)
+				if (gp.startEdgeType != prevEndEdgeType)
 					// Skip prefabs that don't match the type of terrain required at the end of the previous one
 					continue;
 				
-				int t = groundType*1000 + n;
-				if (groundPrefabLastZ.ContainsKey (t))
+				int prefabKey = groundType*1000 + n;
+				if (groundPrefabLastZ.ContainsKey (prefabKey))
 				{
-					if (z < groundPrefabLastZ[t] + gp.minZbetween)
+					if (z < groundPrefabLastZ[prefabKey] + gp.minZbetween)
 						// Skip prefabs that haven't waited long enough since the last appeasrance
 						continue;
 				}
@@ -759,7 +758,7 @@ public class GroundList : MonoBehaviour
 				{
 					if (numAvailablePrefabs < prefabNum.Length)
 					{
-						prefabNum[numAvailablePrefabs] = t;
+						prefabNum[numAvailablePrefabs] = prefabKey;
 						prefabProbability[numAvailablePrefabs] = probability;
 						runningProbability += probability;
 						numAvailablePrefabs ++;
@@ -802,17 +801,17 @@ public class GroundList : MonoBehaviour
 	
 	public GameObject AddGroundPrefabNum (int groundTypeNum, int prefabNum, float x, float z)
 	{	
-		int t = (int) groundTypeNum * 1000 + (int) prefabNum;
+		int prefabKey = groundTypeNum * 1000 + prefabNum;
 		GroundData.GroundPrefab gp = groundTypeData[groundTypeNum].groundPrefabs[prefabNum];
 		
 		GroundListEntry gle;
 		gle = new GroundListEntry();
-		gle.groundTypeNum = (int) groundTypeNum;
+		gle.groundTypeNum = groundTypeNum;
 		gle.endEdgeType = gp.endEdgeType;
 		gle.isFunnel = gp.isFunnel;
 		
 		gle.startPos = new Vector3 (x, 0, z);
-		GameObject go = (GameObject) GameObject.Instantiate (gp.prefab, gle.startPos, Quaternion.identity);
+		GameObject go = GameObject.Instantiate (gp.prefab, gle.startPos, Quaternion.identity);
 
 		go.transform.parent = Game.GetInstance().groundParent;
 		
@@ -851,12 +850,12 @@ public class GroundList : MonoBehaviour
 		
 		// History stores the end Z, so minZbetween and tag distances count from where the piece
 		// finishes.
-		groundPrefabLastZ[t] = gle.endPos.z;
+		groundPrefabLastZ[prefabKey] = gle.endPos.z;
 		
 		for (int i=0; i<gp.tags.Length; i++)
 		{
-			int t2 = (int) gp.tags[i];
-			groundTagLastZ[t2] = gle.endPos.z;
+			int tag = (int) gp.tags[i];
+			groundTagLastZ[tag] = gle.endPos.z;
 		}
 
 		return go;
