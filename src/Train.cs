@@ -85,7 +85,7 @@ public class Train : MonoBehaviour {
 			trackList.MoveTrackPosForward(ref midPos, distanceMoved - carriageLength/2, 0);
 			trackList.MoveTrackPosForward(ref backPos, distanceMoved - carriageLength, 0);
 			
-			gameObject = (GameObject)Instantiate(prefab, frontPos.currentPos, Quaternion.identity);
+			gameObject = Instantiate(prefab, frontPos.currentPos, Quaternion.identity);
 			gameObject.transform.parent = Game.GetInstance().dynamicObjectParent;
 			setOrientation();
 		}
@@ -103,7 +103,7 @@ public class Train : MonoBehaviour {
 			trackList.MoveTrackPosForward(ref midPos, distanceMoved - carriageLength/2, 0);
 			trackList.MoveTrackPosForward(ref backPos, distanceMoved - carriageLength, 0);
 			
-			gameObject = (GameObject)Instantiate(prefab, frontPos.currentPos, Quaternion.identity);
+			gameObject = Instantiate(prefab, frontPos.currentPos, Quaternion.identity);
 			gameObject.layer = LayerMask.NameToLayer("Station");
 			// Only the engine, which has index 1, places the parent. Later carriages are then
 			// parented relative to that position.
@@ -333,7 +333,7 @@ public class Train : MonoBehaviour {
 		trainStateAge += deltaTime;
 		
 		//begin the big switch
-		float z;
+		float speedFactor;
 		bool trainSoundPlaying;
 		switch(trainState) {
 			
@@ -346,9 +346,9 @@ public class Train : MonoBehaviour {
 			// The engine loop stays silent for the first 0.4 seconds of acceleration.
 			if(trainStateAge > 0.4f) {  trainSoundPlaying=true;  } else {  trainSoundPlaying=false; }
 			
-			// Here z is the signed speed factor. It runs from 0 to 1 forward and from 0 to -1 in
-			// reverse, and the frame's move is speed times z times deltaTime.
-			z = CLutil.MapRange_clamp(trainStateAge, 0, startSpeedupTime, 0, 1);
+			// Here speedFactor is signed. It runs from 0 to 1 forward and from 0 to -1 in
+			// reverse, and the frame's move is speed times speedFactor times deltaTime.
+			speedFactor = CLutil.MapRange_clamp(trainStateAge, 0, startSpeedupTime, 0, 1);
 			if(trainStateAge >= startSpeedupTime) {
 				SetTrainState(e_trainState.Normal);
 			}
@@ -356,7 +356,7 @@ public class Train : MonoBehaviour {
 			
 		case e_trainState.StoppingForPickup:
 			trainSoundPlaying = false;
-			z = CLutil.MapRange_clamp(trainStateAge, 0, pickupSlowdownTime, 1, 0);
+			speedFactor = CLutil.MapRange_clamp(trainStateAge, 0, pickupSlowdownTime, 1, 0);
 			if(trainStateAge >= pickupSlowdownTime) {
 				// The extra all-aboard sound plays on about one stop in ten.
 				if(UnityEngine.Random.value > 0.9f) {
@@ -368,12 +368,12 @@ public class Train : MonoBehaviour {
 			
 		case e_trainState.StoppedForPickup:
 			trainSoundPlaying = false;
-			z = 0;
+			speedFactor = 0;
 			if(trainStateAge >= pickupStopTimePerPassenger) {
 				// Re-entering the same state resets the age, so one passenger moves each pause.
 				// This repeats until the game returns true to let the train leave.
-				bool firstOne = Game.GetInstance().OnTrainDoPickup();
-				if(firstOne) {
+				bool finished = Game.GetInstance().OnTrainDoPickup();
+				if(finished) {
 					SetTrainState(e_trainState.StartingAfterPickup);
 				}
 				else {
@@ -384,7 +384,7 @@ public class Train : MonoBehaviour {
 			
 		case e_trainState.StartingAfterPickup:
 			if(trainStateAge > 0.4f) {  trainSoundPlaying=true;  } else {  trainSoundPlaying=false; }
-			z = CLutil.MapRange_clamp(trainStateAge, 0, pickupSpeedupTime, 0, 1);
+			speedFactor = CLutil.MapRange_clamp(trainStateAge, 0, pickupSpeedupTime, 0, 1);
 			if(trainStateAge >= pickupSpeedupTime) {
 				SetTrainState(e_trainState.Normal);
 			}
@@ -392,7 +392,7 @@ public class Train : MonoBehaviour {
 
 		case e_trainState.StoppingForDropoff:
 			trainSoundPlaying = false;
-			z = CLutil.MapRange_clamp(trainStateAge, 0, dropoffSlowdownTime, 1, 0);
+			speedFactor = CLutil.MapRange_clamp(trainStateAge, 0, dropoffSlowdownTime, 1, 0);
 			if(trainStateAge >= dropoffSlowdownTime) {
 				SetTrainState(e_trainState.StoppedForDropoff);
 			}
@@ -400,10 +400,10 @@ public class Train : MonoBehaviour {
 			
 		case e_trainState.StoppedForDropoff:
 			trainSoundPlaying = false;
-			z = 0;
+			speedFactor = 0;
 			if(trainStateAge >= dropoffStopTimePerPassenger) {
-				bool firstOne = Game.GetInstance().OnTrainDoDropoff();
-				if(firstOne) {
+				bool finished = Game.GetInstance().OnTrainDoDropoff();
+				if(finished) {
 					SetTrainState(e_trainState.StartingAfterDropoff);
 				}
 				else {
@@ -414,7 +414,7 @@ public class Train : MonoBehaviour {
 			
 		case e_trainState.StartingAfterDropoff:
 			if(trainStateAge > 0.4f) {  trainSoundPlaying=true;  } else {  trainSoundPlaying=false; }
-			z = CLutil.MapRange_clamp(trainStateAge, 0, dropoffSpeedupTime, 0, 1);
+			speedFactor = CLutil.MapRange_clamp(trainStateAge, 0, dropoffSpeedupTime, 0, 1);
 			if(trainStateAge >= dropoffSpeedupTime) {
 				SetTrainState(e_trainState.Normal);
 			}
@@ -422,14 +422,14 @@ public class Train : MonoBehaviour {
 			
 		case e_trainState.Crashed:
 			trainSoundPlaying = false;
-			z = 0;
+			speedFactor = 0;
 			break;
 			
 		case e_trainState.StartingToReverse:
 			if(trainStateAge > 0.4f) {  trainSoundPlaying=true;  } else {  trainSoundPlaying=false; }
 			// Reversing ramps toward -1. The negative value sends the move through the backward
 			// branch below.
-			z = CLutil.MapRange_clamp(trainStateAge, 0, reverseSpeedupTime, 0, -1);
+			speedFactor = CLutil.MapRange_clamp(trainStateAge, 0, reverseSpeedupTime, 0, -1);
 			if(trainStateAge >= reverseSpeedupTime) {
 				SetTrainState(e_trainState.Reversing);
 			}
@@ -437,12 +437,12 @@ public class Train : MonoBehaviour {
 			
 		case e_trainState.Reversing:
 			trainSoundPlaying=true;
-			z = -1;
+			speedFactor = -1;
 			break;
 			
 		case e_trainState.StoppingReversing:
 			trainSoundPlaying=false;
-			z = CLutil.MapRange_clamp(trainStateAge, 0, reverseSlowdownTime, -1, 0);
+			speedFactor = CLutil.MapRange_clamp(trainStateAge, 0, reverseSlowdownTime, -1, 0);
 			if(trainStateAge >= reverseSlowdownTime) {
 				SetTrainState(e_trainState.StoppedAfterReversing);
 			}
@@ -450,7 +450,7 @@ public class Train : MonoBehaviour {
 			
 		case e_trainState.StoppedAfterReversing:
 			trainSoundPlaying=false;
-			z = 0;
+			speedFactor = 0;
 			if(trainStateAge >= reverseStopTime) {
 				// After a reverse, the train goes through the normal Starting ramp again,
 				// including the start sound.
@@ -461,7 +461,7 @@ public class Train : MonoBehaviour {
 		default:
 			// Normal ends up here, running at full target speed with the loop playing.
 			trainSoundPlaying=true;
-			z = 1;
+			speedFactor = 1;
 			break;
 		}
 		
@@ -469,12 +469,12 @@ public class Train : MonoBehaviour {
 			checkTrainSoundIsNotPlaying();
 		}
 		else {
-			float x = Game.GetInstance().GetBufferAndBaseTrainSpeed();
+			float baseSpeed = Game.GetInstance().GetBufferAndBaseTrainSpeed();
 			float pitch;
-			if(z>=0) {
+			if(speedFactor>=0) {
 				// Forward pitch follows the base speed, from 0.8 at speed 5 to 1.2 at speed 10,
 				// clamped outside that range. A speed of 7.5 gives 1.0. Reverse always uses 0.8.
-				pitch = CLutil.MapRange_clamp(x, 5, 10, 0.8f, 1.2f);
+				pitch = CLutil.MapRange_clamp(baseSpeed, 5, 10, 0.8f, 1.2f);
 			}
 			else {
 				pitch = 0.8f;
@@ -484,15 +484,15 @@ public class Train : MonoBehaviour {
 		
 
 		float targetTrainSpeed = getTargetTrainSpeed();
-		float _reverseSpeed;
-		if(z>=0) {
-			_reverseSpeed = targetTrainSpeed;
+		float moveSpeed;
+		if(speedFactor>=0) {
+			moveSpeed = targetTrainSpeed;
 		}
 		else {
 			// Reversing uses the fixed reverseSpeed instead of the buffer-dependent target speed.
-			_reverseSpeed = reverseSpeed;
+			moveSpeed = reverseSpeed;
 		}
-		float forwardVelocity = _reverseSpeed*z;
+		float forwardVelocity = moveSpeed*speedFactor;
 		float forwardMove = forwardVelocity * deltaTime;
 		float maxDistPastEnd = GetComponent<TrackList>().GetBufferDistancePastEnd();
 
@@ -709,9 +709,9 @@ public class Train : MonoBehaviour {
 	void makeInvisibleAndSetLayer(GameObject gameObject) {
 		// The lookahead keeps only its colliders. The renderer is disabled at once because Destroy
 		// takes effect at the end of the frame, and all children are removed.
-		MeshRenderer meshRenderer = (MeshRenderer)gameObject.GetComponent<MeshRenderer>();
+		MeshRenderer meshRenderer = gameObject.GetComponent<MeshRenderer>();
 		if(meshRenderer==null) {
-			meshRenderer = (MeshRenderer)gameObject.GetComponentInChildren<MeshRenderer>(true);
+			meshRenderer = gameObject.GetComponentInChildren<MeshRenderer>(true);
 		}
 		meshRenderer.enabled = false;
 		Destroy(meshRenderer);
@@ -839,12 +839,12 @@ public class Train : MonoBehaviour {
 			// train is stationary and when battery saver is on.
 			if((trainPos - lastSteamPos).magnitude > 0 && Game.GetInstance().noSteam == false) {
 				lastSteamPos = trainPos;
-				GameObject o = (GameObject)Instantiate(prefab_steam, trainPos, Quaternion.identity);
-				o.transform.parent = Game.GetInstance().dynamicObjectParent;
+				GameObject steam = Instantiate(prefab_steam, trainPos, Quaternion.identity);
+				steam.transform.parent = Game.GetInstance().dynamicObjectParent;
                 
-				Vector3 angles = o.transform.eulerAngles;
+				Vector3 angles = steam.transform.eulerAngles;
 				angles.y = trainRot;
-				o.transform.eulerAngles = angles;
+				steam.transform.eulerAngles = angles;
 			}
 		}
 	}
@@ -853,7 +853,7 @@ public class Train : MonoBehaviour {
     {
 		Vector3 trainPos;
 		float trainRot;
-		GetTrainPositionAndRotation2(out trainPos, out trainRot);
+		GetStationTrainPositionAndRotation(out trainPos, out trainRot);
 
 		trainPos += currentTrain.trainType.steamEmitOffset.x * trainCarriages_station[0].gameObject.transform.forward;
         // The station steam sits one unit higher than the in-game offset.
@@ -862,23 +862,23 @@ public class Train : MonoBehaviour {
         if (currentTrain.trainType.emitsSteam) {
             if(isCreate) {
                 lastSteamPos = trainPos;
-                GameObject o = (GameObject)Instantiate(prefab_stationSteam, trainPos, Quaternion.identity);
-                o.transform.parent = parent;
+                GameObject steam = Instantiate(prefab_stationSteam, trainPos, Quaternion.identity);
+                steam.transform.parent = parent;
 
-                Vector3 angles = o.transform.eulerAngles;
+                Vector3 angles = steam.transform.eulerAngles;
                 angles.y = trainRot;
-                o.transform.eulerAngles = angles;
+                steam.transform.eulerAngles = angles;
 
                 // The second puff is offset by 0.2 in world x and y, not along the train's
                 // heading.
                 trainPos.x -= 0.2f;
                 trainPos.y += 0.2f;
-                GameObject omo = (GameObject)Instantiate(prefab_stationSteam, trainPos, Quaternion.identity);
-                omo.transform.parent = parent;
+                GameObject secondSteam = Instantiate(prefab_stationSteam, trainPos, Quaternion.identity);
+                secondSteam.transform.parent = parent;
                 
-                Vector3 angles_X = omo.transform.eulerAngles;
-                angles_X.y = trainRot;
-                omo.transform.eulerAngles = angles_X;
+                Vector3 secondAngles = secondSteam.transform.eulerAngles;
+                secondAngles.y = trainRot;
+                secondSteam.transform.eulerAngles = secondAngles;
             }
 		}
 	}
@@ -915,7 +915,7 @@ public class Train : MonoBehaviour {
 			}
 			
 			if(bubblePrefab!=null) {
-				bubble = (GameObject)Instantiate(bubblePrefab, GetFrontPos() + bubbleOffset, Quaternion.identity);
+				bubble = Instantiate(bubblePrefab, GetFrontPos() + bubbleOffset, Quaternion.identity);
 				bubble.transform.parent = Game.GetInstance().dynamicObjectParent;
 			}
 		}
@@ -974,7 +974,7 @@ public class Train : MonoBehaviour {
 		trainRot = trainCarriages[0].gameObject.transform.rotation.eulerAngles.y;
 	}
 
-	public void GetTrainPositionAndRotation2(out Vector3 trainPos, out float trainRot) {
+	public void GetStationTrainPositionAndRotation(out Vector3 trainPos, out float trainRot) {
 		trainPos = trainCarriages_station[0].gameObject.transform.position;
 		trainRot = trainCarriages_station[0].gameObject.transform.rotation.eulerAngles.y;
 	}
