@@ -28,16 +28,16 @@ public class TrainCarriage : MonoBehaviour {
                 Vector2 posMeFlat = new Vector2(posMe.x, posMe.z);
                 Vector2 directionFlat = new Vector2(direction.x, direction.z);
                 Collider otherCollider = other.GetComponent<Collider>();
-                Transform other1 = other.gameObject.transform;
-                Vector3 direction1 = other1.forward;
+                Transform otherTransform = other.gameObject.transform;
+                Vector3 otherDirection = otherTransform.forward;
                 Vector3 posOther = otherCollider.bounds.center;
                 Vector2 posOtherFlat = new Vector2(posOther.x, posOther.z);
-                Vector2 direction1Flat = new Vector2(direction1.x, direction1.z);
+                Vector2 otherDirectionFlat = new Vector2(otherDirection.x, otherDirection.z);
                 Vector2 diff = posOtherFlat - posMeFlat;
                 // Vector2.Angle returns 0 to 180 degrees, so each angle measures how far a heading
                 // points away from the line joining the two centres.
                 float angCarToOther = Mathf.Abs(Vector2.Angle(directionFlat, diff));
-                float angOtherToCar = Mathf.Abs(Vector2.Angle(direction1Flat, -diff));
+                float angOtherToCar = Mathf.Abs(Vector2.Angle(otherDirectionFlat, -diff));
                 // Both the wagon and the engine must face each other within 20 degrees for the
                 // contact to be treated as coupling; any wider misalignment counts as a crash.
                 if ((angOtherToCar < 20) && (angCarToOther < 20)) {
@@ -52,17 +52,17 @@ public class TrainCarriage : MonoBehaviour {
                 Vector2 posMeFlat = new Vector2(posMe.x, posMe.z);
                 Vector2 directionFlat = new Vector2(direction.x, direction.z);
                 Collider otherCollider = other.GetComponent<Collider>();
-                Transform other1 = other.gameObject.transform;
-                Vector3 direction1 = other1.forward;
+                Transform otherTransform = other.gameObject.transform;
+                Vector3 otherDirection = otherTransform.forward;
                 Vector3 posOther = otherCollider.bounds.center;
                 Vector2 posOtherFlat = new Vector2(posOther.x, posOther.z);
-                Vector2 direction1Flat = new Vector2(direction1.x, direction1.z);
+                Vector2 otherDirectionFlat = new Vector2(otherDirection.x, otherDirection.z);
                 Vector2 diff = posOtherFlat - posMeFlat;
                 float angCarToOther = Mathf.Abs(Vector2.Angle(directionFlat, diff));
-                float angOtherToCar = Mathf.Abs(Vector2.Angle(direction1Flat, -diff));
+                float angOtherToCar = Mathf.Abs(Vector2.Angle(otherDirectionFlat, -diff));
                 // Compares the two forward vectors: 0 means same heading, 180 means facing each
                 // other head-on.
-                float angCarToOtherFWD = Mathf.Abs(Vector2.Angle(direction1Flat, directionFlat));
+                float angCarToOtherFWD = Mathf.Abs(Vector2.Angle(otherDirectionFlat, directionFlat));
                 // A wagon only rests against a buffer whose heading is within 120 degrees of its
                 // own; for example, a buffer at 150 degrees is ignored.
                 if ((angCarToOtherFWD > 120)) { // If not parallel enough, then probably not meant to resist

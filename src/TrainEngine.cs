@@ -26,17 +26,17 @@ public class TrainEngine : MonoBehaviour {
             Vector2 posMeFlat = new Vector2(posMe.x, posMe.z);
             Vector2 directionFlat = new Vector2(direction.x, direction.z);
             Collider otherCollider = other.GetComponent<Collider>();
-            Transform other1 = other.gameObject.transform;
-            Vector3 direction1 = other1.forward;
+            Transform otherTransform = other.gameObject.transform;
+            Vector3 otherDirection = otherTransform.forward;
             Vector3 posOther = otherCollider.bounds.center;
             Vector2 posOtherFlat = new Vector2(posOther.x, posOther.z);
-            Vector2 direction1Flat = new Vector2(direction1.x, direction1.z);
+            Vector2 otherDirectionFlat = new Vector2(otherDirection.x, otherDirection.z);
             Vector2 diff = posOtherFlat - posMeFlat;
             // Angle between the buffer's forward and the direction from buffer to engine; above
             // 150 the engine entered from the buffer's front face.
-            float angBufferOtherToCar = Mathf.Abs(Vector2.Angle(direction1Flat, -diff));
+            float angBufferOtherToCar = Mathf.Abs(Vector2.Angle(otherDirectionFlat, -diff));
             float angCarOtherToBuffer = Mathf.Abs(Vector2.Angle(directionFlat, diff));
-            float angCarBufferForwards = Mathf.Abs(Vector2.Angle(directionFlat, direction1Flat));
+            float angCarBufferForwards = Mathf.Abs(Vector2.Angle(directionFlat, otherDirectionFlat));
             bool entryFromFront = (angBufferOtherToCar > 150.0f);
             // Headings more than 120 degrees apart are ignored as neither crash nor block.
             bool bufferInFront = (angCarBufferForwards > 120);
