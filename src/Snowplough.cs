@@ -151,9 +151,9 @@ public class Snowplough : MonoBehaviour
 			z = pos.z + length - 0.5f;
 			round( ref x, ref z );
 
-			gridPos gp2 = new gridPos( x, z );
-			if( !cellsToDisable.Contains( gp2 ) )
-				cellsToDisable.Add( gp2 );
+			gridPos lastCell = new gridPos( x, z );
+			if( !cellsToDisable.Contains( lastCell ) )
+				cellsToDisable.Add( lastCell );
 		}
 
 		// ---
