@@ -716,10 +716,10 @@ public class GroundList : MonoBehaviour
 							break;
 							
 						case GroundData.e_groundRuleType.GroundTypeIsNotUnlocked:
-							int groundTypeToTest1 = grule.otherPrefabNum;
-							int unlockIdToTest1 = groundTypes[groundTypeToTest1].unlockID;
-							if (unlockIdToTest1 > 0)
-							if (! CLsaveData.GetInstance().IsUnlocked(unlockIdToTest1))
+							int groundTypeToTest = grule.otherPrefabNum;
+							int unlockIdToTest = groundTypes[groundTypeToTest].unlockID;
+							if (unlockIdToTest > 0)
+							if (! CLsaveData.GetInstance().IsUnlocked(unlockIdToTest))
 								probability *= grule.probabilityScale;
 							break;
 							
