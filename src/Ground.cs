@@ -105,7 +105,7 @@ public class Ground : MonoBehaviour
 			if(maxPickupsLimit > 0)
 			{
 				// Shuffle the array of IDs
-				int[] shuffledPickupLocationIDs = Enumerable.Take<int>(Enumerable.Range(0, pickupSpawnLocations.Length).OrderBy(x => UnityEngine.Random.value), maxPickupsLimit).ToArray();
+				int[] shuffledPickupLocationIDs = Enumerable.Range(0, pickupSpawnLocations.Length).OrderBy(x => UnityEngine.Random.value).Take(maxPickupsLimit).ToArray();
 				
 				int pickupsSpawned = 0;
 				
