@@ -25,7 +25,7 @@ public class DisableGameObject : MonoBehaviour {
 	}
 
 
-    public void OffObject (bool off) {
-		gameObject.SetActive (off);
+    public void OffObject (bool active) {
+		gameObject.SetActive (active);
 	}
 }
