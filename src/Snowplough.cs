@@ -73,8 +73,8 @@ public class Snowplough : MonoBehaviour
 	/// </summary>
 	void round( ref float x, ref float z )
 	{
-		x = (int)( Mathf.RoundToInt( x ) >> 1 ) << 1;
-		z = (int)( Mathf.RoundToInt( z ) >> 1 ) << 1;
+		x = ( Mathf.RoundToInt( x ) >> 1 ) << 1;
+		z = ( Mathf.RoundToInt( z ) >> 1 ) << 1;
 	}
 
 	void stop()
@@ -151,9 +151,9 @@ public class Snowplough : MonoBehaviour
 			z = pos.z + length - 0.5f;
 			round( ref x, ref z );
 
-			gridPos gp2 = new gridPos( x, z );
-			if( !cellsToDisable.Contains( gp2 ) )
-				cellsToDisable.Add( gp2 );
+			gridPos lastCell = new gridPos( x, z );
+			if( !cellsToDisable.Contains( lastCell ) )
+				cellsToDisable.Add( lastCell );
 		}
 
 		// ---
