@@ -67,7 +67,7 @@ public class FruityReel : MonoBehaviour {
 		targetSymbol = 0;
 
 		// Instantiate symbols
-		content.sizeDelta = new Vector2(0, -124.0f * (symbols.Length + 3));
+		content.sizeDelta = new Vector2(0, -symbolSpacing * (symbols.Length + 3));
 		var len = symbols.Length;
 		// Three extra copies wrap around the start, so the view can show past the end of the strip
 		// without a gap.
@@ -76,7 +76,7 @@ public class FruityReel : MonoBehaviour {
 			GameObject go = (GameObject)GameObject.Instantiate(reel_symbols[symbols[i % len]].prefab);
 			RectTransform goRT = go.GetComponent< RectTransform >();
 			
-			goRT.anchoredPosition = new Vector2(0.0f, 1 * -124.0f * i);
+			goRT.anchoredPosition = new Vector2(0.0f, -symbolSpacing * i);
 			goRT.SetParent(content, false);
 		}
 	
@@ -107,9 +107,7 @@ public class FruityReel : MonoBehaviour {
 		if (state != State.Stopped)
 			return 0;
 		
-		var result = symbols[((int)offset + symbols.Length) % symbols.Length];
-		
-		return result;
+		return symbols[((int)offset + symbols.Length) % symbols.Length];
 	}
 	
 	State state = State.Stopped;
