@@ -23,10 +23,10 @@ public class CloudCtrl : MonoBehaviour {
 
 	bool flag=false;
 
-	public void SetCloudActive(bool flag)
+	public void SetCloudActive(bool active)
 	{
-		cound1.SetActive (flag);
-		cound2.SetActive (flag);
+		cound1.SetActive (active);
+		cound2.SetActive (active);
 	}
 
 	/// <summary>
@@ -72,19 +72,19 @@ public class CloudCtrl : MonoBehaviour {
 		iTween.RotateTo(lock3,iTween.Hash("y",1800,"easeType","linear","delay",0,"oncomplete","cloud3RotateEnd","oncompletetarget",gameObject));
 	}
 
-	public void SetLockModelActive_1(bool flag)
+	public void SetLockModelActive_1(bool active)
 	{
-		lock1.SetActive (flag);
+		lock1.SetActive (active);
 	}
 
-	public void SetLockModelActive_2(bool flag)
+	public void SetLockModelActive_2(bool active)
 	{
-		lock2.SetActive (flag);
+		lock2.SetActive (active);
 	}
 
-	public void SetLockModelActive_3(bool flag)
+	public void SetLockModelActive_3(bool active)
 	{
-		lock3.SetActive (flag);
+		lock3.SetActive (active);
 	}
 
 	/// <summary>
@@ -111,13 +111,13 @@ public class CloudCtrl : MonoBehaviour {
 
 			characterTypes.ChooseHandCarCharacterPair(out characterPrefab1, out characterPrefab2, CLsaveData.GetInstance().trySelectCharaterId);
 
-			GameObject characterObj1 = (GameObject)Instantiate(characterPrefab1);
-			characterObj1.layer=LayerMask.NameToLayer("Map");
-			characterObj1.transform.SetParent(car.characterLocator1, false);
+			GameObject characterObj = (GameObject)Instantiate(characterPrefab1);
+			characterObj.layer=LayerMask.NameToLayer("Map");
+			characterObj.transform.SetParent(car.characterLocator1, false);
 
-			characterObj1 = (GameObject)Instantiate(characterPrefab2);
-			characterObj1.layer=LayerMask.NameToLayer("Map");
-			characterObj1.transform.SetParent(car.characterLocator2, false);
+			characterObj = (GameObject)Instantiate(characterPrefab2);
+			characterObj.layer=LayerMask.NameToLayer("Map");
+			characterObj.transform.SetParent(car.characterLocator2, false);
 		}
 
 		Animator animator = handler.GetComponent<Animator> ();
