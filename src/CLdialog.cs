@@ -121,10 +121,10 @@ public class CLdialog : MonoBehaviour
 
                 // One character every 0.05 s, capped at the text length. A slowAge of 0.37 shows 7
                 // characters.
-                int loadBase = Mathf.Min( slowLength, Mathf.FloorToInt( slowAge / 0.05f) );
-                if ( slowCount < loadBase )
+                int revealCount = Mathf.Min( slowLength, Mathf.FloorToInt( slowAge / 0.05f) );
+                if ( slowCount < revealCount )
                 {
-                    slowCount = loadBase;
+                    slowCount = revealCount;
 
                     // The unrevealed rest is kept in a fully transparent rich text color, so the
                     // shown part keeps its final layout as it grows.
