@@ -7,22 +7,22 @@ public class CycleLanguagesAndScenes : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
 	{
-		var go = false;
+		var tapped = false;
 
 		foreach(Touch t in Input.touches)
 		{
 			if (t.phase == TouchPhase.Ended)
 			{
-				go = true;
+				tapped = true;
 			}
 		}
 
 		if (Input.GetMouseButtonUp(0))
 		{
-			go = true;
+			tapped = true;
 		}
 
-		if (go)
+		if (tapped)
 		{
 			// Each tap advances to the next language in a fixed order. After ru it returns to de
 			// and also loads the next scene. Any other language only gets logged, so the cycle
