@@ -87,13 +87,13 @@ public class GroundTypeInAlbum : MonoBehaviour
 		// Moves the parent so the last selected item sits near the centre: an item at local x 300
 		// puts the parent at x -280. The target comes from lastSelectGroundTypeInAlb, not this
 		// item.
-		Vector3 v3 = new Vector3 (album.lastSelectGroundTypeInAlb.localPosition.x * -1f + 20f, this.transform.parent.localPosition.y, this.transform.parent.localPosition.z);
+		Vector3 targetPos = new Vector3 (album.lastSelectGroundTypeInAlb.localPosition.x * -1f + 20f, this.transform.parent.localPosition.y, this.transform.parent.localPosition.z);
 	
 		Hashtable param = new Hashtable ();
 		param.Add("easeType", iTween.EaseType.easeInOutSine);
 		param.Add("time", time);
 		param.Add("islocal", true);
-		param.Add("position", v3);
+		param.Add("position", targetPos);
 		param.Add("oncomplete", "MoveToDone");
 		param.Add ("oncompletetarget", this.transform.parent.gameObject);
 		iTween.MoveTo (this.transform.parent.gameObject, param);
