@@ -40,11 +40,11 @@ public class GameUI_Language : MonoBehaviour
 
 	}
 
-	public void OnLanguageSelectButtonPressed( string l )
+	public void OnLanguageSelectButtonPressed( string language )
 	{
 		Game.GetInstance().PlayDefaultButtonSound();
-		Debug.Log( "Select language: " + l );
-		GameManager.GetInstance().GetComponent<LanguageSetter>().SelectLanguage( l );
+		Debug.Log( "Select language: " + language );
+		GameManager.GetInstance().GetComponent<LanguageSetter>().SelectLanguage( language );
 	}
 
 	public void HandleBackButton()
