@@ -48,7 +48,7 @@ public class GameUI_Missions : MonoBehaviour
 
     private void RefreshShow ()
     {
-      var list = MissionsManager.Instance._activeMission as System.Collections.Generic.List<MissionsData.Mission>;
+      var list = MissionsManager.Instance._activeMission;
       // buttonState doubles as a small state machine: 0 to 3 are the mission count, 4 means
       // choosing a mission to replace with none selected, 5 means one is selected.
       buttonState = list.Count;
@@ -95,13 +95,13 @@ public class GameUI_Missions : MonoBehaviour
     public void ToggleChanged ()
     {
       Game.GetInstance ().PlayDefaultButtonSound ();
-      var f = false;
+      var anySelected = false;
       for (int i = 0; i < missionsBar.Length; i++) {
         if (missionsBar [i].tog.isOn) {
-          f = true;
+          anySelected = true;
         }
       }
-      if (f) {
+      if (anySelected) {
         // Selecting any toggle while in state 4 enables confirming; clearing all goes back to 4.
         if (buttonState == 4) {
           buttonState = 5;
