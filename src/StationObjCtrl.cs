@@ -184,22 +184,22 @@ public class StationObjCtrl : MonoBehaviour {
 		audioSource1.PlayOneShot (Game.GetInstance ().dropOffPassengerSound);//播放声音
 		// Each finished tween hands over its own passenger; alredyDrop counts the completions.
 		BoxCollider boxCollider = passanger.AddComponent <BoxCollider> ();//添加盒子碰撞器
-		Rigidbody rigidBody1 = passanger.AddComponent <Rigidbody> ();//添加刚体
-		GameObject ss = (GameObject)Instantiate (Game.GetInstance ().prefab_PassangerCoin);//创建要掉落的现金
-		ss.transform.parent = transform;//设置父对象为火车站控制对象
-		Rigidbody rigidBody2 = ss.AddComponent <Rigidbody> ();//添加一个刚体
-		ss.layer = LayerMask.NameToLayer ("Station");//设置对象的层级为Station层
+		Rigidbody passangerBody = passanger.AddComponent <Rigidbody> ();//添加刚体
+		GameObject coin = (GameObject)Instantiate (Game.GetInstance ().prefab_PassangerCoin);//创建要掉落的现金
+		coin.transform.parent = transform;//设置父对象为火车站控制对象
+		Rigidbody coinBody = coin.AddComponent <Rigidbody> ();//添加一个刚体
+		coin.layer = LayerMask.NameToLayer ("Station");//设置对象的层级为Station层
 		// Coin z is kept within [-3.36, -2.9], just in front of the passenger.
 		float playerZ = Mathf.Clamp(passanger.transform.position.z-0.9f,-3.36f,-2.9f);
-		ss.transform.position = new Vector3 (passanger.transform.position.x, passanger.transform.position.y, playerZ);//设置物体出现的位置
+		coin.transform.position = new Vector3 (passanger.transform.position.x, passanger.transform.position.y, playerZ);//设置物体出现的位置
         // Seeding by the drop index gives the same launch at every stop: 5.5 to 7.5 units upward.
         System.Random mRandom1 = new System.Random (alredyDrop);//产生一个相对独立的伪随机数生产器，保证产生的伪随机数可以预测.
         float power = mRandom1.Next(550,750)/100f;
-		rigidBody2.velocity = ss.transform.TransformDirection(Vector3.up* power);//给掉出的现金一个速度
+		coinBody.velocity = coin.transform.TransformDirection(Vector3.up* power);//给掉出的现金一个速度
         System.Random mRandom2 = new System.Random (alredyDrop+100);
         // A second draw from the same generator gives a backward push of 1.4 to 2.0.
         float z = mRandom1.Next (140, 200) / 100f;
-        rigidBody1.velocity = transform.TransformDirection (new Vector3(0,power,-z));//给掉出的乘客一个速度
+        passangerBody.velocity = transform.TransformDirection (new Vector3(0,power,-z));//给掉出的乘客一个速度
 		alredyDrop++;//已经掉落现金的数量增加一
 		// After the last passenger the list and counter reset for the next stop; the dialog's OK
 		// button starts run2.
