@@ -144,9 +144,9 @@ public class GameUI_Settings : MonoBehaviour
 	{
 		string notificationsButtonTextFormat = SmartLocalization.LanguageManager.Instance.GetTextValue("Settings.NotificationsButtonTextFormat");
 
-		string yesNo = SmartLocalization.LanguageManager.Instance.GetTextValue( CLsaveData.GetInstance().notificationsEnabled ? "Settings.On" : "Settings.Off" );
+		string onOff = SmartLocalization.LanguageManager.Instance.GetTextValue( CLsaveData.GetInstance().notificationsEnabled ? "Settings.On" : "Settings.Off" );
 
-		settingsNotificationsButtonText.text = string.Format( notificationsButtonTextFormat , yesNo );
+		settingsNotificationsButtonText.text = string.Format( notificationsButtonTextFormat , onOff );
 	}
 
 	public void OnControlsButtonPressed()
