@@ -204,9 +204,9 @@ public class GameUI_Game : MonoBehaviour
 	public void SetReversePercentage(float p)
 	{
 		var bgSize = reverseMarkerTransform.parent.GetComponent<RectTransform>().sizeDelta;
-		var inP = reverseMarkerTransform.localPosition;
-		inP.x = CLutil.MapRange_clamp(p, 0.0f, 1.0f, bgSize.x / 2.0f, -bgSize.x / 2.0f);
-		reverseMarkerTransform.localPosition = inP;
+		var markerPos = reverseMarkerTransform.localPosition;
+		markerPos.x = CLutil.MapRange_clamp(p, 0.0f, 1.0f, bgSize.x / 2.0f, -bgSize.x / 2.0f);
+		reverseMarkerTransform.localPosition = markerPos;
 	}
 
 	public void HideGo()
