@@ -257,13 +257,13 @@ public class GameUI_StartOpen : MonoBehaviour
 
             // Seeding with the index gives every passenger the same jitter of 0 to 0.49 each time
             // the screen opens.
-            System.Random ra = new System.Random(i);
-            System.Random ra2 = new System.Random(i + 100);
-            float v = ra.Next(0, 50) / 100f;
-            float v2 = ra2.Next(0, 50) / 100f;
+            System.Random jitterRandomX = new System.Random(i);
+            System.Random jitterRandomZ = new System.Random(i + 100);
+            float jitterX = jitterRandomX.Next(0, 50) / 100f;
+            float jitterZ = jitterRandomZ.Next(0, 50) / 100f;
 
 
-            passagenersColne.transform.localPosition = new Vector3(-(i / loc * locSpace + v), 0.0f, -(i % loc * rowSpace + v2));
+            passagenersColne.transform.localPosition = new Vector3(-(i / loc * locSpace + jitterX), 0.0f, -(i % loc * rowSpace + jitterZ));
             passagenersColne.transform.localRotation = Quaternion.Euler(new Vector3(0.0f, 270.0f, 0.0f));
             passagenersColne.transform.localScale = Vector3.one;
             passagenersColne.layer = LayerMask.NameToLayer("StationPassangers");
