@@ -129,10 +129,10 @@ public class GameUI_TrainScreen : MonoBehaviour
 			// order; later locked ones are skipped.
 			if (ownedTrain != null || trainType.UnlockState() || (!trainType.UnlockState() && lockedTrainCount == 0))
 			{
-				GameObject periodGameObject = GameObject.Instantiate(prefab_train_screen_panel_1) as GameObject;
-				trainScreenPanels[i] = periodGameObject;
+				GameObject panelGameObject = GameObject.Instantiate(prefab_train_screen_panel_1) as GameObject;
+				trainScreenPanels[i] = panelGameObject;
 				
-				TrainPanel tp = periodGameObject.GetComponent<TrainPanel>();
+				TrainPanel tp = panelGameObject.GetComponent<TrainPanel>();
 				tp.Populate(trainType, ownedTrain);
 				
 				// expand the current train
@@ -162,18 +162,18 @@ public class GameUI_TrainScreen : MonoBehaviour
 		
 		for(int i = 0; i < trainScreenPanels.Length; i++)
 		{
-			GameObject periodGameObject = trainScreenPanels[i];
+			GameObject panelGameObject = trainScreenPanels[i];
 			
-			if(periodGameObject != null)
+			if(panelGameObject != null)
 			{
-				RectTransform rectTransform = (RectTransform)periodGameObject.GetComponent<RectTransform>();
+				RectTransform rectTransform = panelGameObject.GetComponent<RectTransform>();
 				
 				// check for current train
-				if (CLsaveData.GetInstance().currentTrain.trainType == periodGameObject.GetComponent<TrainPanel>().trainType)
+				if (CLsaveData.GetInstance().currentTrain.trainType == panelGameObject.GetComponent<TrainPanel>().trainType)
 				{
 					rectTransform.anchoredPosition = new Vector2(0.0f, 0.0f);
 					
-					periodGameObject.transform.SetParent(trainScreenTopSection.transform, false);
+					panelGameObject.transform.SetParent(trainScreenTopSection.transform, false);
 				}
 				else
 				{
@@ -185,7 +185,7 @@ public class GameUI_TrainScreen : MonoBehaviour
 					// lower than the content top.
 					offsetY += rectTransform.sizeDelta.y - 9;
 
-					periodGameObject.transform.SetParent(trainScreenScrollViewContent.transform, false);
+					panelGameObject.transform.SetParent(trainScreenScrollViewContent.transform, false);
 				}
 			}
 		}
