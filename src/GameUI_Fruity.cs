@@ -285,22 +285,22 @@ public class GameUI_Fruity : MonoBehaviour
 
       CLfruityPayoutDescription payoutDescription = payoutDescriptionObj.GetComponent<CLfruityPayoutDescription>();
 
-      string freeGiftName;
+      string prizeName;
       if (s.prizeType == Prize.Coins) {
         // special case where we pass the parameter (number of coins) into the string
-        freeGiftName = string.Format (LanguageManager.Instance.GetTextValue (s.nameKey), CLutil.FormatInteger (s.parameter));
+        prizeName = string.Format (LanguageManager.Instance.GetTextValue (s.nameKey), CLutil.FormatInteger (s.parameter));
       } else {
-        freeGiftName = LanguageManager.Instance.GetTextValue (s.nameKey);
+        prizeName = LanguageManager.Instance.GetTextValue (s.nameKey);
       }
 
-      string freeGiftSubtitle;
+      string prizeSubtitle;
       if (s.subtitleKey != string.Empty) {
-        freeGiftSubtitle = LanguageManager.Instance.GetTextValue (s.subtitleKey);
+        prizeSubtitle = LanguageManager.Instance.GetTextValue (s.subtitleKey);
       } else {
-        freeGiftSubtitle = string.Empty;
+        prizeSubtitle = string.Empty;
       }
 
-      payoutDescription.Setup (s.prefab, freeGiftName, freeGiftSubtitle);
+      payoutDescription.Setup (s.prefab, prizeName, prizeSubtitle);
       index++;
     }
 
