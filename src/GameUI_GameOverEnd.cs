@@ -111,8 +111,8 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 				isExplorMap=false;
 				continue;
 			}
-			int v=(int)CLsaveData_tw.Instance.mapMissions[mapMissId];
-			if(v!=-100){isExplorMap=false;}//ここではgoboxの生成判定
+			int progress=(int)CLsaveData_tw.Instance.mapMissions[mapMissId];
+			if(progress!=-100){isExplorMap=false;}//ここではgoboxの生成判定
 		}
 		if(isExplorMap){
 			if(!goList.Contains(GameOverGoData.GoType.newMapExplor)){
@@ -300,15 +300,14 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 		// Capped at the requirement so the bar and the counter never show more than the total
 		// needed.
 		int totalPassengersAfterThisGame = Mathf.Min(totalPassengersAlreadyDeliveredOnThisTrack + passengersDeliveredThisGame, totalPassengersRequired);
-		float x = 0f;
+		float y = 0f;
 		// Lays seven track pieces, each 110 units apart, placed leftward from the container origin
-		// (i = 6 sits at 0). Only the first Vector2 component is horizontal: y is the x offset and
-		// x is the vertical offset.
+		// (i = 6 sits at 0).
 		for (int i = 0; i < 7; i++) {
-			float y = -110 * (float)(6-i);
-			GameObject bg = (GameObject)GameObject.Instantiate(prefab_game_over_track);
-			RectTransform trackRt = bg.GetComponent<RectTransform>();
-			trackRt.anchoredPosition = new Vector2(y, x);
+			float x = -110 * (float)(6-i);
+			GameObject track = (GameObject)GameObject.Instantiate(prefab_game_over_track);
+			RectTransform trackRt = track.GetComponent<RectTransform>();
+			trackRt.anchoredPosition = new Vector2(x, y);
 			trackRt.transform.SetParent(gameOverProgressTrainContainer.transform, false);				
 		}	
 		
@@ -533,7 +532,7 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 				anchoredPosition.x = CLutil.MapRange_clamp(Game.GetInstance().gameStateAge, t2a, t2b, gameOverProgressTrainStartX, gameOverProgressTrainEndX);
 				rt.anchoredPosition = anchoredPosition;
 				
-				int totalPassengersAfterThisGame = (int)Mathf.RoundToInt(CLutil.MapRange_clamp(Game.GetInstance().gameStateAge, t2a, t2b, gameOverProgressStartPassengers, gameOverProgressEndPassengers));
+				int totalPassengersAfterThisGame = Mathf.RoundToInt(CLutil.MapRange_clamp(Game.GetInstance().gameStateAge, t2a, t2b, gameOverProgressStartPassengers, gameOverProgressEndPassengers));
 				
 				string format = LanguageManager.Instance.GetTextValue("GameOverEnd.ProgressPassengersDroppedOffTextFormat");
 				gameOverProgressUnlockPassengersText.text = string.Format(format, totalPassengersAfterThisGame, gameOverProgressLongTermObjective.passengersRequired);
