@@ -545,7 +545,7 @@ else
 
     public void HandleTouchMoved(Vector2 touchPos) {
         if (this.playerIsMovingAlbum) {
-            Vector2 d = touchPos - this.lastAlbumTouchPos;
+            Vector2 delta = touchPos - this.lastAlbumTouchPos;
             float dTime = Time.realtimeSinceStartup - this.lastAlbumTouchTime;
 
             this.lastAlbumTouchPos = touchPos;
@@ -555,10 +555,10 @@ else
             Camera playerCamera = this.mapCamera;
 
             // The 12 scales the view size into world units for the swipe; vertical finger movement
-            // (d.y) moves the camera.
+            // (delta.y) moves the camera.
             float worldUnitsInViewWidth = playerCamera.orthographicSize * 12 * playerCamera.aspect;
 
-            float worldXInTouchStartTime = worldUnitsInViewWidth * (d.y / Screen.height);
+            float worldXInTouchStartTime = worldUnitsInViewWidth * (delta.y / Screen.height);
 
             // With no movement the velocity is zeroed, which also avoids dividing by a zero dTime.
             if (Mathf.Abs(worldXInTouchStartTime) > 0) {
