@@ -108,8 +108,8 @@ public class GameUI_Album : MonoBehaviour
                 }
                 if (albumCharacter[_curSelectCharacterId].GetComponent<RotateAndBounce>() == null)
                 {
-                    RotateAndBounce temp = albumCharacter[_curSelectCharacterId].AddComponent<RotateAndBounce>();
-                    temp.bounceAmount = 0;
+                    RotateAndBounce rotateAndBounce = albumCharacter[_curSelectCharacterId].AddComponent<RotateAndBounce>();
+                    rotateAndBounce.bounceAmount = 0;
                 }
             }
         };
@@ -154,8 +154,8 @@ public class GameUI_Album : MonoBehaviour
                     }
                     if (albumCharacter[chas[i]].GetComponent<RotateAndBounce>() == null)
                     {
-                        RotateAndBounce temp = albumCharacter[chas[i]].AddComponent<RotateAndBounce>();
-                        temp.bounceAmount = 0;
+                        RotateAndBounce rotateAndBounce = albumCharacter[chas[i]].AddComponent<RotateAndBounce>();
+                        rotateAndBounce.bounceAmount = 0;
                     }
                 }
                 displayOrder[i] = chas[i];
