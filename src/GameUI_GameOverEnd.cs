@@ -379,18 +379,18 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 		// The flag is read before it is set below. The first Show of a game has it true only if it
 		// was already set elsewhere, which hides the game-over text (t0 = -1) and starts the go
 		// buttons at 0.1 s.
-		bool firstTime = Game.GetInstance().gameOverHaveSeenGameOverText;
+		bool haveSeenGameOverText = Game.GetInstance().gameOverHaveSeenGameOverText;
 		
 		// Timeline for the first pass, in seconds of state age: t0 0.1 shows the text, t1 1.1
 		// hides it, t2 1.4 brings in the go buttons, then t2a 1.9 to t2b 2.4 animates the progress
 		// train when there is anything to animate.
-		t0 = firstTime ? -1f : 0.1f;
-		t1 = firstTime ? 0.1f : t0 + 1f; // duration Game.GetInstance().gameUI_gameOverText
+		t0 = haveSeenGameOverText ? -1f : 0.1f;
+		t1 = haveSeenGameOverText ? 0.1f : t0 + 1f; // duration Game.GetInstance().gameUI_gameOverText
 		
 		Game.GetInstance().gameOverHaveSeenGameOverText = true;
 		
 		bool isAnimatingProgress = Game.GetInstance().passengersCollectedThisGame > 0 && !gameOverHaveSeenProgress;
-		t2 = firstTime ? 0.1f : t1 + 0.3f;
+		t2 = haveSeenGameOverText ? 0.1f : t1 + 0.3f;
 		t2a = isAnimatingProgress ? t2 + 0.5f : t2;
 		t2b = isAnimatingProgress ? t2 + 1.0f : t2;
 		// Adds 0.5 s for fresh progress or 0.1 s if it was already seen, and nothing when there is
@@ -860,10 +860,10 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 		Debug.Log("The ad was successfully shown.");
 		
 		string body = string.Format(LanguageManager.Instance.GetTextValue("Dialog.CompulsaryAdThanksBodyFormat"), coinRewardForCompulsoryAd);
-		string action = LanguageManager.Instance.GetTextValue("Dialog.CompulsaryAdThanksButton");
+		string buttonText = LanguageManager.Instance.GetTextValue("Dialog.CompulsaryAdThanksButton");
 		// The coins are granted only when the thanks dialog is accepted, and that callback also
 		// moves to the next state.
-		Game.GetInstance().gameUI_dialogManager.ShowStandardDialog(body, action, OnCompulsoryAdRewardAccepted, false);
+		Game.GetInstance().gameUI_dialogManager.ShowStandardDialog(body, buttonText, OnCompulsoryAdRewardAccepted, false);
 	}
 	
 	private void OnCompulsoryAdSkipped () {
