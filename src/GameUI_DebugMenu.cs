@@ -233,11 +233,11 @@ public class GameUI_DebugMenu : MonoBehaviour {
 		Game.GetInstance().PlayDefaultButtonSound();
 		CLsaveData saveData = CLsaveData.GetInstance();
 
-		CLlongTermObjectives.LongTermObjective ltoTmp = GameManager.GetInstance().longTermObjectives.GetObjectiveFromUnlockID(saveData.currentLongTermUnlockID);
-		if (ltoTmp != null) {
+		CLlongTermObjectives.LongTermObjective lto = GameManager.GetInstance().longTermObjectives.GetObjectiveFromUnlockID(saveData.currentLongTermUnlockID);
+		if (lto != null) {
 			// Passengers still needed for the current unlock. Nothing happens when the unlock is
 			// already complete or there is no current objective.
-			int numWaitedFor = ltoTmp.passengersRequired - saveData.currentLongTermUnlockProgress;
+			int numWaitedFor = lto.passengersRequired - saveData.currentLongTermUnlockProgress;
 			if (numWaitedFor > 0) {
 
 				int idUnlocked;
@@ -262,9 +262,9 @@ public class GameUI_DebugMenu : MonoBehaviour {
 		Game.GetInstance().PlayDefaultButtonSound();
 		CLsaveData saveData = CLsaveData.GetInstance();
 
-		CLlongTermObjectives.LongTermObjective ltoTmp = GameManager.GetInstance().longTermObjectives.GetObjectiveFromUnlockID(saveData.currentLongTermUnlockID);
-		if (ltoTmp != null) {
-			int numWaitedFor = ltoTmp.passengersRequired - saveData.currentLongTermUnlockProgress;
+		CLlongTermObjectives.LongTermObjective lto = GameManager.GetInstance().longTermObjectives.GetObjectiveFromUnlockID(saveData.currentLongTermUnlockID);
+		if (lto != null) {
+			int numWaitedFor = lto.passengersRequired - saveData.currentLongTermUnlockProgress;
 			if (numWaitedFor > 0) {
 
 				int idUnlocked;
