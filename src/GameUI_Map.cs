@@ -522,11 +522,11 @@ else
 
         mapUnlock = GameManager.GetInstance().mapUnlockData.mapunlockDatasDic[maxAreaMapId];
 
-        MapUnlockData.MapUnlock curMapUnlock = GameManager.GetInstance().mapUnlockData.mapunlockDatasDic[nextMapId];
-        GroundData.GroundType curMapGroundData = GameManager.GetInstance().groundData.groundTypesDic[curMapUnlock.mapId];
+        MapUnlockData.MapUnlock nextMapUnlock = GameManager.GetInstance().mapUnlockData.mapunlockDatasDic[nextMapId];
+        GroundData.GroundType nextMapGroundData = GameManager.GetInstance().groundData.groundTypesDic[nextMapUnlock.mapId];
 
         // Name plus slot number 1–3 within its map.
-        exploreMapName.text = SmartLocalization.LanguageManager.Instance.GetTextValue(curMapGroundData.nameKey)+(nextMapId%3+1).ToString();
+        exploreMapName.text = SmartLocalization.LanguageManager.Instance.GetTextValue(nextMapGroundData.nameKey)+(nextMapId%3+1).ToString();
 
         int explorCost = GameManager.GetInstance().mapUnlockData.mapunlockDatasDic[maxAreaMapId + 1].unlockCost;
         exploreNextMapNeedCost.text = "" + explorCost;
