@@ -192,7 +192,7 @@ public class GameUI_TrainScreen : MonoBehaviour
 
 		print("y == " +offsetY);
 
-		((RectTransform)trainScreenScrollViewContent.GetComponent<RectTransform>()).sizeDelta = new Vector2(0, offsetY);
+		trainScreenScrollViewContent.GetComponent<RectTransform>().sizeDelta = new Vector2(0, offsetY);
 	}
 	
 	public void HandleBackButton()
