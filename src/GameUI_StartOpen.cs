@@ -345,7 +345,7 @@ public class GameUI_StartOpen : MonoBehaviour
 
         // Each openDoorDatas index holds one rate: 0 map, 1 general train, 2 rare train, 3
         // carriage, 4 general passenger, 5 rare passenger.
-        mapScore = (int)colorXi * GameManager.GetInstance().opendoorData.openDoorDatas[0].cost;
+        mapScore = colorXi * GameManager.GetInstance().opendoorData.openDoorDatas[0].cost;
 
         carriageScore = CarriageCount * GameManager.GetInstance().opendoorData.openDoorDatas[3].cost;
 
