@@ -44,7 +44,7 @@ public class MissionBar : MonoBehaviour {
         {
             format = mission.nameKey;
             doneIcon.SetActive(true);
-            describeTex.color = new Color32((byte)240, (byte)188, (byte)60, (byte)255);
+            describeTex.color = new Color32(240, 188, 60, 255);
         }
         describeTex.text = string.Format(format, mission.targeList[curMissionLv], mission.GetConditionDescribe(), CLsaveData_tw.Instance.activeMissions[mission.id], mission.targeList[curMissionLv]);
         rewardNum.text = mission.rewardList[curMissionLv].ToString();
