@@ -64,15 +64,15 @@ public class CLtextRiser : MonoBehaviour {
 
 		GetComponent<RectTransform>().anchoredPosition = new Vector2(screenPos.x * screenWidth, (screenPos.y * screenHeight) + height);
 		
-		Color shadowColor = shadow.effectColor;
+		Color effectColor = shadow.effectColor;
 		// Outline and shadow fade over 65%-85% of the duration, before the text itself fades over
 		// 75%-100%, so the edge effects never outlast the glyphs.
-		shadowColor.a = CLutil.MapRange_clamp(age, duration * 0.65f, duration*0.85f, 1f, 0f);
-		shadow.effectColor = shadowColor;
+		effectColor.a = CLutil.MapRange_clamp(age, duration * 0.65f, duration*0.85f, 1f, 0f);
+		shadow.effectColor = effectColor;
 
-		shadowColor = outline.effectColor;
-		shadowColor.a = CLutil.MapRange_clamp(age, duration * 0.65f, duration*0.85f, 1f, 0f);
-		outline.effectColor = shadowColor;
+		effectColor = outline.effectColor;
+		effectColor.a = CLutil.MapRange_clamp(age, duration * 0.65f, duration*0.85f, 1f, 0f);
+		outline.effectColor = effectColor;
 
 		Color textColor = color;
 		textColor.a = CLutil.MapRange_clamp(age, duration * 0.75f, duration*1f, 1f, 0f);
