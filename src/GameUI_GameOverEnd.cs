@@ -111,8 +111,8 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 				isExplorMap=false;
 				continue;
 			}
-			int v=(int)CLsaveData_tw.Instance.mapMissions[mapMissId];
-			if(v!=-100){isExplorMap=false;}//ここではgoboxの生成判定
+			int progress=(int)CLsaveData_tw.Instance.mapMissions[mapMissId];
+			if(progress!=-100){isExplorMap=false;}//ここではgoboxの生成判定
 		}
 		if(isExplorMap){
 			if(!goList.Contains(GameOverGoData.GoType.newMapExplor)){
@@ -300,15 +300,14 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 		// Capped at the requirement so the bar and the counter never show more than the total
 		// needed.
 		int totalPassengersAfterThisGame = Mathf.Min(totalPassengersAlreadyDeliveredOnThisTrack + passengersDeliveredThisGame, totalPassengersRequired);
-		float x = 0f;
+		float y = 0f;
 		// Lays seven track pieces, each 110 units apart, placed leftward from the container origin
-		// (i = 6 sits at 0). Only the first Vector2 component is horizontal: y is the x offset and
-		// x is the vertical offset.
+		// (i = 6 sits at 0).
 		for (int i = 0; i < 7; i++) {
-			float y = -110 * (float)(6-i);
-			GameObject bg = (GameObject)GameObject.Instantiate(prefab_game_over_track);
-			RectTransform trackRt = bg.GetComponent<RectTransform>();
-			trackRt.anchoredPosition = new Vector2(y, x);
+			float x = -110 * (float)(6-i);
+			GameObject track = (GameObject)GameObject.Instantiate(prefab_game_over_track);
+			RectTransform trackRt = track.GetComponent<RectTransform>();
+			trackRt.anchoredPosition = new Vector2(x, y);
 			trackRt.transform.SetParent(gameOverProgressTrainContainer.transform, false);				
 		}	
 		
@@ -380,18 +379,18 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 		// The flag is read before it is set below. The first Show of a game has it true only if it
 		// was already set elsewhere, which hides the game-over text (t0 = -1) and starts the go
 		// buttons at 0.1 s.
-		bool firstTime = Game.GetInstance().gameOverHaveSeenGameOverText;
+		bool haveSeenGameOverText = Game.GetInstance().gameOverHaveSeenGameOverText;
 		
 		// Timeline for the first pass, in seconds of state age: t0 0.1 shows the text, t1 1.1
 		// hides it, t2 1.4 brings in the go buttons, then t2a 1.9 to t2b 2.4 animates the progress
 		// train when there is anything to animate.
-		t0 = firstTime ? -1f : 0.1f;
-		t1 = firstTime ? 0.1f : t0 + 1f; // duration Game.GetInstance().gameUI_gameOverText
+		t0 = haveSeenGameOverText ? -1f : 0.1f;
+		t1 = haveSeenGameOverText ? 0.1f : t0 + 1f; // duration Game.GetInstance().gameUI_gameOverText
 		
 		Game.GetInstance().gameOverHaveSeenGameOverText = true;
 		
 		bool isAnimatingProgress = Game.GetInstance().passengersCollectedThisGame > 0 && !gameOverHaveSeenProgress;
-		t2 = firstTime ? 0.1f : t1 + 0.3f;
+		t2 = haveSeenGameOverText ? 0.1f : t1 + 0.3f;
 		t2a = isAnimatingProgress ? t2 + 0.5f : t2;
 		t2b = isAnimatingProgress ? t2 + 1.0f : t2;
 		// Adds 0.5 s for fresh progress or 0.1 s if it was already seen, and nothing when there is
@@ -533,7 +532,7 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 				anchoredPosition.x = CLutil.MapRange_clamp(Game.GetInstance().gameStateAge, t2a, t2b, gameOverProgressTrainStartX, gameOverProgressTrainEndX);
 				rt.anchoredPosition = anchoredPosition;
 				
-				int totalPassengersAfterThisGame = (int)Mathf.RoundToInt(CLutil.MapRange_clamp(Game.GetInstance().gameStateAge, t2a, t2b, gameOverProgressStartPassengers, gameOverProgressEndPassengers));
+				int totalPassengersAfterThisGame = Mathf.RoundToInt(CLutil.MapRange_clamp(Game.GetInstance().gameStateAge, t2a, t2b, gameOverProgressStartPassengers, gameOverProgressEndPassengers));
 				
 				string format = LanguageManager.Instance.GetTextValue("GameOverEnd.ProgressPassengersDroppedOffTextFormat");
 				gameOverProgressUnlockPassengersText.text = string.Format(format, totalPassengersAfterThisGame, gameOverProgressLongTermObjective.passengersRequired);
@@ -861,10 +860,10 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 		Debug.Log("The ad was successfully shown.");
 		
 		string body = string.Format(LanguageManager.Instance.GetTextValue("Dialog.CompulsaryAdThanksBodyFormat"), coinRewardForCompulsoryAd);
-		string action = LanguageManager.Instance.GetTextValue("Dialog.CompulsaryAdThanksButton");
+		string buttonText = LanguageManager.Instance.GetTextValue("Dialog.CompulsaryAdThanksButton");
 		// The coins are granted only when the thanks dialog is accepted, and that callback also
 		// moves to the next state.
-		Game.GetInstance().gameUI_dialogManager.ShowStandardDialog(body, action, OnCompulsoryAdRewardAccepted, false);
+		Game.GetInstance().gameUI_dialogManager.ShowStandardDialog(body, buttonText, OnCompulsoryAdRewardAccepted, false);
 	}
 	
 	private void OnCompulsoryAdSkipped () {

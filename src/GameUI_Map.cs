@@ -522,11 +522,11 @@ else
 
         mapUnlock = GameManager.GetInstance().mapUnlockData.mapunlockDatasDic[maxAreaMapId];
 
-        MapUnlockData.MapUnlock curMapUnlock = GameManager.GetInstance().mapUnlockData.mapunlockDatasDic[nextMapId];
-        GroundData.GroundType curMapGroundData = GameManager.GetInstance().groundData.groundTypesDic[curMapUnlock.mapId];
+        MapUnlockData.MapUnlock nextMapUnlock = GameManager.GetInstance().mapUnlockData.mapunlockDatasDic[nextMapId];
+        GroundData.GroundType nextMapGroundData = GameManager.GetInstance().groundData.groundTypesDic[nextMapUnlock.mapId];
 
         // Name plus slot number 1–3 within its map.
-        exploreMapName.text = SmartLocalization.LanguageManager.Instance.GetTextValue(curMapGroundData.nameKey)+(nextMapId%3+1).ToString();
+        exploreMapName.text = SmartLocalization.LanguageManager.Instance.GetTextValue(nextMapGroundData.nameKey)+(nextMapId%3+1).ToString();
 
         int explorCost = GameManager.GetInstance().mapUnlockData.mapunlockDatasDic[maxAreaMapId + 1].unlockCost;
         exploreNextMapNeedCost.text = "" + explorCost;
@@ -545,7 +545,7 @@ else
 
     public void HandleTouchMoved(Vector2 touchPos) {
         if (this.playerIsMovingAlbum) {
-            Vector2 d = touchPos - this.lastAlbumTouchPos;
+            Vector2 delta = touchPos - this.lastAlbumTouchPos;
             float dTime = Time.realtimeSinceStartup - this.lastAlbumTouchTime;
 
             this.lastAlbumTouchPos = touchPos;
@@ -555,10 +555,10 @@ else
             Camera playerCamera = this.mapCamera;
 
             // The 12 scales the view size into world units for the swipe; vertical finger movement
-            // (d.y) moves the camera.
+            // (delta.y) moves the camera.
             float worldUnitsInViewWidth = playerCamera.orthographicSize * 12 * playerCamera.aspect;
 
-            float worldXInTouchStartTime = worldUnitsInViewWidth * (d.y / Screen.height);
+            float worldXInTouchStartTime = worldUnitsInViewWidth * (delta.y / Screen.height);
 
             // With no movement the velocity is zeroed, which also avoids dividing by a zero dTime.
             if (Mathf.Abs(worldXInTouchStartTime) > 0) {
