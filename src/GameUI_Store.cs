@@ -285,7 +285,7 @@ public class GameUI_Store : MonoBehaviour
 
 					print("active 33");
 				}
-				((RectTransform)coinItemParent.GetComponent<RectTransform>()).sizeDelta = new Vector2(0, _index * 180 + 10);
+				coinItemParent.GetComponent<RectTransform>().sizeDelta = new Vector2(0, _index * 180 + 10);
 
 				print("active 4");
 				int _index_a = 0;
@@ -299,14 +299,14 @@ public class GameUI_Store : MonoBehaviour
 					tmpShopItem.ShowGiftItem(data);
 					tmpShopItem.transform.parent = giftItemParent_Android;
 					
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).offsetMin = new Vector2(5, 0);
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).offsetMax = new Vector2(5, 0);
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).anchoredPosition = new Vector2(0, -_index_a * 332);
+					tmpShopItem.GetComponent<RectTransform>().offsetMin = new Vector2(5, 0);
+					tmpShopItem.GetComponent<RectTransform>().offsetMax = new Vector2(5, 0);
+					tmpShopItem.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -_index_a * 332);
 					tmpShopItem.transform.localScale = Vector3.one;
 					
 					_index_a++;
 
-					((RectTransform)giftItemParent_Android.GetComponent<RectTransform>()).sizeDelta = new Vector2(0, _index_a * 332 + 10);
+					giftItemParent_Android.GetComponent<RectTransform>().sizeDelta = new Vector2(0, _index_a * 332 + 10);
 						
 					print("active 55");
 
@@ -321,14 +321,14 @@ public class GameUI_Store : MonoBehaviour
 					tmpShopItem.ShowChaoZhiGiftItem(data);
 					tmpShopItem.transform.parent = giftItemParent_Android;
 					
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).offsetMin = new Vector2(5, 0);
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).offsetMax = new Vector2(5, 0);
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).anchoredPosition = new Vector2(0, -_index_a * 332);
+					tmpShopItem.GetComponent<RectTransform>().offsetMin = new Vector2(5, 0);
+					tmpShopItem.GetComponent<RectTransform>().offsetMax = new Vector2(5, 0);
+					tmpShopItem.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -_index_a * 332);
 					tmpShopItem.transform.localScale = Vector3.one;
 					
 					_index_b++;
 					
-					((RectTransform)giftItemParent_Android.GetComponent<RectTransform>()).sizeDelta = new Vector2(0, _index_a * 332 + 745 + 10);
+					giftItemParent_Android.GetComponent<RectTransform>().sizeDelta = new Vector2(0, _index_a * 332 + 745 + 10);
 					
 				}
 
@@ -339,14 +339,14 @@ public class GameUI_Store : MonoBehaviour
 					tmpShopItem.ShowWangzheGiftItem(data);
 					tmpShopItem.transform.parent = giftItemParent_Android;
 					
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).offsetMin = new Vector2(5, 0);
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).offsetMax = new Vector2(5, 0);
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).anchoredPosition = new Vector2(0, -_index_a * 332-745-20);
+					tmpShopItem.GetComponent<RectTransform>().offsetMin = new Vector2(5, 0);
+					tmpShopItem.GetComponent<RectTransform>().offsetMax = new Vector2(5, 0);
+					tmpShopItem.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -_index_a * 332-745-20);
 					tmpShopItem.transform.localScale = Vector3.one;
 					
 					_index_c++;
 					
-					((RectTransform)giftItemParent_Android.GetComponent<RectTransform>()).sizeDelta = new Vector2(0, _index_a * 332 + 745+700 + 20);
+					giftItemParent_Android.GetComponent<RectTransform>().sizeDelta = new Vector2(0, _index_a * 332 + 745+700 + 20);
 					
 				}
 
@@ -357,14 +357,14 @@ public class GameUI_Store : MonoBehaviour
 					tmpShopItem.ShowZhizunGiftItem(data);
 					tmpShopItem.transform.parent = giftItemParent_Android;
 					
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).offsetMin = new Vector2(5, 0);
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).offsetMax = new Vector2(5, 0);
-					((RectTransform)tmpShopItem.GetComponent<RectTransform>()).anchoredPosition = new Vector2(0, -_index_a * 332-745-700-30);
+					tmpShopItem.GetComponent<RectTransform>().offsetMin = new Vector2(5, 0);
+					tmpShopItem.GetComponent<RectTransform>().offsetMax = new Vector2(5, 0);
+					tmpShopItem.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -_index_a * 332-745-700-30);
 					tmpShopItem.transform.localScale = Vector3.one;
 					
 					_index_d++;
 					
-					((RectTransform)giftItemParent_Android.GetComponent<RectTransform>()).sizeDelta = new Vector2(0, _index_a * 332 + (745+700+1650) + 30);
+					giftItemParent_Android.GetComponent<RectTransform>().sizeDelta = new Vector2(0, _index_a * 332 + (745+700+1650) + 30);
 					
 				}
 			}
