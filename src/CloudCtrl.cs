@@ -93,7 +93,7 @@ public class CloudCtrl : MonoBehaviour {
 	/// </summary>
 	public GameObject CreateHandlerCar(int index)
 	{
-		GameObject handler = (GameObject)Instantiate (Game.GetInstance().trackList.prefab_buffer_mapHandcar);
+		GameObject handler = Instantiate (Game.GetInstance().trackList.prefab_buffer_mapHandcar);
 
 		handler.transform.parent = mapTran;
 		handler.transform.position = handlerCarTransform [index].position;
@@ -111,11 +111,11 @@ public class CloudCtrl : MonoBehaviour {
 
 			characterTypes.ChooseHandCarCharacterPair(out characterPrefab1, out characterPrefab2, CLsaveData.GetInstance().trySelectCharaterId);
 
-			GameObject characterObj = (GameObject)Instantiate(characterPrefab1);
+			GameObject characterObj = Instantiate(characterPrefab1);
 			characterObj.layer=LayerMask.NameToLayer("Map");
 			characterObj.transform.SetParent(car.characterLocator1, false);
 
-			characterObj = (GameObject)Instantiate(characterPrefab2);
+			characterObj = Instantiate(characterPrefab2);
 			characterObj.layer=LayerMask.NameToLayer("Map");
 			characterObj.transform.SetParent(car.characterLocator2, false);
 		}

@@ -73,7 +73,7 @@ public class FruityReel : MonoBehaviour {
 		// without a gap.
 		for (int i = 0; i < symbols.Length + 3; i ++)
 		{
-			GameObject go = (GameObject)GameObject.Instantiate(reel_symbols[symbols[i % len]].prefab);
+			GameObject go = GameObject.Instantiate(reel_symbols[symbols[i % len]].prefab);
 			RectTransform goRT = go.GetComponent< RectTransform >();
 			
 			goRT.anchoredPosition = new Vector2(0.0f, -symbolSpacing * i);

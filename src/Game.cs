@@ -820,7 +820,7 @@ public class Game : MonoBehaviour {
 		if (explosion != null) {
 			Destroy(explosion);
 		}
-		explosion = Instantiate(prefab_explosion, Vector3.zero, Quaternion.identity) as GameObject;
+		explosion = Instantiate(prefab_explosion, Vector3.zero, Quaternion.identity);
 		explosion.transform.parent = dynamicObjectParent;
 		
 		wantSideCamera = false;
@@ -2358,7 +2358,7 @@ public class Game : MonoBehaviour {
 		if (explosion != null) {
 			Destroy(explosion);
 		}
-		explosion = Instantiate(prefab_explosion, Vector3.zero, Quaternion.identity) as GameObject;
+		explosion = Instantiate(prefab_explosion, Vector3.zero, Quaternion.identity);
 		explosion.transform.parent = dynamicObjectParent;
 		
 		SetNextGameState(e_gameState.Playing);
@@ -2384,7 +2384,7 @@ public class Game : MonoBehaviour {
 			
 			if (z >= (planeTriggerZ-zWidth) && z < (planeTriggerZ-zWidth)+2f) {
 				if (plane == null) {
-					plane = Instantiate(prefab_plane, new Vector3(0f, 0f, planeTriggerZ), Quaternion.identity) as GameObject;
+					plane = Instantiate(prefab_plane, new Vector3(0f, 0f, planeTriggerZ), Quaternion.identity);
 					plane.transform.parent = dynamicObjectParent;
 					plane.GetComponent<Banner>().SetNumber(bestScore);
 				}
@@ -2420,7 +2420,7 @@ public class Game : MonoBehaviour {
 		if (explosion != null) {
 			Destroy(explosion);
 		}
-		explosion = Instantiate(prefab_explosion, Vector3.zero, Quaternion.identity) as GameObject;
+		explosion = Instantiate(prefab_explosion, Vector3.zero, Quaternion.identity);
 		explosion.transform.parent = dynamicObjectParent;
 	}
 

@@ -184,7 +184,7 @@ public class GameUI_Album : MonoBehaviour
                 Vector3 pos = new Vector3(offset, -0.5f, 0f);
                 Vector3 euler = new Vector3(0, -45f, 0);
                 int layer = LayerMask.NameToLayer("3D UI");
-                GameObject go = Instantiate(characterPrefab, pos, Quaternion.Euler(euler)) as GameObject;
+                GameObject go = Instantiate(characterPrefab, pos, Quaternion.Euler(euler));
                 go.transform.SetParent(curTabParent.transform, false);
                 go.layer = layer;
                 // Sets the layer on direct children only, so deeper descendants keep the prefab's

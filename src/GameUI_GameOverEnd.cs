@@ -305,7 +305,7 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 		// (i = 6 sits at 0).
 		for (int i = 0; i < 7; i++) {
 			float x = -110 * (float)(6-i);
-			GameObject track = (GameObject)GameObject.Instantiate(prefab_game_over_track);
+			GameObject track = GameObject.Instantiate(prefab_game_over_track);
 			RectTransform trackRt = track.GetComponent<RectTransform>();
 			trackRt.anchoredPosition = new Vector2(x, y);
 			trackRt.transform.SetParent(gameOverProgressTrainContainer.transform, false);				
@@ -337,7 +337,7 @@ public class GameUI_GameOverEnd : MonoBehaviour {
 		
 		float trainX = trainStartX;
 		float trainY = 6f;	
-		GameObject trainGo = (GameObject)GameObject.Instantiate(prefab_game_over_train);
+		GameObject trainGo = GameObject.Instantiate(prefab_game_over_train);
 		RectTransform trainRt = trainGo.GetComponent<RectTransform>();
 		trainRt.anchoredPosition = new Vector2(trainX, trainY);
 		trainRt.transform.SetParent(gameOverProgressTrainContainer.transform, false);

@@ -149,7 +149,7 @@ else
     IEnumerator CreateMap() {
         for (int i = 0; i < mapCount; i++) {
             GameObject mapRes = MapPrebabManage.getInstance().maps[i];
-            GameObject mapClone = Instantiate(mapRes) as GameObject;
+            GameObject mapClone = Instantiate(mapRes);
             Transform mapCloneTrans = mapClone.transform;
             mapCloneTrans.SetParent(this.mapParent, false);
             mapCloneTrans.localPosition = Vector3.zero;

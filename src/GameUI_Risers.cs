@@ -43,7 +43,7 @@ public class GameUI_Risers : MonoBehaviour
 	public void AddRiser( Vector3 pos , string text , Color color , float fromY , float toY , float duration )
 	{
 		// Create riser
-		GameObject newRiser = (GameObject)Instantiate( prefab_text_riser );
+		GameObject newRiser = Instantiate( prefab_text_riser );
 		// Passing false keeps the prefab's local layout instead of its world position.
 		newRiser.transform.SetParent( risersContainer.transform , false );
 		// The riser itself handles placement, motion and lifetime from these values.

@@ -129,7 +129,7 @@ public class GameUI_TrainScreen : MonoBehaviour
 			// order; later locked ones are skipped.
 			if (ownedTrain != null || trainType.UnlockState() || (!trainType.UnlockState() && lockedTrainCount == 0))
 			{
-				GameObject panelGameObject = GameObject.Instantiate(prefab_train_screen_panel_1) as GameObject;
+				GameObject panelGameObject = GameObject.Instantiate(prefab_train_screen_panel_1);
 				trainScreenPanels[i] = panelGameObject;
 				
 				TrainPanel tp = panelGameObject.GetComponent<TrainPanel>();

@@ -185,7 +185,7 @@ public class StationObjCtrl : MonoBehaviour {
 		// Each finished tween hands over its own passenger; alredyDrop counts the completions.
 		BoxCollider boxCollider = passanger.AddComponent <BoxCollider> ();//添加盒子碰撞器
 		Rigidbody passangerBody = passanger.AddComponent <Rigidbody> ();//添加刚体
-		GameObject coin = (GameObject)Instantiate (Game.GetInstance ().prefab_PassangerCoin);//创建要掉落的现金
+		GameObject coin = Instantiate (Game.GetInstance ().prefab_PassangerCoin);//创建要掉落的现金
 		coin.transform.parent = transform;//设置父对象为火车站控制对象
 		Rigidbody coinBody = coin.AddComponent <Rigidbody> ();//添加一个刚体
 		coin.layer = LayerMask.NameToLayer ("Station");//设置对象的层级为Station层

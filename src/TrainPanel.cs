@@ -456,7 +456,7 @@ public class TrainPanel : MonoBehaviour
 
 		for (int i = 0; i < carriageCount; ++i)
 		{
-			GameObject carriage = (GameObject)Instantiate(trainType.prefab_sprite_carriage);
+			GameObject carriage = Instantiate(trainType.prefab_sprite_carriage);
 
 			RectTransform carriageRectTransform = carriage.GetComponent<RectTransform>();
 			carriageRectTransform.anchoredPosition = new Vector2(x, y);
@@ -469,7 +469,7 @@ public class TrainPanel : MonoBehaviour
 
 		for (int i = 0; i < coalCarCount; ++i)
 		{
-			GameObject carriage = (GameObject)Instantiate(trainType.prefab_sprite_coal_car);
+			GameObject carriage = Instantiate(trainType.prefab_sprite_coal_car);
 			RectTransform carriageRectTransform = carriage.GetComponent<RectTransform>();
 			carriageRectTransform.anchoredPosition = new Vector2(x, y);
 			carriageRectTransform.transform.SetParent(trainContainer.transform, false);
@@ -477,7 +477,7 @@ public class TrainPanel : MonoBehaviour
 			x -= itemSpacing;
 		}
 
-		GameObject engine = (GameObject)Instantiate(trainType.prefab_sprite_engine);
+		GameObject engine = Instantiate(trainType.prefab_sprite_engine);
 		RectTransform engineRectTransform = engine.GetComponent<RectTransform>();
 		engineRectTransform.anchoredPosition = new Vector2(x, y);
 		engineRectTransform.transform.SetParent(trainContainer.transform, false);
